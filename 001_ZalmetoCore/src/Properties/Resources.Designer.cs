@@ -1,0 +1,53 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.Reflection;
+using System.Resources;
+
+namespace Zalmeto.Core.Properties
+{
+    [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+    [DebuggerNonUserCode]
+    internal class Resources
+    {
+        private static ResourceManager resourceMan;
+
+        private static CultureInfo resourceCulture;
+
+        internal Resources()
+        {
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        internal static ResourceManager ResourceManager
+        {
+            get
+            {
+                if (ReferenceEquals(resourceMan, null))
+                {
+                    var manager = new ResourceManager("Zalmeto.Core.Properties.Resources", typeof(Resources).GetTypeInfo().Assembly);
+                    resourceMan = manager;
+                }
+                return resourceMan;
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        internal static CultureInfo Culture
+        {
+            get { return resourceCulture; }
+            set { resourceCulture = value; }
+        }
+
+        internal static string AppFolderName
+        {
+            get { return ResourceManager.GetString("AppFolderName", resourceCulture); }
+        }
+
+        internal static string ConfigurationFileName
+        {
+            get { return ResourceManager.GetString("ConfigurationFileName", resourceCulture); }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Cirrious.CrossCore.Plugins;
+
+namespace Zalmeto.Core.Plugins.Configuration
+{
+	public class PluginLoader
+		: IMvxPluginLoader
+	{
+		public static readonly PluginLoader Instance = new PluginLoader();
+
+		public void EnsureLoaded()
+		{
+			var manager = Cirrious.CrossCore.Mvx.Resolve<IMvxPluginManager>();
+			manager.EnsurePlatformAdaptionLoaded<PluginLoader>();
+		}
+	}
+}

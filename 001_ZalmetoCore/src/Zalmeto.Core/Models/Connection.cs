@@ -1,0 +1,9 @@
+namespace Zalmeto.Core.Models
+{
+    public class Connection
+    {
+        public ConnectionStage Stage { get; set; }
+        public Contact Contact { get; set; }
+
+    }
+}

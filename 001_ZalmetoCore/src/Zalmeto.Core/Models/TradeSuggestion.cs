@@ -1,0 +1,7 @@
+namespace Zalmeto.Core.Models
+{
+    public class TradeSuggestion
+    {
+        public string Email { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalmeto.Core.Plugins.FaceDetector
+{
+    public interface IFaceScanner
+    {
+        int ScanPhotosForFaces();
+    }
+}

@@ -1,0 +1,24 @@
+namespace Zalmeto.Core.Plugins.LocalFileSystemMonitor
+{
+    public enum FileSystemChangeType
+    {
+        CreateFile,
+        DeleteFile,
+        ModifyFile,
+        RenameFile,
+        CreateFolder,
+        DeleteFolder,
+        ChangeFolder,
+        RenameFolder
+    }
+    
+    public delegate void LocalFileSystemMonitorEventHandler(object sender, LocalFileSystemMonitorEventArg e);
+
+    public interface ILocalFileSystemMonitor
+    {
+        void Start();
+        void Stop();
+        int WaitInterval { set; }
+        event LocalFileSystemMonitorEventHandler OnLocalFileSystemMonitorEvent;
+    }
+}

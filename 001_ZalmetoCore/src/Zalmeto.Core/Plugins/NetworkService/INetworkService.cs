@@ -1,0 +1,8 @@
+namespace Zalmeto.Core.Plugins.NetworkService
+{
+    public interface INetworkService
+    {
+        bool IsNetworkReachable();
+        bool IsWifiOn();
+    }
+}

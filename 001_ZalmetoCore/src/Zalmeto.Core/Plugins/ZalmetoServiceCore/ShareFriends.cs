@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+
+namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
+{
+    public class ShareFriends
+    {
+        public List<ShareFriend> friends { get; set; }
+    }
+}

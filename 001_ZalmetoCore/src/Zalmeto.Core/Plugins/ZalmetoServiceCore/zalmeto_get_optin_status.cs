@@ -1,0 +1,7 @@
+namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
+{
+    public class OptinStatus
+    {
+        public int acceptMarketing { get; set; }
+    }
+}

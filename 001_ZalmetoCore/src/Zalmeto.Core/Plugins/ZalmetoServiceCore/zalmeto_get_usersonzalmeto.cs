@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
+{
+    public class ConnectedUsers
+    {
+        public List<UsersOnZalmetoUser> users { get; set; }
+    }
+}

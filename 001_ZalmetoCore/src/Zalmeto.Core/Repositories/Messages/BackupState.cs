@@ -1,0 +1,12 @@
+namespace Zalmeto.Core.Repositories.Messages
+{
+    public enum BackupState
+    {
+        Start,        
+        Finish,
+        Error,
+        Cancelled,
+        ShareStarted,
+        Refresh
+    }
+}

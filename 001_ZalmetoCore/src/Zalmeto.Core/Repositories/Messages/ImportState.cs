@@ -1,0 +1,8 @@
+namespace Zalmeto.Core.Repositories.Messages
+{
+    public enum ImportState
+    {
+        Started,
+        Finished
+    }
+}

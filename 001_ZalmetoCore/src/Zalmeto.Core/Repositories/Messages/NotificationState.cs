@@ -1,0 +1,9 @@
+namespace Zalmeto.Core.Repositories.Messages
+{
+    public enum NotificationState
+    {
+        None,
+        NetworkOn,
+        NetworkOff
+    }
+}

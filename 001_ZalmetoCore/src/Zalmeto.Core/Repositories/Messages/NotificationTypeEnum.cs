@@ -1,0 +1,10 @@
+namespace Zalmeto.Core.Repositories.Messages
+{
+    public enum NotificationTypeEnum
+    {
+        Info,
+        Error,
+        Warning,
+        Success,
+    }
+}

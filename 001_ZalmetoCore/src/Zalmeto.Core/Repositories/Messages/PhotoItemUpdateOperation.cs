@@ -1,0 +1,10 @@
+namespace Zalmeto.Core.Repositories.Messages
+{
+    public enum PhotoItemUpdateOperation
+    {
+        New,
+        Update,
+        Delete,
+        DeleteAll = 3
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalmeto.Core.Repositories.Messages
+{
+    public enum PhotoItemUpdateType
+    {
+        None,
+        Cluster,
+        Photo
+    }
+}

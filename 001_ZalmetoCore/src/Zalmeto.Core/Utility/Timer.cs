@@ -1,0 +1,4 @@
+namespace Zalmeto.Core.Utility
+{
+    internal delegate void TimerCallback( object state );
+}

@@ -1,0 +1,17 @@
+using Cirrious.CrossCore;
+using Cirrious.CrossCore.Plugins;
+
+namespace Zalmeto.Core.Plugins.LocalFileSystemMonitor
+{
+    public class PluginLoader
+        : IMvxPluginLoader
+    {
+        public static readonly PluginLoader Instance = new PluginLoader();
+
+        public void EnsureLoaded()
+        {
+            var manager = Mvx.Resolve<IMvxPluginManager>();
+            manager.EnsurePlatformAdaptionLoaded<PluginLoader>();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+
+namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
+{
+    public class ZalmetoComments
+    {
+        public List<ZalmetoPhotoComment> comments { get; set; }
+    }
+}

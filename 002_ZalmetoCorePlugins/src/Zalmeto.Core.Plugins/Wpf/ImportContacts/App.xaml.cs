@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Zalmeto.Core.Plugins.Wpf.ImportContacts
+{
+    public partial class App : Application
+    {
+    }
+}

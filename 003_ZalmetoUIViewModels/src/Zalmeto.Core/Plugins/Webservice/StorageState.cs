@@ -1,0 +1,10 @@
+namespace Zalmeto.UI.ViewModels
+{
+	public enum StorageState
+	{
+		Local,
+		Online,
+		Both
+	}
+
+}

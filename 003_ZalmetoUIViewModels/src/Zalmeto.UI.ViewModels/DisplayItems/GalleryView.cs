@@ -1,0 +1,10 @@
+namespace Zalmeto.UI.ViewModels
+{
+    public enum GalleryView
+    {
+        Calendar, Exchange,Albums
+    }
+
+ 
+    
+}

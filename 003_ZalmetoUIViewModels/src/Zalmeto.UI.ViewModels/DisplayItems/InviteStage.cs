@@ -1,0 +1,4 @@
+namespace Zalmeto.UI.ViewModels.DisplayItems
+{
+    public enum InviteStage { Import,Invite}
+}

@@ -1,0 +1,7 @@
+namespace Zalmeto.UI.ViewModels
+{
+    public enum DisplayTradeType
+    {
+        Trade, People
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zalmeto.UI.ViewModels
+{
+    public enum AuthenticateMode { Signin, Signup, Facebook}
+}

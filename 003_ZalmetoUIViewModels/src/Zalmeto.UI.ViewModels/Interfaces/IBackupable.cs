@@ -1,0 +1,7 @@
+namespace Zalmeto.UI.ViewModels.Interfaces
+{
+    public interface IBackupable
+    {
+        void Backup();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalmeto.UI.ViewModels.Interfaces
+{
+    interface IHelp
+    {
+        void ShowTutorial();
+    }
+}

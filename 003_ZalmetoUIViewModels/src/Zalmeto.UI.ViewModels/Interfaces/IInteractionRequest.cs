@@ -1,0 +1,10 @@
+using System;
+
+
+namespace Zalmeto.UI.ViewModels
+{
+	public interface IInteractionRequest
+	{
+		event EventHandler<InteractionRequestedEventArgs> Raised;
+	}
+}

@@ -1,0 +1,5 @@
+namespace Zalmeto.UI.ViewModels.Interfaces
+{
+    public interface INavigatePage
+    { void Back(); }
+}

@@ -1,0 +1,4 @@
+namespace Zalmeto.UI.ViewModels
+{
+    public enum MainTabs { Home, MyZalmeto, Notification, Backup, Settings }
+}

@@ -1,0 +1,7 @@
+namespace Zalmeto.UI.ViewModels.ViewModels.Interfaces
+{
+    public interface IDownload
+    {
+        void Downloads();
+    }
+}

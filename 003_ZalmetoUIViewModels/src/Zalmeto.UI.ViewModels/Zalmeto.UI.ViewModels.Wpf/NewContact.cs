@@ -1,0 +1,8 @@
+using Zalmeto.Core.Models;
+
+namespace Zalmeto.UI.ViewModels
+{
+    public class NewContact:Contact
+    {
+    }
+}

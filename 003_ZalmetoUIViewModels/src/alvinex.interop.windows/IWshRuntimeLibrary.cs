@@ -1,0 +1,19 @@
+namespace IWshRuntimeLibrary {
+    using System;
+    using System.Runtime.InteropServices;
+    using System.Reflection;
+
+    [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
+    [TypeIdentifier]
+    [DefaultMember("FullName")]
+    [ComImport]
+    public interface IWshShortcut
+    {
+        [DispId(1001)]
+        string Description { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        [DispId(1005)]
+        string TargetPath { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        [DispId(0x7d1)]
+        void Save();
+    }
+}
