@@ -9,7 +9,7 @@ using Cirrious.MvvmCross.Plugins.File;
 
 namespace Zalmeto.Core.Plugins.Configuration
 {
-    public class ConfigurationBase : IConfiguration
+    public abstract class ConfigurationBase : IConfiguration
     {
         private readonly XDocument configurationDocument;
         private readonly string appDataPath;
@@ -54,6 +54,8 @@ namespace Zalmeto.Core.Plugins.Configuration
                 throw new XmlException(string.Format("Invalid XML in configuration file: {0}.", fullConfigurationFilePath), ex);
             }
         }
+
+        public abstract ICollection<string> DefaultPhotoSearchPaths { get; }
 
         public virtual string AppId
         {

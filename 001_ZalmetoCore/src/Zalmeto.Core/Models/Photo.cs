@@ -86,6 +86,11 @@ namespace Zalmeto.Core.Models
         [JsonIgnore]
         public bool IsRemote { get; set; }
 
+        public Photo()
+            : this(null)
+        {
+        }
+
         public Photo(string deviceId)
         {
             PId = Guid.NewGuid().ToString().Replace("-", "");

@@ -59,8 +59,6 @@ namespace Zalmeto.Core.Repositories
         
         Task<Collection<Photo>> GetAllPhotos(bool refreshServer = false, bool refreshLocal = false);
 
-        Task<IEnumerable<Photo>> GetAllLocalPhotos(bool refresh = false);
-
         Task<Boolean> ChangeTitleAsync(Cluster cluster, string oldTitle);
 
         Photo GetPhotoByPath(string path);

@@ -16,8 +16,6 @@ using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.Core.Repositories.Messages;
 using Zalmeto.Core.Plugins.PhotoUtilities;
 using Zalmeto.Core.Logic.ClusterAnalysis;
-using Zalmeto.Core.Plugins.Exchange;
-using Zalmeto.Core.Plugins.APIUtilities;
 using Zalmeto.Core.Plugins.LocalFileSystemMonitor;
 using Zalmeto.Core.Plugins.Logging;
 using Cirrious.MvvmCross.Plugins.File;

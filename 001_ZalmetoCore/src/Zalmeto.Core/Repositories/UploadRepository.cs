@@ -194,6 +194,16 @@ namespace Zalmeto.Core.Repositories
                     Uploaded = uploadedCount
                 }));
         }
+        public void PauseAutoBackup()
+        {
+            _executionManager.Pause();
+        }
+
+        public void ResumeAutoBackup()
+        {
+            _executionManager.Continue();
+        }
+
         public void StopAutoBackup()
         {
             if (_autoBackupCancellationTokenSource != null)

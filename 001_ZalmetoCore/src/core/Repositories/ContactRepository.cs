@@ -9,15 +9,14 @@ using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.ImportContacts;
 using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.Core.Plugins.LocalDB;
-using Zalmeto.Core.Sync;
 using Zalmeto.Core.Utility;
 using Zalmeto.Core.Plugins.Logging;
-using Zalmeto.Core.Plugins.Debug;
 using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.Validator;
 using Zalmeto.Core.Repositories.Messages;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Zalmeto.Core.Plugins.FacebookService;
+using Group = Zalmeto.Core.Plugins.ZalmetoServiceCore.Group;
 
 namespace Zalmeto.Core.Repositories
 {

@@ -7,6 +7,9 @@ namespace Zalmeto.Core.Repositories.Messages
         Error,
         Cancelled,
         ShareStarted,
-        Refresh
+        Refresh,
+        Backuping = Start,
+        Failed = Error,
+        Completed = Finish
     }
 }

@@ -1,0 +1,9 @@
+namespace Zalmeto.Core.Models
+{
+    public enum ClusterCategoryType
+    {
+        EventName,
+        PersonName,
+        PlaceName
+    }
+}

@@ -1,0 +1,25 @@
+namespace Zalmeto.Core.Models
+{
+    public enum ClusterType
+    {
+        Local,
+        Remote,
+        LocalVirtual,
+        ServerAlbum,
+        SuperDay,
+        PeopleWhoSharedWithMe,
+        People,
+        Collection,
+        OnlineAlbum,
+        ONLINEALBUM = OnlineAlbum,
+        CLUSTER,
+        DIRECTORY_WEB,
+        CloudOnline,
+        CloudOffline,
+        ImagesFromPhone,
+        PartialAndOnline,
+        Online,
+        PhotoAlbum,
+        PhotoEvent
+    }
+}

@@ -1,0 +1,11 @@
+namespace Zalmeto.Core.Models
+{
+    public enum ContactType
+    {
+        Invitee,
+        Email,
+        Facebook,
+        FaceBook = Facebook,
+        Friend
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zalmeto.Core.Models
+{
+    public enum InviteeState
+    {
+        Send,
+        Invited,
+        Pending,
+        Accept
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalmeto.Core.Models
+{
+    public enum LoginType
+    {
+        Zalmeto,
+        Cloud = Zalmeto,
+        Facebook
+    }
+}

@@ -1,0 +1,11 @@
+namespace Zalmeto.Core.Models
+{
+    public enum NotificationType
+    {
+        Trade,
+        View,
+        Match,
+        Contact,
+        NewFriend
+    }
+}

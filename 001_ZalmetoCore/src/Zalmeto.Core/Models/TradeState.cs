@@ -1,0 +1,6 @@
+namespace Zalmeto.Core.Models
+{
+    public enum TradeState
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalmeto.Core.Plugins.ActionManager
+{
+    public enum ActionType
+    {
+        Trade,
+        Backup
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalmeto.Core.Plugins.Analytics
+{
+    public interface IGaAnalyticsService
+    {
+        void SendPageviewAnalyticsRequest(string pageurl);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Zalmeto.Core.Plugins.Configuration
+{
+    public enum AppAutoStartType
+    {
+        Manu,
+        AutoStart
+    }
+}

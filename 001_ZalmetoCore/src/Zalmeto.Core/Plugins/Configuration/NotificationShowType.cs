@@ -1,0 +1,8 @@
+namespace Zalmeto.Core.Plugins.Configuration
+{
+    public enum NotificationShowType
+    {
+        Show,
+        Disable
+    }
+}

@@ -1,0 +1,6 @@
+namespace Zalmeto.Core.Logic.ClusterAnalysis
+{
+    public interface IClusterAnalysisManager
+    {
+    }
+}
