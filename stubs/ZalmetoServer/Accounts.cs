@@ -1,0 +1,167 @@
+// Stand-in for the Zalmeto web service: accounts, sign-in with password or token, profile, flags,
+// password reset, the version check and the analytics summary.
+using System;
+using System.Globalization;
+using System.Linq;
+
+namespace ZalmetoServer
+{
+    public partial class Server
+    {
+        private void AddAccountRoutes()
+        {
+            Add("POST", "cf/user/register.json", false, Register);
+            Add("POST", "cf/v1/user/openphoto/login.json", false, Login);
+            Add("GET", "cf/user/accountinfo.json", true, Profile);
+            Add("GET", "user/profile.json", true, Profile);
+            Add("GET", "cf/user/marketing/status.json", true, r => Ok(new { acceptMarketing = r.User.Marketing }));
+            Add("POST", "cf/user/marketing/update.json", true, r => SetFlag(r, "acceptMarketing"));
+            Add("POST", "cf/user/autobackup/update.json", true, r => SetFlag(r, "autobackup"));
+            Add("POST", "v2/user/password/request.json", false, ResetPassword);
+            Add("GET", "cf/appversion/checkVersionStatus.json", false, CheckVersion);
+            Add("POST", "analytics.json", true, Analytics);
+        }
+
+        // The failure LoginResult reads: fail_type maps to LoginFailType; a null prompt lets the client show its own text.
+        private static Reply LoginFail(int code, string message, string failType)
+        {
+            return Fail(code, message, new { fail_type = failType, prompt_message = (string)null, download_link = (string)null });
+        }
+
+        private Reply Register(Req r)
+        {
+            var email = r.F("email").Trim().ToLowerInvariant();
+            var password = r.F("password");
+            if (email.IndexOf('@') < 1 || password.Length == 0)
+                return LoginFail(400, "An email address and a password are required.", "INCORRECT_CREDENTIAL");
+            if (UserByEmail(email) != null)
+                return LoginFail(409, "An account already exists for this email address.", "FORBID_CREATE_NEW_ACCOUNT");
+            var user = new User
+            {
+                Uid = NewId("u"),
+                Email = email,
+                Password = password,
+                Fullname = r.F("fullname").Length > 0 ? r.F("fullname") : email,
+                Marketing = r.F("acceptMarketing") == "1" ? 1 : 0,
+                Refer = r.F("refer"),
+                Created = Now()
+            };
+            _users.Add(user);
+            foreach (var inv in _invitations.Where(i => i.InvType == "email" && i.InvId == email && i.Status == 0))
+            {
+                var from = UserById(inv.From);
+                AddNote(user, "invite", from.Fullname + " invited you to connect.", new { uid = from.Uid, email = from.Email, fullname = from.Fullname });
+            }
+            return SignIn(r, user, Guid.NewGuid().ToString("N"));
+        }
+
+        private Reply Login(Req r)
+        {
+            User user;
+            if (r.Form().ContainsKey("token"))
+            {
+                var token = r.F("token");
+                if (!_tokens.TryGetValue(token, out user))
+                    return LoginFail(401, "The sign-in token is not valid.", "INCORRECT_CREDENTIAL");
+                return SignIn(r, user, token);
+            }
+            user = UserByEmail(r.F("email"));
+            if (user == null || user.Password != r.F("password"))
+                return LoginFail(401, "The email address or password is incorrect.", "INCORRECT_CREDENTIAL");
+            return SignIn(r, user, Guid.NewGuid().ToString("N"));
+        }
+
+        // Every account here is a Zeus account, so "newaccount" is always set (the client turns Zeus calls off without it).
+        private Reply SignIn(Req r, User user, string token)
+        {
+            _tokens[token] = user;
+            r.NewSession = Guid.NewGuid().ToString("N");
+            _sessions[r.NewSession] = user;
+            user.Sessions++;
+            user.LastActivity = Now();
+            return Ok(new { token = token, email = user.Email, newaccount = "1" });
+        }
+
+        private Reply Profile(Req r)
+        {
+            var u = r.User;
+            var mine = Mine(u).ToList();
+            return Ok(new
+            {
+                userid = u.Uid, email = u.Email, name = u.Fullname, fullname = u.Fullname, plan_id = "free_account",
+                quota = 5L << 30, used_space = mine.Sum(p => p.Size), photos = mine.Count
+            });
+        }
+
+        private Reply SetFlag(Req r, string name)
+        {
+            var v = r.F(name);
+            if (v != "0" && v != "1")
+                return Fail(400, name + " must be 0 or 1.");
+            if (name == "autobackup")
+                r.User.AutoBackup = v == "1" ? 1 : 0;
+            else
+                r.User.Marketing = v == "1" ? 1 : 0;
+            return Ok(new { });
+        }
+
+        private Reply ResetPassword(Req r)
+        {
+            var user = UserByEmail(r.F("email"));
+            if (user == null)
+                return Fail(404, "The email address provided does not match the registered email for this site.", false);
+            SendMail(user.Email, "password-reset", "Reset the password of your Zalmeto account " + user.Email + ".");
+            return new Reply { Message = "An email to reset your password has been sent.", Result = true };
+        }
+
+        private Reply CheckVersion(Req r)
+        {
+            var newer = LatestVersion != null && CompareVersions(LatestVersion, r.Q("app_ver")) > 0;
+            return Ok(new
+            {
+                hasnewversion = new { hasnew = newer ? "true" : "false", prompt_message = newer ? "Zalmeto " + LatestVersion + " is available." : "", download_link = "" },
+                mustupgrade = new { must = "false", prompt_message = "", download_link = "" }
+            });
+        }
+
+        public static int CompareVersions(string a, string b)
+        {
+            var pa = VersionParts(a);
+            var pb = VersionParts(b);
+            for (int i = 0; i < Math.Max(pa.Length, pb.Length); i++)
+            {
+                var c = (i < pa.Length ? pa[i] : 0).CompareTo(i < pb.Length ? pb[i] : 0);
+                if (c != 0)
+                    return c;
+            }
+            return 0;
+        }
+
+        private static long[] VersionParts(string v)
+        {
+            return (v ?? "").Split('.').Select(s =>
+            {
+                long n;
+                return long.TryParse(s.Trim(), NumberStyles.Integer, Inv, out n) ? n : 0;
+            }).ToArray();
+        }
+
+        private Reply Analytics(Req r)
+        {
+            var u = r.User;
+            if (r.F("userid").Length > 0 && r.F("userid") != u.Uid)
+                return Fail(400, "userid is not the signed-in user.");
+            if (r.F("isnewsession") == "1")
+                u.Sessions++;
+            var sent = _shares.Count(s => s.Sender == u.Uid);
+            var received = _shares.Count(s => s.Recipients.Any(x => x.Accepted && x.Uid == u.Uid));
+            return Ok(new
+            {
+                account_age = Text((Now() - u.Created) / 86400), total_sessions = Text(u.Sessions),
+                last_activity = Text(u.LastActivity), total_connections = Text(Connected(u).Count),
+                total_shares_sent = Text(sent), total_shares_received = Text(received),
+                total_shares_sent_and_received = Text(sent + received), campaign_source = u.Refer ?? ""
+            });
+        }
+    }
+}
