@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Cirrious.MvvmCross.Plugins.File;
 using Xunit;
 using Zalmeto.Core.Plugins.Configuration;
 
@@ -13,19 +12,6 @@ namespace Zalmeto.Tests
         private readonly string _appData = Path.Combine(Path.GetTempPath(), "zalmeto-config-" + Guid.NewGuid().ToString("N"));
         private readonly string _shipped = AppDomain.CurrentDomain.BaseDirectory;
 
-        private class Configuration : ConfigurationBase
-        {
-            public Configuration(string appData, string shipped)
-                : base(new MvxFileStore(), appData, shipped)
-            {
-            }
-
-            public override ICollection<string> DefaultPhotoSearchPaths
-            {
-                get { return new List<string>(); }
-            }
-        }
-
         public void Dispose()
         {
             if (Directory.Exists(_appData))
@@ -35,7 +21,7 @@ namespace Zalmeto.Tests
         [Fact]
         public void FirstRunCopiesTheShippedSettingsAndAChangeSurvivesARestart()
         {
-            var config = new Configuration(_appData, _shipped);
+            var config = new TestConfiguration(_appData, _shipped);
             Assert.True(File.Exists(Path.Combine(_appData, "Zalmeto", "Configuration.xml")));
             Assert.Equal("Prompt", config.AutoUploadType);
             Assert.StartsWith("http://127.0.0.1:", config.ZalmetoServerUrl);
@@ -44,7 +30,7 @@ namespace Zalmeto.Tests
             config.ShowTradeTutorial = false;
             config.PhotoSearchPaths = new List<string> { "/photos/a", "/photos/b" };
 
-            var restarted = new Configuration(_appData, _shipped);
+            var restarted = new TestConfiguration(_appData, _shipped);
             Assert.Equal(AutoUploadType.FullBackup, (AutoUploadType)Enum.Parse(typeof(AutoUploadType), restarted.AutoUploadType));
             Assert.False(restarted.ShowTradeTutorial);
             Assert.Equal(new[] { "/photos/a", "/photos/b" }, restarted.PhotoSearchPaths);
@@ -56,7 +42,7 @@ namespace Zalmeto.Tests
             Directory.CreateDirectory(Path.Combine(_appData, "Zalmeto"));
             File.WriteAllText(Path.Combine(_appData, "Zalmeto", "Configuration.xml"), "<Configuration><AppId value=");
 
-            var error = Assert.Throws<XmlException>(() => new Configuration(_appData, _shipped));
+            var error = Assert.Throws<XmlException>(() => new TestConfiguration(_appData, _shipped));
             Assert.StartsWith("Invalid XML in configuration file", error.Message);
         }
     }

@@ -9,7 +9,14 @@ namespace Zalmeto.Core.Plugins.LocalFileSystemMonitor
         CreateFolder,
         DeleteFolder,
         ChangeFolder,
-        RenameFolder
+        RenameFolder,
+        Added = CreateFile,
+        Removed = DeleteFile,
+        Modified = ModifyFile,
+        RenamedFile = RenameFile,
+        AddedFolder = CreateFolder,
+        RemovedFolder = DeleteFolder,
+        RenamedFolder = RenameFolder
     }
     
     public delegate void LocalFileSystemMonitorEventHandler(object sender, LocalFileSystemMonitorEventArg e);

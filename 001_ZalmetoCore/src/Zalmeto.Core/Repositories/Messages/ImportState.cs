@@ -3,6 +3,8 @@ namespace Zalmeto.Core.Repositories.Messages
     public enum ImportState
     {
         Started,
-        Finished
+        Finished,
+        AccessTokenRetrieved,
+        Start = Started
     }
 }

@@ -212,7 +212,7 @@ namespace Zalmeto.Core.Plugins.Wpf.LocalDB.Shared
         {
             var credentialQuery =
                 _dbInstance.Cast<Credential>().
-                    Where(credential => credential.Type == type);
+                    Where(c => c.Type == type);
 
             var credential = credentialQuery.LastOrDefault();
 

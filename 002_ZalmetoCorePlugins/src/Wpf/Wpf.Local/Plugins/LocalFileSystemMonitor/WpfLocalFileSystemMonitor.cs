@@ -6,7 +6,6 @@ using System.Threading;
 using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.Logging;
 using Zalmeto.Core.Plugins.LocalFileSystemMonitor;
-using Zalmeto.Core.Plugins.UI;
 
 namespace Zalmeto.Core.Plugins.Wpf.LocalFileSystemMonitor
 {

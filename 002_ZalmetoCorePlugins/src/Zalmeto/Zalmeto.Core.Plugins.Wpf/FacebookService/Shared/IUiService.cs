@@ -1,0 +1,7 @@
+namespace Zalmeto.Core.Plugins.Wpf.FacebookService.Shared
+{
+    public interface IUiService
+    {
+        bool LaunchLogin();
+    }
+}
