@@ -420,9 +420,4 @@ namespace Zalmeto.UI.ViewModels
             ShowTradeTutorial = true;
         }
     }
-
-    public enum CurrentCollectViewType
-    {
-        Trade,PhotoGallery,ExPhotoGallery,LightBox
-    }
 }

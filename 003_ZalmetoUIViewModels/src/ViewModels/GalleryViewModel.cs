@@ -16,7 +16,6 @@ using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Repositories;
 using Zalmeto.Core.Repositories.Messages;
 using Zalmeto.UI.ViewModels.Interfaces;
-using Zalmeto.Core.Helpers;
 
 namespace Zalmeto.UI.ViewModels
 {

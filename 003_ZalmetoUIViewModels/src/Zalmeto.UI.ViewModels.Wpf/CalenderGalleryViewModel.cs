@@ -7,14 +7,11 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.ViewModels;
-using Zalmeto.Core.Constant;
-using Zalmeto.Core.Helper;
 using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Analytics;
 using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.PhotoItemListener;
 using Zalmeto.Core.Repositories;
-using Zalmeto.Core.Repositories.Entities;
 using Zalmeto.Core.Repositories.Messages;
 using System.Timers;
 

@@ -279,7 +279,7 @@ namespace Zalmeto.UI.ViewModels
             var navigator = _navigator as INavigateCluster;
             if (navigator != null)
             {
-                navigator.DoShare(share);
+                navigator.DoShare(share, (int)GalleryPages.LightBox);
             }
             var tcs = new TaskCompletionSource<int>();
             tcs.SetResult(0);
@@ -477,7 +477,7 @@ namespace Zalmeto.UI.ViewModels
             var navigator = _navigator as INavigateCluster;
             if (navigator != null)
             {
-                navigator.DoBackup(share, share.Photos.Count);
+                navigator.DoBackup(share, share.Photos.Count, (int)GalleryPages.LightBox);
             }
             var tcs = new TaskCompletionSource<int>();
             tcs.SetResult(0);

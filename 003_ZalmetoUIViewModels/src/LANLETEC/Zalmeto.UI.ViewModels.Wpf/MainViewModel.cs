@@ -18,15 +18,11 @@ using Cirrious.MvvmCross.ViewModels;
 using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Analytics;
 using Zalmeto.Core.Plugins.Configuration;
-using Zalmeto.Core.Plugins.Log;
-using Zalmeto.Core.Plugins.RestClient;
 using Zalmeto.Core.Plugins.UIDialogService;
 using Zalmeto.Core.Plugins.UpdateManager;
 using Zalmeto.Core.Plugins.ZalmetoServiceCore;
-using Zalmeto.Core.Plugins.Utility;
 using Zalmeto.Core.Repositories;
 using Zalmeto.Core.Repositories.Messages;
-using Zalmeto.UI.ViewModels.Authorization;
 
 
 namespace Zalmeto.UI.ViewModels
@@ -730,7 +726,7 @@ namespace Zalmeto.UI.ViewModels
             {
 
                 _photoRepository.StartMonitorFileSystem();
-                _photoRepository.GetAllClusters(true, forceUpdate: true); // [IMPORTANT]
+                _photoRepository.GetAllClusters(true, refreshLocal: true); // [IMPORTANT]
                 UpdateCurrrentGAPageBase();
             }
         }

@@ -4,7 +4,7 @@ using Zalmeto.Core.ViewModels;
 
 namespace Zalmeto.Core.ViewModels
 {
-    public class AwaitableDelegateCommand : AwaitableDelegateCommand<object>, IAsyncCommand<object>
+    public class AwaitableDelegateCommand : AwaitableDelegateCommand<object>, IAsyncCommand<object>, IAsyncCommand
     {
         public AwaitableDelegateCommand(Func<Task> executeMethod, Func<bool> canExecuteMethod)
             : base(o => executeMethod(), o => canExecuteMethod())

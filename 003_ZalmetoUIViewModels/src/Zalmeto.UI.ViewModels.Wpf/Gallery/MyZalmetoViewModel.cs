@@ -1,6 +1,5 @@
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
-using Zalmeto.Core.Events;
 using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Analytics;
 using Zalmeto.Core.Plugins.Configuration;

@@ -122,7 +122,7 @@ namespace Zalmeto.UI.ViewModels
                     HeaderViewModel.ShowDisableShareBtn = false;
                 }
 
-                _clusters.ForEach(s => { 
+                _clusters.ToList().ForEach(s => { 
                     s.SubTitleVisible = false;
                     s.GenerateThumbnails(s.Cluster.ThumbnailPhotos);
                     

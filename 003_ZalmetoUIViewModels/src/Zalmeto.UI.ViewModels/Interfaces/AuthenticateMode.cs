@@ -1,4 +1,4 @@
 namespace Zalmeto.UI.ViewModels
 {
-    public enum AuthenticateMode { Signin, Signup, Facebook}
+    public enum AuthenticateMode { Signin, Signup, Facebook, Create = Signup }
 }

@@ -6,7 +6,6 @@ using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.Core.Plugins.LocalDB;
 using Zalmeto.Core.Plugins.UIDialogService;
-using Zalmeto.Core.Plugins.Logger;
 using Zalmeto.Core.Plugins.UpdateManager;
 using System;
 using System.Collections.Generic;

@@ -10,8 +10,6 @@ using Cirrious.MvvmCross.ViewModels;
 using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.UI.ViewModels.Interfaces;
-using Zalmeto.Core.Utils;
-using Zalmeto.Core.Repositories.Exceptions;
 using System.Threading.Tasks;
 using System.Threading;
 using Zalmeto.Core.Plugins.ExecutionManager;
@@ -19,20 +17,6 @@ using Zalmeto.Core.Plugins.Wpf.ExecutionManager;
 
 namespace Zalmeto.UI.ViewModels
 {
-    public enum GalleryPages
-    {
-        Cluster,
-        Photo,
-        LightBox
-    }
-
-    public enum GalleryView
-    {
-        Exchange,
-        Calendar,
-        Albums
-    }
-
     public abstract class GalleryPageViewModel : MvxViewModel, INavigateCluster,INavigatable
     {
         protected readonly IPhotoRepository _photoRepository;

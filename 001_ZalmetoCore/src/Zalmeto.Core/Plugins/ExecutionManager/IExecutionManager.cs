@@ -3,7 +3,7 @@ using System.Threading;
 
 namespace Zalmeto.Core.Plugins.ExecutionManager
 {
-    public enum ExecutionType { Trade, Backup, Download };
+    public enum ExecutionType { Trade, Backup, Download, Upload = Backup, ChargeableApiCall = Trade, FileHash = Trade };
 
     public interface IExecutionManager
     {

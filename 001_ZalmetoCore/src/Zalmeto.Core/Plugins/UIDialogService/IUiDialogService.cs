@@ -3,7 +3,7 @@ using System;
 namespace Zalmeto.Core.Plugins.UIDialogService
 {
     public enum DialogResult { Ok, Cancel, No }
-    public enum DialogAction { Open, Close }
+    public enum DialogAction { Open, Close, Show = Open }
     public enum TrayBalloonType { Trade, View, NewContact }
 
     public delegate void TrayBalloonEventHandler(object sender, TrayBalloonEventArgs args);

@@ -24,7 +24,12 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
         invited = 0,
         accepted = 1,
         ignored = 2,
-        all = 3
+        all = 3,
+        Pending = 4,
+        Accepted = accepted,
+        Ignored = ignored,
+        Responded = accepted,
+        Expired = ignored
     }
 
     public interface IZalmetoService

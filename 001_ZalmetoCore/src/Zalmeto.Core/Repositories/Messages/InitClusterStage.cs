@@ -4,6 +4,9 @@ namespace Zalmeto.Core.Repositories.Messages
     {
         Scan,
         Analyze,
-        Finish
+        Finish,
+        RetrivePhotoPath = Scan,
+        ClusterPhotoDone = Finish,
+        Step2Completed = Finish
     }
 }

@@ -4,6 +4,15 @@ namespace Zalmeto.Core.Repositories.Messages
     {
         None,
         NetworkOn,
-        NetworkOff
+        NetworkOff,
+        Info,
+        InfoKey,
+        Error,
+        Success,
+        Start,
+        Out,
+        Empty,
+        Normal = None,
+        NetworkNotAvailable = NetworkOff
     }
 }

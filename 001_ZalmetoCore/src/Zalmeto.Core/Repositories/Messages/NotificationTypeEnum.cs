@@ -6,5 +6,12 @@ namespace Zalmeto.Core.Repositories.Messages
         Error,
         Warning,
         Success,
+        New,
+        Send,
+        Notification,
+        Backup,
+        ClusterGalleryPage,
+        Reminder,
+        AutoUploadStateChangeNotification
     }
 }

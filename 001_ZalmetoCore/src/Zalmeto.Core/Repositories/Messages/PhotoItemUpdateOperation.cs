@@ -5,6 +5,11 @@ namespace Zalmeto.Core.Repositories.Messages
         New,
         Update,
         Delete,
-        DeleteAll = 3
+        DeleteAll = 3,
+        INSERT = New,
+        RENEWED = Update,
+        NoLongerExists = Delete,
+        UPATE_ALL = DeleteAll,
+        Clear = DeleteAll
     }
 }

@@ -4,6 +4,8 @@ namespace Zalmeto.Core.Repositories.Messages
     {
         None,
         Cluster,
-        Photo
+        Photo,
+        CLUSTER = Cluster,
+        PHOTO = Photo
     }
 }

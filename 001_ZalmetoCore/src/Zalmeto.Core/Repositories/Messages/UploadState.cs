@@ -3,6 +3,7 @@ namespace Zalmeto.Core.Repositories.Messages
     public enum UploadState
     {
         Uploading,
-        Finish
+        Finish,
+        InProgress = Uploading
     }
 }

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.Plugins.Messenger.Messages;
 using Cirrious.MvvmCross.ViewModels;
-using Zalmeto.Core.Messages;
 using Zalmeto.Core.Models;
 using Zalmeto.Core.Repositories;
 using Zalmeto.Core.Plugins.Analytics;

@@ -1,0 +1,6 @@
+namespace Zalmeto.Core.ViewModels
+{
+    public interface IAsyncCommand : IAsyncCommand<object>
+    {
+    }
+}

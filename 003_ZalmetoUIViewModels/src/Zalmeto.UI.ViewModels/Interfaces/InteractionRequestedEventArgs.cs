@@ -1,0 +1,8 @@
+using System;
+
+namespace Zalmeto.UI.ViewModels
+{
+    public class InteractionRequestedEventArgs : EventArgs
+    {
+    }
+}
