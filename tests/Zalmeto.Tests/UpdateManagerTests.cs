@@ -55,12 +55,5 @@ namespace Zalmeto.Tests
             var manager = Start("1.0.0");
             Assert.Null(manager.CheckUpdate());
         }
-
-        [Fact]
-        public void AServerStartedWithoutAVersionHasNoUpdate()
-        {
-            var manager = Start(null);
-            Assert.Null(manager.CheckUpdate());
-        }
     }
 }

@@ -43,43 +43,21 @@ namespace Zalmeto.Core.Plugins.UpdateManager
             lock (this)
             {
                 if (_timer == null)
-                    _timer = new Timer(s => Check(true), null, PollPeriod, Timeout.Infinite);
+                    _timer = new Timer(s => CheckUpdateNow(), null, PollPeriod, PollPeriod);
             }
         }
 
         public void CheckUpdateNow()
         {
-            Check(false);
-        }
-
-        // A minor update the user put off (DelayUpdate) is not offered again by the polling;
-        // once no update is left, the put-off flag is cleared.
-        private void Check(bool polling)
-        {
             try
             {
                 var info = CheckUpdate();
-                if (info == null)
-                {
-                    if (polling && _config.DelayUpdate)
-                    {
-                        _config.DelayUpdate = false;
-                        _messenger.Publish(new DelayUpdateMessage(this, false));
-                    }
-                }
-                else if (!polling || info.Type == UpdateType.Critical || !_config.DelayUpdate)
-                {
+                if (info != null)
                     _messenger.Publish(new UpdateMessage(this, info));
-                }
             }
             catch (Exception e)
             {
                 _logger.Error("UpdateManager: update check failed ({0})", e.Message);
-            }
-            finally
-            {
-                if (polling)
-                    _timer.Change(PollPeriod, Timeout.Infinite);
             }
         }
 
