@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.ViewModels;
@@ -58,7 +60,17 @@ namespace Zalmeto.UI.ViewModels
             Mvx.LazyConstructAndRegisterSingleton<IContactRepository, ContactRepository>();
             Mvx.RegisterSingleton<IPhotoItemListener>(listener);
 
-            foreach (var viewModel in GetType().Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(MvxViewModel)) && !t.IsAbstract))
+            Type[] types;
+            try
+            {
+                types = GetType().Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                // Where WPF does not run, the view models that hold WPF types do not load.
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+            foreach (var viewModel in types.Where(t => t.IsSubclassOf(typeof(MvxViewModel)) && !t.IsAbstract))
                 Mvx.RegisterType(viewModel, viewModel);
 
             // A declined critical update signs nobody in: the program closes.

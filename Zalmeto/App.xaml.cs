@@ -1,0 +1,47 @@
+using System;
+using System.Threading;
+using System.Windows;
+using System.Windows.Threading;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.Messenger;
+using Cirrious.MvvmCross.ViewModels;
+using Cirrious.MvvmCross.Views;
+using Zalmeto.Core.Plugins.Configuration;
+using Zalmeto.Core.Plugins.UIDialogService;
+using Zalmeto.Core.Plugins.Wpf.UIDialogService;
+using Zalmeto.Core.Repositories.Messages;
+using Zalmeto.UI.ViewModels.ViewModels;
+
+namespace Zalmeto
+{
+    public partial class App : Application
+    {
+        private MvxSubscriptionToken _friendRequestToken;
+        private int _friendRequests;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            // The messenger posts main-thread deliveries to the context current when Setup creates it.
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Dispatcher));
+            var window = new Window { Title = "Zalmeto", Width = 1100, Height = 760 };
+            window.Show();
+
+            new Setup().Initialize();
+            Mvx.RegisterSingleton<IMvxViewDispatcher>(new WpfPresenter(window));
+            _friendRequestToken = Mvx.Resolve<IMvxMessenger>().SubscribeOnMainThread<NewFriendRequestMessage>(OnNewFriendRequest, MvxReference.Strong);
+            Mvx.Resolve<IMvxAppStart>().Start();
+        }
+
+        // New friend requests while the program is in the background open the tray popup (unless notifications are off).
+        private void OnNewFriendRequest(NewFriendRequestMessage message)
+        {
+            var more = message.Count > _friendRequests;
+            _friendRequests = message.Count;
+            var show = string.Equals(Mvx.Resolve<IConfiguration>().NotificationShowType, NotificationShowType.Show.ToString(), StringComparison.OrdinalIgnoreCase);
+            var dialogs = Mvx.Resolve<IUiDialogService>() as WpfUiDialogService;
+            if (more && show && dialogs != null && !MainWindow.IsActive)
+                dialogs.ShowTrayPopup(new NotificationViewModel { Type = NotificationType.NewFriend, Count = message.Count });
+        }
+    }
+}
