@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Cirrious.CrossCore;
-using Cirrious.CrossCore.Plugins;
 using Cirrious.MvvmCross.ViewModels;
-using Cirrious.MvvmCross.Views;
 using Xunit;
-using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Analytics;
 using Zalmeto.Core.Plugins.AWSService;
 using Zalmeto.Core.Plugins.Configuration;
@@ -32,75 +28,14 @@ using Zalmeto.UI.ViewModels;
 
 namespace Zalmeto.Tests
 {
-    // Starts the program through its own Setup and App, with only the WPF presenter and dialog service replaced.
     [Collection("LocalDB")]
     public class StartTests : IDisposable
     {
-        private readonly ZalmetoServer.Server _server = new ZalmetoServer.Server(ZalmetoServer.Server.FindFreePort());
-        private readonly string _appData = Path.Combine(Path.GetTempPath(), "zalmeto-start-" + Guid.NewGuid().ToString("N"));
-        private readonly string _configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        private readonly Presenter _presenter = new Presenter();
-
-        public StartTests()
-        {
-            _server.Start();
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _appData);
-            new TestConfiguration(_appData, _server.ZalmetoUrl, _server.ZeusUrl);
-            new TestSetup().Initialize();
-            Mvx.RegisterSingleton<IMvxViewDispatcher>(_presenter);
-            Mvx.Resolve<IMvxAppStart>().Start();
-        }
+        private readonly StartedProgram _program = new StartedProgram();
 
         public void Dispose()
         {
-            _server.Dispose();
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _configHome);
-        }
-
-        private class TestSetup : Setup
-        {
-            protected override void InitializePlugins(MvxPluginManager pluginManager)
-            {
-                base.InitializePlugins(pluginManager);
-                pluginManager.AddPlatformPlugin<Zalmeto.Core.Plugins.UIDialogService.PluginLoader, DialogPlugin>();
-            }
-        }
-
-        public class DialogPlugin : IMvxPlugin
-        {
-            public void Load()
-            {
-                Mvx.RegisterSingleton<IUiDialogService>(new Dialogs());
-            }
-        }
-
-        private class Presenter : IMvxViewDispatcher
-        {
-            public readonly List<Type> Shown = new List<Type>();
-
-            public bool ShowViewModel(MvxViewModelRequest request)
-            {
-                lock (Shown)
-                    Shown.Add(request.ViewModelType);
-                return true;
-            }
-        }
-
-        private class Dialogs : IUiDialogService
-        {
-            public event TrayBalloonEventHandler OnTrayBalloonEvent;
-            public event DialogDispalyEventHandler OnDialogDisplayEvent;
-            public bool? ShowDialog(UiDialogServiceRequest request) { return true; }
-            public bool? ShowMessageBox(string message) { return true; }
-            public bool ShowBrowser(string url) { return true; }
-            public void ShowShareImageBox(string url) { }
-            public void ShowShareLocalImageBox(string file) { }
-            public string SelectFileSystemFolder() { return null; }
-            public void ExitApp(int exitCode = 0) { }
-            public void ShowAppWindow() { }
-            public bool IsAppWindowVisable() { return true; }
-            public void ShowTrayBalloon(string message, TrayBalloonType type, int timeout) { }
-            public void CloseTrayPopup() { }
+            _program.Dispose();
         }
 
         // Where WPF does not run, the view models that hold WPF types (or such view models) do not load.
@@ -115,8 +50,7 @@ namespace Zalmeto.Tests
         [Fact]
         public void TheStartShowsTheSplashAndEveryServiceAndViewModelResolves()
         {
-
-            Assert.Equal(new[] { typeof(SplashViewModel) }, _presenter.Shown);
+            Assert.Equal(new[] { typeof(SplashViewModel) }, _program.Shown);
 
             var services = new[]
             {

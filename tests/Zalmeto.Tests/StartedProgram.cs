@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Cirrious.CrossCore;
+using Cirrious.CrossCore.Plugins;
+using Cirrious.MvvmCross.ViewModels;
+using Cirrious.MvvmCross.Views;
+using Zalmeto.Core.Plugins.UIDialogService;
+
+namespace Zalmeto.Tests
+{
+    // The program started through its own Setup and App against a server stand-in, in a temporary app-data folder,
+    // with only the WPF presenter and dialog service replaced by ones that record what they are asked.
+    internal class StartedProgram : IDisposable
+    {
+        public readonly ZalmetoServer.Server Server = new ZalmetoServer.Server(ZalmetoServer.Server.FindFreePort());
+        public readonly string AppData = Path.Combine(Path.GetTempPath(), "zalmeto-program-" + Guid.NewGuid().ToString("N"));
+        public readonly Presenter Shown = new Presenter();
+        private readonly string _configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+
+        public StartedProgram()
+        {
+            Server.Start();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
+            new TestConfiguration(AppData, Server.ZalmetoUrl, Server.ZeusUrl);
+            new TestSetup().Initialize();
+            Mvx.RegisterSingleton<IMvxViewDispatcher>(Shown);
+            Mvx.Resolve<IMvxAppStart>().Start();
+        }
+
+        public Dialogs Dialogs
+        {
+            get { return (Dialogs)Mvx.Resolve<IUiDialogService>(); }
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _configHome);
+        }
+
+        private class TestSetup : Setup
+        {
+            protected override void InitializePlugins(MvxPluginManager pluginManager)
+            {
+                base.InitializePlugins(pluginManager);
+                pluginManager.AddPlatformPlugin<Zalmeto.Core.Plugins.UIDialogService.PluginLoader, DialogPlugin>();
+            }
+        }
+
+        public class DialogPlugin : IMvxPlugin
+        {
+            public void Load()
+            {
+                Mvx.RegisterSingleton<IUiDialogService>(new Dialogs());
+            }
+        }
+    }
+
+    internal class Presenter : List<Type>, IMvxViewDispatcher
+    {
+        public bool ShowViewModel(MvxViewModelRequest request)
+        {
+            lock (this)
+                Add(request.ViewModelType);
+            return true;
+        }
+    }
+
+    // Dialogs answer yes; the browser and the dialogs shown are recorded.
+    internal class Dialogs : IUiDialogService
+    {
+        public readonly List<string> Browsed = new List<string>();
+        public readonly List<object> Shown = new List<object>();
+        public event TrayBalloonEventHandler OnTrayBalloonEvent;
+        public event DialogDispalyEventHandler OnDialogDisplayEvent;
+        public bool? ShowDialog(UiDialogServiceRequest request) { Shown.Add(request.Context); return true; }
+        public bool? ShowMessageBox(string message) { return true; }
+        public bool ShowBrowser(string url) { Browsed.Add(url); return true; }
+        public void ShowShareImageBox(string url) { }
+        public void ShowShareLocalImageBox(string file) { }
+        public string SelectFileSystemFolder() { return null; }
+        public void ExitApp(int exitCode = 0) { }
+        public void ShowAppWindow() { }
+        public bool IsAppWindowVisable() { return true; }
+        public void ShowTrayBalloon(string message, TrayBalloonType type, int timeout) { }
+        public void CloseTrayPopup() { }
+    }
+}
