@@ -71,7 +71,7 @@ namespace Zalmeto.UI.ViewModels
 
                 IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)wsh.CreateShortcut(shortcutPath_CurrentUser);
                 shortcut.Description = "";
-                shortcut.TargetPath = AppDomain.CurrentDomain.BaseDirectory + @"\Kooboodle.exe";
+                shortcut.TargetPath = AppDomain.CurrentDomain.BaseDirectory + @"\Zalmeto.exe";
                 shortcut.Save();
             }
         }
