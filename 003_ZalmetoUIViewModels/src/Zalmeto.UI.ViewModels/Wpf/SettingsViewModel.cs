@@ -422,7 +422,7 @@ namespace Zalmeto.UI.ViewModels
         {
             if (_oldOptin == IsOptin) return;
             var result = _zalmetoService.UpdateOptIn(IsOptin);
-            if (result) _oldOptin = result;
+            if (result) _oldOptin = IsOptin;
         }
 
         private void Save()
