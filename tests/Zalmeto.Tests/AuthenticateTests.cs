@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Cirrious.CrossCore;
 using Xunit;
 using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.LocalDB;
+using Zalmeto.Core.Plugins.UIDialogService;
 using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.UI.ViewModels;
 
@@ -33,6 +35,137 @@ namespace Zalmeto.Tests
             Assert.Equal("MainViewModel", _program.Shown[_program.Shown.Count - 1].Name);
             var credential = Mvx.Resolve<ILocalDB>().FetchCredentialByType(LoginType.Zalmeto);
             Assert.True(Mvx.Resolve<IZalmetoService>().LoginWithToken(credential.Token).Succeed);
+        }
+
+        [Fact]
+        public async Task SigningInIsRefusedForAnEmptyOrMalformedEmailAndAWrongPassword()
+        {
+            Assert.True(Mvx.Resolve<IZalmetoService>().CreateAccount("Ann", "ann@example.com", "secret1").Succeed);
+            var screen = Mvx.Resolve<AuthenticateViewModel>();
+            screen.Password = "secret1";
+
+            await screen.SigninCommand.ExecuteAsync(null);
+            Assert.Equal("EmptyEmail", screen.Error.Message);
+
+            screen.Email = "ann.example.com";
+            await screen.SigninCommand.ExecuteAsync(null);
+            Assert.Equal("InvalidEmail", screen.Error.Message);
+
+            screen.Email = "ann@example.com";
+            screen.Password = "wrong!";
+            await screen.SigninCommand.ExecuteAsync(null);
+            Assert.Equal("ErrorSignin", screen.Error.Message);
+
+            Assert.DoesNotContain("MainViewModel", _program.Shown.Select(t => t.Name));
+            Assert.Null(Mvx.Resolve<ILocalDB>().FetchCredentialByType(LoginType.Zalmeto));
+        }
+
+        [Fact]
+        public async Task CreatingAnAccountSavesItsCredentialKeepsTheOptInAndShowsTheMainView()
+        {
+            var screen = Mvx.Resolve<AuthenticateViewModel>();
+            screen.Name = "Ann Lee";
+            screen.Email = "ann@example.com";
+            screen.Password = "secret1";
+            screen.IsOptin = true;
+
+            await screen.CreateAccountCommand.ExecuteAsync(null);
+
+            Assert.Equal("MainViewModel", _program.Shown[_program.Shown.Count - 1].Name);
+            var credential = Mvx.Resolve<ILocalDB>().FetchCredentialByType(LoginType.Zalmeto);
+            Assert.Equal("ann@example.com", credential.Email);
+            var zalmeto = Mvx.Resolve<IZalmetoService>();
+            Assert.True(zalmeto.LoginWithToken(credential.Token).Succeed);
+            Assert.True(zalmeto.IsOptIn());
+        }
+
+        [Fact]
+        public async Task NoAccountIsMadeForALongNameABadEmailAShortPasswordOrAnEmailInUse()
+        {
+            Assert.True(Mvx.Resolve<IZalmetoService>().CreateAccount("Bob", "bob@example.com", "secret2").Succeed);
+            var screen = Mvx.Resolve<AuthenticateViewModel>();
+            screen.Name = new string('a', 41);
+            screen.Email = "ann@example.com";
+            screen.Password = "secret1";
+            await screen.CreateAccountCommand.ExecuteAsync(null);
+            Assert.Equal("InvalidUserLength", screen.Error.Message);
+
+            screen.Name = new string('a', 40);
+            screen.Email = "ann@example";
+            await screen.CreateAccountCommand.ExecuteAsync(null);
+            Assert.Equal("InvalidEmail", screen.Error.Message);
+
+            screen.Email = "ann@example.com";
+            screen.Password = "12345";
+            await screen.CreateAccountCommand.ExecuteAsync(null);
+            Assert.Equal("MinimumPassword", screen.Error.Message);
+
+            // A 40-letter name and a 6-letter password pass the checks and reach the server.
+            screen.Email = "bob@example.com";
+            screen.Password = "123456";
+            await screen.CreateAccountCommand.ExecuteAsync(null);
+            Assert.Equal("AccountExist", screen.Error.Message);
+
+            Assert.DoesNotContain("MainViewModel", _program.Shown.Select(t => t.Name));
+            Assert.Null(Mvx.Resolve<ILocalDB>().FetchCredentialByType(LoginType.Zalmeto));
+        }
+
+        // The Facebook page is not reachable here: the window is closed before it ends, and the view then
+        // reports a failed sign-in.
+        private class ClosedFacebookWindow : Dialogs, IUiDialogService
+        {
+            public new bool? ShowDialog(UiDialogServiceRequest request)
+            {
+                base.ShowDialog(request);
+                ((FacebookLoginViewModel)request.Context).OnLoginFinish(new LoginResult(), null).Wait();
+                return false;
+            }
+        }
+
+        [Fact]
+        public void FacebookSignInOpensTheServersFacebookPageInADialog()
+        {
+            var window = new ClosedFacebookWindow();
+            Mvx.RegisterSingleton<IUiDialogService>(window);
+            var screen = Mvx.Resolve<AuthenticateViewModel>();
+
+            screen.SigninWithFacebookCommand.Execute("SignIn");
+
+            var login = Assert.IsType<FacebookLoginViewModel>(Assert.Single(window.Shown));
+            Assert.StartsWith(_program.Server.ZalmetoUrl + "cf/user/openphoto/loginwithfacebook?", login.Url);
+            Assert.Contains("&app_id=PF&app_ver=1.0.0", login.Url);
+            Assert.Equal("Download", screen.Error.DownloadWord);
+            Assert.DoesNotContain("MainViewModel", _program.Shown.Select(t => t.Name));
+        }
+
+        [Fact]
+        public async Task AForgottenPasswordIsMailedToAKnownAddressAndAnUnknownOneIsNamed()
+        {
+            Assert.True(Mvx.Resolve<IZalmetoService>().CreateAccount("Ann", "ann@example.com", "secret1").Succeed);
+            var screen = Mvx.Resolve<AuthenticateViewModel>();
+            screen.Email = "ann@example.com";
+            await screen.ForgetPasswordCommand.ExecuteAsync(null);
+            Assert.True(screen.ShowResetEmailOK);
+            Assert.Equal("password-reset", Assert.Single(_program.Server.SentMails(), m => m.To == "ann@example.com").Kind);
+
+            var other = Mvx.Resolve<AuthenticateViewModel>();
+            other.Email = "bob@example.com";
+            await other.ForgetPasswordCommand.ExecuteAsync(null);
+            Assert.False(other.ShowResetEmailOK);
+            Assert.Equal("NoAccountExists", other.Error.Message);
+        }
+
+        [Fact]
+        public void TermsPrivacyAndDownloadOpenTheServersPagesInTheBrowser()
+        {
+            var screen = Mvx.Resolve<AuthenticateViewModel>();
+
+            screen.TermsCommand.Execute(null);
+            screen.PolicyCommand.Execute(null);
+            screen.DownloadCommand.Execute(null);
+
+            var server = _program.Server.ZalmetoUrl;
+            Assert.Equal(new[] { server + "cf/tos", server + "cf/privacy", server }, _program.Dialogs.Browsed);
         }
     }
 }

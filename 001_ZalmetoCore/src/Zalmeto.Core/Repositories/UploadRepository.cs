@@ -216,8 +216,8 @@ namespace Zalmeto.Core.Repositories
 
         public bool IsAutoBackup
         {
-            get { return _isAutoBackup; }
-            set { _isAutoBackup = value; }
+            get { return _autoBackup; }
+            set { _autoBackup = value; }
         }
 
         public void RestartAutoBackup()
@@ -234,8 +234,6 @@ namespace Zalmeto.Core.Repositories
         {
             return _logger;
         }
-
-        private bool _isAutoBackup = false;
 
         public int AddTotal(int count)
         {

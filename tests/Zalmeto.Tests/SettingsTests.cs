@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.Messenger;
+using Xunit;
+using Zalmeto.Core.Plugins.Configuration;
+using Zalmeto.Core.Plugins.ZalmetoServiceCore;
+using Zalmeto.Core.Repositories;
+using Zalmeto.Core.Repositories.Messages;
+using Zalmeto.UI.ViewModels;
+
+namespace Zalmeto.Tests
+{
+    // Settings (SettingsViewModel holds WPF types: what it calls) and the tutorials of the started program.
+    [Collection("LocalDB")]
+    public class SettingsTests : IDisposable
+    {
+        private readonly StartedProgram _program = new StartedProgram();
+
+        public void Dispose()
+        {
+            _program.Dispose();
+        }
+
+        [Fact]
+        public void TheSettingsAreKeptAndTheAccountsFlagsGoToTheServer()
+        {
+            var zalmeto = Mvx.Resolve<IZalmetoService>();
+            Assert.True(zalmeto.CreateAccount("Ann", "ann@example.com", "secret1").Succeed);
+            Assert.Equal("ann@example.com", zalmeto.CurrentUser().Email);
+            Assert.False(zalmeto.IsOptIn());
+            Assert.True(zalmeto.UpdateOptIn(true));
+            Assert.True(zalmeto.IsOptIn());
+            Assert.True(zalmeto.UpdateAutoBackupStatus(true));
+
+            var config = Mvx.Resolve<IConfiguration>();
+            config.AppAutoStartType = AppAutoStartType.AutoStart.ToString();
+            config.NotificationShowType = NotificationShowType.Disable.ToString();
+            config.UploadRateType = UploadRateType.LimittedTo.ToString();
+            config.UploadRateLimit = "250";
+            config.EmailNotification = false;
+
+            // Read after a restart as the settings page reads them.
+            var restarted = new TestConfiguration(_program.AppData, AppDomain.CurrentDomain.BaseDirectory);
+            Assert.Equal(AppAutoStartType.AutoStart, (AppAutoStartType)Enum.Parse(typeof(AppAutoStartType), restarted.AppAutoStartType, true));
+            Assert.Equal(NotificationShowType.Disable, (NotificationShowType)Enum.Parse(typeof(NotificationShowType), restarted.NotificationShowType, true));
+            Assert.Equal(UploadRateType.LimittedTo, (UploadRateType)Enum.Parse(typeof(UploadRateType), restarted.UploadRateType, true));
+            Assert.Equal("250", restarted.UploadRateLimit);
+            Assert.False(restarted.EmailNotification);
+        }
+
+        [Fact]
+        public void ChangedFoldersRestartARunningAutomaticBackup()
+        {
+            var messenger = Mvx.Resolve<IMvxMessenger>();
+            var uploads = Mvx.Resolve<IUploadRepository>();
+            messenger.Publish(new AutoUpdateConfigChangedMessage(this, true));
+            Assert.True(SpinWait.SpinUntil(() => uploads.IsAutoBackup, TimeSpan.FromSeconds(20)));
+
+            var stopped = new ManualResetEventSlim();
+            var token = messenger.Subscribe<AutoUploadMessage>(m =>
+            {
+                if (m.UploadState == UploadState.Finish)
+                    stopped.Set();
+            }, MvxReference.Strong);
+            // What the settings page does once the changed folders are saved.
+            uploads.RestartAutoBackup();
+
+            Assert.True(stopped.Wait(TimeSpan.FromSeconds(20)));
+            token.Dispose();
+        }
+
+        [Fact]
+        public void TheTradeTutorialShowsOnTheTradeTabAndComesBackFromTheHeadersHelp()
+        {
+            var config = Mvx.Resolve<IConfiguration>();
+            var trade = Mvx.Resolve<TradeViewModel>();
+            var collect = (CollectViewModel)trade.TradeEventsVM;
+
+            trade.CurrentTab = TradeTabs.TradeEvent;
+            Assert.True(collect.ShowTradeTutorial);
+            collect.HideTradeTutorialCommand.Execute(null);
+            Assert.False(new TestConfiguration(_program.AppData, AppDomain.CurrentDomain.BaseDirectory).ShowTradeTutorial);
+
+            collect.TradeViewModel.HeaderViewModel.ShowHelpCommand.Execute(null);
+            Assert.True(collect.ShowTradeTutorial);
+            Assert.True(config.ShowTradeTutorial);
+        }
+
+        [Fact]
+        public void TheTutorialsLinksSwitchTheMainViewsTabs()
+        {
+            var switches = new List<string>();
+            var token = Mvx.Resolve<IMvxMessenger>().Subscribe<SwitchTabMessage>(m =>
+                switches.Add(m.TabIndex + "/" + m.SubTabIndex + "/" + m.Edu), MvxReference.Strong);
+            var tutorial = Mvx.Resolve<EducationTutorialViewModel>();
+
+            tutorial.NavigateMyZalmetoCommand.Execute(null);
+            tutorial.FindFriendsCommand.Execute(null);
+            tutorial.NavigateNotificationCommand.Execute(null);
+            tutorial.NavigateOnlineBackupCommand.Execute(null);
+            tutorial.NavigateSettingsCommand.Execute(null);
+
+            // Main view tabs: 0 home, 1 My Zalmeto (GalleryView), 2 trade (TradeTabs), 3 backup (BackupTabs), 4 settings.
+            Assert.Equal(new[]
+            {
+                "1/" + (int)GalleryView.Calendar + "/True", "2/" + (int)TradeTabs.Contacts + "/True",
+                "2/" + (int)TradeTabs.TradeEvent + "/True", "3/" + (int)BackupTabs.BackupOnline + "/True", "4/0/True"
+            }, switches);
+            token.Dispose();
+        }
+    }
+}
