@@ -17,7 +17,7 @@ using System.Windows.Input;
 
 namespace Zalmeto.UI.ViewModels
 {
-    public class CollectViewModel : MvxViewModel, INavigatableEx, IHelp
+    public class CollectViewModel : MvxViewModel, INavigatableEx, INavigateCluster, IHelp
     {
         private readonly IConfiguration _configuration;
         private readonly ITradeRepository _tradeRepository;

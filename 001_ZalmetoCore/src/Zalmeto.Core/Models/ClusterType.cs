@@ -8,7 +8,7 @@ namespace Zalmeto.Core.Models
         ServerAlbum,
         SuperDay,
         PeopleWhoSharedWithMe,
-        People,
+        People = PeopleWhoSharedWithMe,
         Collection,
         OnlineAlbum,
         ONLINEALBUM = OnlineAlbum,

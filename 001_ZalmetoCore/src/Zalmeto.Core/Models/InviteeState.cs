@@ -3,7 +3,7 @@ namespace Zalmeto.Core.Models
     public enum InviteeState
     {
         Send,
-        Invited,
+        Invited = Send,
         Pending,
         Accept
     }

@@ -1,0 +1,366 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.File;
+using Cirrious.MvvmCross.Plugins.Messenger;
+using Xunit;
+using Zalmeto.Core.Models;
+using Zalmeto.Core.Plugins.AWSService;
+using Zalmeto.Core.Plugins.ImportContacts;
+using Zalmeto.Core.Plugins.LocalDB;
+using Zalmeto.Core.Plugins.Wpf.PhotoUtilities;
+using Zalmeto.Core.Plugins.ZalmetoServiceCore;
+using Zalmeto.Core.Repositories;
+using Zalmeto.Core.Repositories.Messages;
+using Zalmeto.Core.Utility.Cryptography;
+using Zalmeto.UI.ViewModels;
+
+namespace Zalmeto.Tests
+{
+    // The started program signed in as Ann, and friends made with their own ZalmetoService on the same stand-in.
+    public abstract class SocialTestBase : IDisposable
+    {
+        internal readonly StartedProgram Program = new StartedProgram();
+        protected readonly IZalmetoService Ann;
+
+        protected SocialTestBase()
+        {
+            Ann = Mvx.Resolve<IZalmetoService>();
+            Assert.True(Ann.CreateAccount("Ann", "ann@example.com", "secret1").Succeed);
+            Assert.True(Ann.Login("ann@example.com", "secret1", "PF", "1.0.0").Succeed);
+        }
+
+        public void Dispose()
+        {
+            Program.Dispose();
+        }
+
+        protected ZalmetoService Friend(string name, string email)
+        {
+            var logger = new TestLogger();
+            var config = new TestConfiguration(Path.Combine(Program.AppData, email), Program.Server.ZalmetoUrl, Program.Server.ZeusUrl);
+            var friend = new ZalmetoService(config, new MvxFileStore(), new WpfPhotoUtilities(), new CryptUtility(), logger, new MvxMessengerHub(), new AWSService(logger));
+            Assert.True(friend.CreateAccount(name, email, "secret1").Succeed);
+            return friend;
+        }
+
+        // A JPEG on disk where Photo.FullPath (Path + "\" + Name) points.
+        protected Photo NewPhoto(string name, DateTime taken)
+        {
+            var photo = new Photo { Path = Path.Combine(Program.AppData, "photos"), Name = name, TakenDate = taken };
+            Directory.CreateDirectory(photo.Path);
+            using (var image = new Bitmap(64, 48))
+            {
+                image.Save(photo.FullPath, ImageFormat.Jpeg);
+            }
+            return photo;
+        }
+
+        // One of Ann's photos, backed up by the program.
+        protected Photo AnnsUploaded(string name, DateTime taken)
+        {
+            var photo = NewPhoto(name, taken);
+            Mvx.Resolve<IUploadRepository>().UploadPhotos(new List<Photo> { photo });
+            Assert.NotNull(photo.ZalmetoId);
+            return photo;
+        }
+
+        protected Photo Uploaded(ZalmetoService owner, string name, DateTime taken)
+        {
+            var photo = NewPhoto(name, taken);
+            photo.ZalmetoId = owner.UploadPhoto(photo);
+            Assert.NotNull(photo.ZalmetoId);
+            return photo;
+        }
+
+        protected static Share ShareOf(Photo photo, string email)
+        {
+            return new Share { Photos = new List<Photo> { photo }, Invitees = new List<Contact> { new Contact { Email = email } } };
+        }
+
+        protected static void Until(Func<bool> condition)
+        {
+            Assert.True(SpinWait.SpinUntil(condition, 20000));
+        }
+
+        // Runs the action and returns the first message of that type (and matching the filter) published after it.
+        protected static TMessage Published<TMessage>(Action action, Func<TMessage, bool> filter = null) where TMessage : MvxMessage
+        {
+            TMessage received = null;
+            using (var done = new ManualResetEventSlim())
+            using (Mvx.Resolve<IMvxMessenger>().Subscribe<TMessage>(m =>
+            {
+                if (received != null || (filter != null && !filter(m)))
+                    return;
+                received = m;
+                done.Set();
+            }, MvxReference.Strong))
+            {
+                action();
+                Assert.True(done.Wait(20000));
+            }
+            return received;
+        }
+    }
+
+    [Collection("LocalDB")]
+    public class ExchangeJobTests : SocialTestBase
+    {
+        [Fact]
+        public async Task PhotosAFriendSharedShowAsTheirExchangeAndDownloadToMyPictures()
+        {
+            var bob = Friend("Bob", "bob@example.com");
+            var photo = Uploaded(bob, "sea.jpg", new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc));
+            Assert.NotNull(bob.StartShare(ShareOf(photo, "ann@example.com"), false));
+            var pictures = Path.Combine(Program.AppData, "Pictures");
+            File.WriteAllText(Path.Combine(Program.AppData, "user-dirs.dirs"), "XDG_PICTURES_DIR=\"" + pictures + "\"\n");
+
+            var friends = await Mvx.Resolve<IPhotoRepository>().GetAllPeopleClustersAsync();
+
+            var exchange = friends.Single();
+            Assert.Equal(ClusterType.People, exchange.Type);
+            Assert.Equal("Bob", exchange.Title);
+            var collect = Mvx.Resolve<CollectViewModel>();
+            collect.OpenExchange(exchange);
+            var gallery = collect.ExchangePhotoGalleryViewModel;
+            Assert.True(gallery.ShareGroups.Single().IsReceived);
+            gallery.SelectAllPhotos();
+            Published<NotificationMessage>(gallery.Downloads, m => m.NotificationType == NotificationTypeEnum.Success);
+            var file = Path.Combine(pictures, "Zalmeto_" + DateTime.Now.ToString("MMddyyyy"), "sea.jpg");
+            using (var web = new WebClient())
+            {
+                Assert.Equal(web.DownloadData(exchange.Photos.Single().Url), File.ReadAllBytes(file));
+            }
+        }
+    }
+
+    [Collection("LocalDB")]
+    public class ShareJobTests : SocialTestBase
+    {
+        [Fact]
+        public async Task APhotoSharedWithAContactFromTheLocalDatabaseReachesTheirAccount()
+        {
+            var bob = Friend("Bob", "bob@example.com");
+            Mvx.Resolve<IContactRepository>().SaveContact2DB(new Contact { Email = "bob@example.com", Name = "Bob" });
+            var photo = NewPhoto("beach.jpg", new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc));
+
+            var dialog = Mvx.Resolve<ZalmetoShareViewModel>();
+            dialog.InitGroups();
+            dialog.UpdateSuggestCommand.Execute("bo");
+            dialog.AddInviteeByClickCommand.Execute(dialog.Suggestions.First(c => c.Email == "bob@example.com"));
+            var share = dialog.GetShareObject();
+            share.Photos.Add(photo);
+            Mvx.Resolve<IUploadRepository>().UploadPhotos(share.Photos);
+            await Mvx.Resolve<IContactRepository>().AddContactsToInvitedContactsAsync(share.Invitees);
+            Mvx.Resolve<ITradeRepository>().ReportTrade(share, false, false, null, null);
+
+            Assert.Empty(dialog.GroupContacts);
+            Assert.Contains(Mvx.Resolve<ILocalDB>().FetchAllInviteeContacts(), c => c.Email == "bob@example.com");
+            Assert.Equal(new[] { "bob@example.com" }, share.KShares.shared_to);
+            Assert.True(photo.Shared);
+            var received = bob.FetchExchangedPhotosForContactUid(Ann.GetUserId()).Single();
+            Assert.Equal(share.KShares.shareid, received.shareId);
+            Assert.Equal(photo.ZalmetoId, received.photos.Single().pid);
+        }
+
+        [Fact]
+        public void AShareTheServerRefusesThrowsAndLeavesThePhotosUnshared()
+        {
+            var photo = AnnsUploaded("beach.jpg", new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc));
+
+            var toMyself = ShareOf(photo, "ann@example.com");
+            Assert.Throws<Exception>(() => Mvx.Resolve<ITradeRepository>().ReportTrade(toMyself, false, false, null, null));
+            Assert.False(photo.Shared);
+        }
+    }
+
+    [Collection("LocalDB")]
+    public class InviteJobTests : SocialTestBase
+    {
+        // Stands in for the Windows-only address-book import (login windows), asked by provider.
+        private class AddressBook : IImportContactService
+        {
+            public readonly List<ContactProvider> Asked = new List<ContactProvider>();
+
+            public ICollection<Contact> GetFriendsListByContactProvider(ContactProvider provider)
+            {
+                Asked.Add(provider);
+                return new List<Contact>
+                {
+                    new Contact { Email = "bob@example.com", Name = "Bob", Provider = provider },
+                    new Contact { Email = "carol@example.com", Name = "Carol", Provider = provider }
+                };
+            }
+        }
+
+        [Fact]
+        public void AnImportedContactWithAnAccountIsInvitedAcceptsAndBothAreFriends()
+        {
+            var book = new AddressBook();
+            Mvx.RegisterSingleton<IImportContactService>(book);
+            var bob = Friend("Bob", "bob@example.com");
+            var invite = Mvx.Resolve<InviteViewModel>();
+
+            invite.ImportHotmailCommand.Execute(null);
+
+            Assert.Equal(ContactProvider.Hotmail, book.Asked.Single());
+            Until(() => Mvx.Resolve<ILocalDB>().FetchContactByType(ContactProvider.Hotmail).Count == 2);
+            Assert.Equal(new[] { "Bob", "Carol" }, invite.MyContactsToInvite.Select(c => c.MyContact.Name));
+            Assert.Equal(new[] { true, false }, invite.MyContactsToInvite.Select(c => c.MyContact.IsOnZalmeto));
+            invite.MyContactsToInvite[0].InviteCommand.Execute(null);
+            invite.SelectIndex = 0;
+            Until(() => invite.InvitedContacts.Count == 1);
+            Assert.Equal("bob@example.com", invite.InvitedContacts[0].Email);
+
+            var received = bob.FetchReceivedInvites(InviteContactStatus.invited, null).Single();
+            Assert.Equal("ann@example.com", received.contactInfo);
+            Assert.True(bob.UpdateReceivedInvite("accept", received.contactInfo, received.identityType));
+            invite.SelectIndex = 2;
+            Until(() => invite.MyFriends.Count == 1);
+            Assert.Equal("Bob", invite.MyFriends[0].Name);
+            Assert.Equal("ann@example.com", bob.FetchConnectedUsers().Single().email);
+        }
+
+        [Fact]
+        public async Task ARequestIsAcceptedAtOnceAndAnIgnoredOneIsSentOnLeavingTheTab()
+        {
+            var bob = Friend("Bob", "bob@example.com");
+            var carol = Friend("Carol", "carol@example.com");
+            var ann = new List<Contact> { new Contact { Email = "ann@example.com" } };
+            Assert.True(await bob.SendInvite(ann, "") && await carol.SendInvite(ann, ""));
+            var invite = Mvx.Resolve<InviteViewModel>();
+
+            invite.OnLoaded();
+            Until(() => invite.RequestedContacts.Count == 2);
+            Published<NewFriendRequestMessage>(() => invite.RequestedContacts[0].AcceptRequestCommand.Execute(null), m => m.Count == 1);
+            invite.RequestedContacts[1].IgnoreRequestCommand.Execute(null);
+            Assert.Equal("ann@example.com", bob.FetchConnectedUsers().Single().email);
+            Assert.Equal(InviteContactStatus.invited, carol.FetchSentInvites(InviteContactStatus.all).Single().status);
+
+            invite.SelectIndex = 2;
+            Until(() => carol.FetchSentInvites(InviteContactStatus.ignored).Count == 1 && invite.MyFriends.Count == 1);
+            Assert.Equal("Bob", invite.MyFriends[0].Name);
+        }
+    }
+
+    [Collection("LocalDB")]
+    public class TradeJobTests : SocialTestBase
+    {
+        private static readonly DateTime Day = new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc);
+        // Trades are kept in the process's one local database: each test's own event ids.
+        private readonly string _annEvent = "event-" + Guid.NewGuid().ToString("N");
+        private readonly string _annParty = "party-" + Guid.NewGuid().ToString("N");
+
+        // Bob trades a photo of that day with Ann; Ann offers one to Carol, who has no account yet.
+        private CollectViewModel TradesLoaded(out NewTradeRequestMessage badge)
+        {
+            var bob = Friend("Bob", "bob@example.com");
+            Assert.NotNull(bob.StartShare(ShareOf(Uploaded(bob, "bob.jpg", Day), "ann@example.com"), true, false, "bob-event", _annEvent));
+            Mvx.Resolve<ITradeRepository>().ReportTrade(ShareOf(AnnsUploaded("ann.jpg", Day), "carol@example.com"), true, false, _annParty, "carol-party");
+            Mvx.Resolve<Zalmeto.Core.Plugins.Configuration.IConfiguration>().ShowFirstTimeSetupDialog = false;
+            var collect = Mvx.Resolve<CollectViewModel>();
+            badge = Published<NewTradeRequestMessage>(() => collect.OnLoadedCommand.Execute(null));
+            Until(() => collect.TradeViewModel.Clusters != null && collect.TradeViewModel.Clusters.Count == 3);
+            return collect;
+        }
+
+        [Fact]
+        public void TheTradeTabShowsMatchedPendingAndSuggestedTrades()
+        {
+            NewTradeRequestMessage badge;
+            var lines = TradesLoaded(out badge).TradeViewModel.Clusters.ToDictionary(t => t.Trade.Id, t => t.TradeLines.Single());
+
+            Assert.Equal(1, badge.Count);
+            var offer = lines[_annEvent];
+            Assert.Equal(new object[] { "Bob", TradeLineType.SetupByOtherPeople, 1, true }, new object[] { offer.Title, offer.Type, offer.Received, offer.RequiresProcessing });
+            var pending = lines[_annParty];
+            Assert.Equal(new object[] { "carol@example.com", TradeLineState.WaitForJoin, 1, false }, new object[] { pending.Title, pending.State, pending.Given, pending.RequiresProcessing });
+            var suggested = lines["day-20140701"];
+            Assert.Equal(new object[] { "Bob", TradeLineType.ServerSuggest }, new object[] { suggested.Title, suggested.Type });
+        }
+
+        [Fact]
+        public void ARemindMailsTheFriendWhoHasNotTradedBack()
+        {
+            NewTradeRequestMessage badge;
+            var trades = TradesLoaded(out badge).TradeViewModel;
+            var pending = trades.Clusters.Single(t => t.Trade.Id == _annParty).TradeLines.Single();
+
+            trades.TradeLineActionCommand.Execute(pending);
+            Assert.True(pending.ShowRemind);
+            Published<NotificationMessage>(() => pending.RemindMessageViewModel.SendReminderCommand.Execute(null), m => m.Message == "ReminderSuccess");
+
+            var mail = Program.Server.SentMails().Single(m => m.Kind == "trade-reminder");
+            Assert.Equal("carol@example.com", mail.To);
+            Assert.Contains("Ann is waiting for your 1 photos: " + pending.RemindMessageViewModel.Message, mail.Text);
+        }
+
+        [Fact]
+        public void AnOfferPutOffForLaterStaysHandledWhenTheTradesArePolledAgain()
+        {
+            NewTradeRequestMessage badge;
+            var trades = TradesLoaded(out badge).TradeViewModel;
+            var offer = trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single();
+
+            trades.IgnoreSuggestionCommand.Execute(offer);
+            var again = Published<NewTradeRequestMessage>(Mvx.Resolve<ITradeRepository>().CheckTradeNow);
+
+            Assert.Equal(new[] { 1, 0 }, new[] { badge.Count, again.Count });
+        }
+    }
+
+    [Collection("LocalDB")]
+    public class NotificationJobTests : SocialTestBase
+    {
+        [Fact]
+        public async Task TheFriendRequestPollPublishesTheBadgeCountAfterAnInvite()
+        {
+            var bob = Friend("Bob", "bob@example.com");
+            Assert.True(await bob.SendInvite(new List<Contact> { new Contact { Email = "ann@example.com" } }, ""));
+            Mvx.Resolve<IContactRepository>();
+
+            var badge = Published<NewFriendRequestMessage>(() => Mvx.Resolve<IMvxMessenger>().Publish(new SystemInitiateMessage(this)));
+
+            Assert.Equal(1, badge.Count);
+        }
+
+        [Fact]
+        public async Task ServerNotificationsArePublishedOnceKeptAndMarkedConsumed()
+        {
+            var bob = Friend("Bob", "bob@example.com");
+            Assert.True(await bob.SendInvite(new List<Contact> { new Contact { Email = "ann@example.com" } }, ""));
+            var notifications = Mvx.Resolve<INotificationRepository>();
+
+            var received = Published<NotificationReceivedMessage>(() => notifications.GetAllNotifications(true));
+
+            var invite = received.NewNotifications.Single();
+            Assert.Equal("invite", invite.Type);
+            Assert.Equal("Bob", ((FriendRequestNotificationData)invite.Data).fullname);
+            Assert.Equal(ZalmetoNotificationStatus.Consumed, Ann.GetAllNotifications().Single().status);
+            Assert.Single(notifications.GetAllNotifications(true), n => n.Id == invite.Id);
+        }
+
+        [Fact]
+        public void TheTrayPopupForFriendRequestsSwitchesToTheRequestsTab()
+        {
+            var popup = Mvx.Resolve<Zalmeto.UI.ViewModels.ViewModels.NotificationViewModel>();
+            popup.Type = Zalmeto.UI.ViewModels.ViewModels.NotificationType.NewFriend;
+            popup.Count = 2;
+            var closed = false;
+            popup.OnClose += (s, e) => closed = true;
+
+            var tab = Published<SwitchTabMessage>(() => popup.NotificationCommand.Execute(null));
+
+            Assert.Equal("You have 2 Friend Requests!", popup.Message);
+            Assert.Equal(new[] { 2, 0 }, new[] { tab.TabIndex, tab.SubTabIndex });
+            Assert.True(closed);
+        }
+    }
+}
