@@ -32,6 +32,7 @@ namespace Zalmeto.UI.ViewModels
 
 			CalenderPhotoGalleryViewModel = Mvx.Resolve<CalenderPhotoGalleryViewModel>();
 			CalenderPhotoGalleryViewModel.SetNavigator(this);
+			PhotoGalleryViewModel = CalenderPhotoGalleryViewModel;
 
 			ExchangeGalleryViewModel = Mvx.Resolve<ExchangeGalleryViewModel>();
 			ExchangeGalleryViewModel.SetNavigator(this);

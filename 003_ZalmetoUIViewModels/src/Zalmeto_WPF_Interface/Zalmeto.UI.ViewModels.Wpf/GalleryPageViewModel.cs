@@ -101,7 +101,7 @@ namespace Zalmeto.UI.ViewModels
         public PhotoGalleryViewModel PhotoGalleryViewModel
         {
             get { return photoGalleryViewModel; }
-            private set { photoGalleryViewModel = value; }
+            protected set { photoGalleryViewModel = value; }
         }
 
         public LightBoxViewModel LightBoxViewModel
