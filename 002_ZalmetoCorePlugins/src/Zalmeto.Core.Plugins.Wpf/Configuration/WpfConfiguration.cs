@@ -16,5 +16,16 @@ namespace Zalmeto.Core.Plugins.Wpf.Configuration
         {
             get { return new List<string> { Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) }; }
         }
+
+        // Until the user picks folders, the photos are searched for in the default folders.
+        public override ICollection<string> PhotoSearchPaths
+        {
+            get
+            {
+                var paths = base.PhotoSearchPaths;
+                return paths.Count > 0 ? paths : DefaultPhotoSearchPaths;
+            }
+            set { base.PhotoSearchPaths = value; }
+        }
     }
 }
