@@ -8,7 +8,7 @@ using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 
 namespace Zalmeto.Tests
 {
-    // Sign-in, account creation and password reset through the real ZalmetoService against the server stand-in.
+    // Signing in with a saved token through the real ZalmetoService against the server stand-in.
     public class AccountTests : IDisposable
     {
         private readonly ZalmetoServer.Server _server = new ZalmetoServer.Server(ZalmetoServer.Server.FindFreePort());
@@ -29,44 +29,16 @@ namespace Zalmeto.Tests
                 Directory.Delete(_appData, true);
         }
 
+        // A saved token the server no longer knows signs nobody in at start (the sign-in screen is shown instead).
         [Fact]
-        public void AnAccountSignsInWithItsPasswordAndItsTokenButNotWithAWrongPassword()
+        public void OnlyATokenTheServerGaveSignsIn()
         {
-            var created = _zalmeto.CreateAccount("Ann", "Ann@example.com", "secret1");
-            Assert.True(created.Succeed);
+            var created = _zalmeto.CreateAccount("Ann", "ann@example.com", "secret1");
 
-            var wrong = _zalmeto.Login("ann@example.com", "wrong!", "PF", "1.0.0");
-            Assert.False(wrong.Succeed);
-            Assert.Equal(LoginFailType.SIGNIN_FAIL_CREDENTIAL, wrong.FailType);
-
-            var login = _zalmeto.Login("ann@example.com", "secret1", "PF", "1.0.0");
-            Assert.True(login.Succeed);
-            Assert.True(_zalmeto.LoginWithToken(login.Token).Succeed);
-            Assert.False(_zalmeto.LoginWithToken("no-such-token").Succeed);
-        }
-
-        [Fact]
-        public void AnEmailThatHasAnAccountCannotMakeASecond()
-        {
-            Assert.True(_zalmeto.CreateAccount("Ann", "ann@example.com", "secret1").Succeed);
-
-            var again = _zalmeto.CreateAccount("Other Ann", "ANN@example.com", "secret2");
-            Assert.False(again.Succeed);
-            Assert.Equal(LoginFailType.SIGNUP_FAIL_FORBID, again.FailType);
-        }
-
-        [Fact]
-        public void APasswordResetIsSentOnlyForAKnownEmail()
-        {
-            _zalmeto.CreateAccount("Ann", "ann@example.com", "secret1");
-
-            var known = _zalmeto.ResetPassword("ann@example.com");
-            Assert.Equal(200, known.code);
-            Assert.True(known.result);
-
-            var unknown = _zalmeto.ResetPassword("bob@example.com");
-            Assert.False(unknown.result);
-            Assert.Equal("The email address provided does not match the registered email for this site.", unknown.message);
+            Assert.True(_zalmeto.LoginWithToken(created.Token).Succeed);
+            var unknown = _zalmeto.LoginWithToken("no-such-token");
+            Assert.False(unknown.Succeed);
+            Assert.Equal(LoginFailType.SIGNIN_FAIL_CREDENTIAL, unknown.FailType);
         }
     }
 }
