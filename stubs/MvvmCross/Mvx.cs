@@ -80,20 +80,6 @@ namespace Cirrious.CrossCore
             RegisterSingleton<TInterface>(() => IocConstruct<TType>());
         }
 
-        public static void ConstructAndRegisterSingleton<TInterface, TType>()
-            where TInterface : class
-            where TType : class, TInterface
-        {
-            RegisterSingleton<TInterface>(IocConstruct<TType>());
-        }
-
-        public static void RegisterType<TInterface, TType>()
-            where TInterface : class
-            where TType : class, TInterface
-        {
-            RegisterType(typeof(TInterface), typeof(TType));
-        }
-
         public static void RegisterType(Type from, Type to)
         {
             Register(from, () => IocConstruct(to));
