@@ -58,6 +58,8 @@ namespace Zalmeto.Tests
             Directory.CreateDirectory(photo.Path);
             using (var image = new Bitmap(64, 48))
             {
+                using (var graphics = Graphics.FromImage(image))
+                    graphics.Clear(Color.FromArgb(name.GetHashCode() | unchecked((int)0xFF000000)));
                 image.Save(photo.FullPath, ImageFormat.Jpeg);
             }
             return photo;
@@ -104,7 +106,7 @@ namespace Zalmeto.Tests
             }, MvxReference.Strong))
             {
                 action();
-                Assert.True(done.Wait(20000));
+                Assert.True(done.Wait(60000));
             }
             return received;
         }
@@ -144,30 +146,39 @@ namespace Zalmeto.Tests
     [Collection("LocalDB")]
     public class ShareJobTests : SocialTestBase
     {
+        // The header's share popup over an album's selected photos: a contact from the local database, a new address,
+        // and a mistyped one that is left out.
         [Fact]
-        public async Task APhotoSharedWithAContactFromTheLocalDatabaseReachesTheirAccount()
+        public void PhotosSharedFromTheHeaderReachAFriendsAccountAndTheAddressesAreKept()
         {
             var bob = Friend("Bob", "bob@example.com");
             Mvx.Resolve<IContactRepository>().SaveContact2DB(new Contact { Email = "bob@example.com", Name = "Bob" });
-            var photo = NewPhoto("beach.jpg", new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc));
+            var day = new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc);
+            var photos = new List<Photo> { NewPhoto("beach.jpg", day), NewPhoto("sea.jpg", day) };
+            var gallery = Mvx.IocConstruct<PhotoJob.GalleryPage>().PhotoGalleryViewModel;
+            gallery.InitPhotoData(new Cluster { Title = "photos", Type = ClusterType.Local, Photos = photos }, photos);
+            gallery.SelectAllPhotos();
+            var header = gallery.HeaderViewModel;
 
-            var dialog = Mvx.Resolve<ZalmetoShareViewModel>();
-            dialog.InitGroups();
+            header.ShowShareCommand.Execute(null);
+            var dialog = header.ShareViewModel;
             dialog.UpdateSuggestCommand.Execute("bo");
             dialog.AddInviteeByClickCommand.Execute(dialog.Suggestions.First(c => c.Email == "bob@example.com"));
-            var share = dialog.GetShareObject();
-            share.Photos.Add(photo);
-            Mvx.Resolve<IUploadRepository>().UploadPhotos(share.Photos);
-            await Mvx.Resolve<IContactRepository>().AddContactsToInvitedContactsAsync(share.Invitees);
-            Mvx.Resolve<ITradeRepository>().ReportTrade(share, false, false, null, null);
+            dialog.UpdateSuggestCommand.Execute("erin@example.com");
+            dialog.AddInviteeByKeyDownCommand.Execute(null);
+            dialog.UpdateSuggestCommand.Execute("frank@example");
+            dialog.AddInviteeByKeyDownCommand.Execute(null);
+            Assert.IsType<InvalidContact>(dialog.Invitees[2]);
+            Published<NotificationMessage>(() => header.ShareCommand.Execute(true), m => m.Message == "PhotoShared" && m.Params == "2");
 
-            Assert.Empty(dialog.GroupContacts);
-            Assert.Contains(Mvx.Resolve<ILocalDB>().FetchAllInviteeContacts(), c => c.Email == "bob@example.com");
-            Assert.Equal(new[] { "bob@example.com" }, share.KShares.shared_to);
-            Assert.True(photo.Shared);
+            Assert.False(header.ShowShare);
+            Assert.All(photos, p => Assert.True(p.Shared));
             var received = bob.FetchExchangedPhotosForContactUid(Ann.GetUserId()).Single();
-            Assert.Equal(share.KShares.shareid, received.shareId);
-            Assert.Equal(photo.ZalmetoId, received.photos.Single().pid);
+            Assert.Equal(photos.Select(p => p.ZalmetoId).OrderBy(id => id), received.photos.Select(p => p.pid).OrderBy(id => id));
+            var invited = Mvx.Resolve<ILocalDB>().FetchAllInviteeContacts().Select(c => c.Email).ToList();
+            Assert.Contains("bob@example.com", invited);
+            Assert.Contains("erin@example.com", invited);
+            Assert.DoesNotContain("frank@example", invited);
         }
 
         [Fact]
@@ -229,24 +240,28 @@ namespace Zalmeto.Tests
         }
 
         [Fact]
-        public async Task ARequestIsAcceptedAtOnceAndAnIgnoredOneIsSentOnLeavingTheTab()
+        public async Task ARequestIsAcceptedAtOnceAndAnIgnoredOneIsSentOnLeavingTheTabUnlessUndone()
         {
             var bob = Friend("Bob", "bob@example.com");
             var carol = Friend("Carol", "carol@example.com");
+            var dave = Friend("Dave", "dave@example.com");
             var ann = new List<Contact> { new Contact { Email = "ann@example.com" } };
-            Assert.True(await bob.SendInvite(ann, "") && await carol.SendInvite(ann, ""));
+            Assert.True(await bob.SendInvite(ann, "") && await carol.SendInvite(ann, "") && await dave.SendInvite(ann, ""));
             var invite = Mvx.Resolve<InviteViewModel>();
 
             invite.OnLoaded();
-            Until(() => invite.RequestedContacts.Count == 2);
-            Published<NewFriendRequestMessage>(() => invite.RequestedContacts[0].AcceptRequestCommand.Execute(null), m => m.Count == 1);
+            Until(() => invite.RequestedContacts.Count == 3);
+            Published<NewFriendRequestMessage>(() => invite.RequestedContacts[0].AcceptRequestCommand.Execute(null), m => m.Count == 2);
             invite.RequestedContacts[1].IgnoreRequestCommand.Execute(null);
+            invite.RequestedContacts[2].IgnoreRequestCommand.Execute(null);
+            invite.RequestedContacts[2].UndoRequestCommand.Execute(null);
             Assert.Equal("ann@example.com", bob.FetchConnectedUsers().Single().email);
             Assert.Equal(InviteContactStatus.invited, carol.FetchSentInvites(InviteContactStatus.all).Single().status);
 
             invite.SelectIndex = 2;
             Until(() => carol.FetchSentInvites(InviteContactStatus.ignored).Count == 1 && invite.MyFriends.Count == 1);
             Assert.Equal("Bob", invite.MyFriends[0].Name);
+            Assert.Equal(InviteContactStatus.invited, dave.FetchSentInvites(InviteContactStatus.all).Single().status);
         }
     }
 

@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
 using Xunit;
+using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Analytics;
 using Zalmeto.Core.Plugins.AWSService;
 using Zalmeto.Core.Plugins.Configuration;
@@ -90,6 +92,35 @@ namespace Zalmeto.Tests
                 }
             }
             Assert.True(resolved > 20, resolved + " view models resolved");
+        }
+    
+        // SplashViewModel.LoadedCommand first makes desktop shortcuts through Windows COM; this runs the rest of it,
+        // its own update check and connection, as it does.
+        private static void LoadedAfterTheShortcuts(SplashViewModel splash)
+        {
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            Assert.True(((Task<bool>)typeof(SplashViewModel).GetMethod("CheckUpdate", flags).Invoke(splash, null)).Result);
+            ((Task)typeof(SplashViewModel).GetMethod("Connect", flags).Invoke(splash, null)).Wait();
+        }
+
+        [Fact]
+        public void TheSplashSignsInWithTheSavedTokenAndShowsTheSignInForATokenTheServerRefuses()
+        {
+            var credentials = Mvx.Resolve<IAuthenticateRepository>();
+            var token = Mvx.Resolve<IZalmetoService>().CreateAccount("Ann", "ann@example.com", "secret1").Token;
+            credentials.SaveCredential(new Credential { Type = LoginType.Cloud, Token = "not-a-token" });
+
+            LoadedAfterTheShortcuts(Mvx.Resolve<SplashViewModel>());
+            Assert.Equal(typeof(AuthenticateViewModel), _program.Shown.Last());
+
+            // Signing in saves the credential as LoginType.Cloud; the splash reads LoginType.Zalmeto.
+            credentials.SaveCredential(new Credential { Type = LoginType.Cloud, Token = token });
+            var splash = Mvx.Resolve<SplashViewModel>();
+            LoadedAfterTheShortcuts(splash);
+
+            Assert.Equal("MainViewModel", _program.Shown.Last().Name);
+            Assert.False(splash.Show);
+            Assert.False(Mvx.Resolve<IConfiguration>().ShowFirstTimeSetupDialog);
         }
     }
 }

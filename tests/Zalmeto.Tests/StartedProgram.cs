@@ -13,13 +13,15 @@ namespace Zalmeto.Tests
     // with only the WPF presenter and dialog service replaced by ones that record what they are asked.
     internal class StartedProgram : IDisposable
     {
-        public readonly ZalmetoServer.Server Server = new ZalmetoServer.Server(ZalmetoServer.Server.FindFreePort());
+        public readonly ZalmetoServer.Server Server;
         public readonly string AppData = Path.Combine(Path.GetTempPath(), "zalmeto-program-" + Guid.NewGuid().ToString("N"));
         public readonly Presenter Shown = new Presenter();
         private readonly string _configHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
-        public StartedProgram()
+        // latestVersion: the version the server offers as an update (none by default).
+        public StartedProgram(string latestVersion = null)
         {
+            Server = new ZalmetoServer.Server(ZalmetoServer.Server.FindFreePort(), latestVersion);
             Server.Start();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
             new TestConfiguration(AppData, Server.ZalmetoUrl, Server.ZeusUrl);
