@@ -63,7 +63,7 @@ namespace Zalmeto.Tests
             return path;
         }
 
-        protected static Photo Alias(Photo photo)
+        internal static Photo Alias(Photo photo)
         {
             File.Copy(Path.Combine(photo.Path, photo.Name), photo.FullPath, true);
             return photo;

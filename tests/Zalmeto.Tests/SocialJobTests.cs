@@ -15,6 +15,7 @@ using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.AWSService;
 using Zalmeto.Core.Plugins.ImportContacts;
 using Zalmeto.Core.Plugins.LocalDB;
+using Zalmeto.Core.Plugins.UIDialogService;
 using Zalmeto.Core.Plugins.Wpf.PhotoUtilities;
 using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.Core.Repositories;
@@ -272,12 +273,13 @@ namespace Zalmeto.Tests
         // Trades are kept in the process's one local database: each test's own event ids.
         private readonly string _annEvent = "event-" + Guid.NewGuid().ToString("N");
         private readonly string _annParty = "party-" + Guid.NewGuid().ToString("N");
+        private ZalmetoService _bob;
 
         // Bob trades a photo of that day with Ann; Ann offers one to Carol, who has no account yet.
         private CollectViewModel TradesLoaded(out NewTradeRequestMessage badge)
         {
-            var bob = Friend("Bob", "bob@example.com");
-            Assert.NotNull(bob.StartShare(ShareOf(Uploaded(bob, "bob.jpg", Day), "ann@example.com"), true, false, "bob-event", _annEvent));
+            _bob = Friend("Bob", "bob@example.com");
+            Assert.NotNull(_bob.StartShare(ShareOf(Uploaded(_bob, "bob.jpg", Day), "ann@example.com"), true, false, "bob-event", _annEvent));
             Mvx.Resolve<ITradeRepository>().ReportTrade(ShareOf(AnnsUploaded("ann.jpg", Day), "carol@example.com"), true, false, _annParty, "carol-party");
             Mvx.Resolve<Zalmeto.Core.Plugins.Configuration.IConfiguration>().ShowFirstTimeSetupDialog = false;
             var collect = Mvx.Resolve<CollectViewModel>();
@@ -299,6 +301,54 @@ namespace Zalmeto.Tests
             Assert.Equal(new object[] { "carol@example.com", TradeLineState.WaitForJoin, 1, false }, new object[] { pending.Title, pending.State, pending.Given, pending.RequiresProcessing });
             var suggested = lines["day-20140701"];
             Assert.Equal(new object[] { "Bob", TradeLineType.ServerSuggest }, new object[] { suggested.Title, suggested.Type });
+        }
+
+        // The offer's photo picker as its view binds it: cancelled the first time, then every photo it proposes is
+        // picked and sent on with Next.
+        private class PhotoPicker : Dialogs, IUiDialogService
+        {
+            public readonly List<string> Aliases = new List<string>();
+
+            public new bool? ShowDialog(UiDialogServiceRequest request)
+            {
+                base.ShowDialog(request);
+                var picker = (TradeSelectPhotoesViewModel)request.Context;
+                var next = picker.NextCommand;
+                if (Shown.Count == 1)
+                {
+                    picker.CancelCommand.Execute(null);
+                    return false;
+                }
+                picker.SelectAllCommand.Execute(null);
+                next.Execute(null);
+                // A proposed photo is the path Ann uploaded it from, split at its last '/': copied to where
+                // Photo.FullPath (Path + "\" + Name) points, as PhotoJob.Alias does.
+                foreach (var photo in picker.SelectedPhotos)
+                    Aliases.Add(PhotoJob.Alias(photo).FullPath);
+                return true;
+            }
+        }
+
+        [Fact]
+        public void AnOfferIsAnsweredWithThePhotosOfThatDayAndTheFriendReceivesThem()
+        {
+            var picker = new PhotoPicker();
+            Mvx.RegisterSingleton<IUiDialogService>(picker);
+            NewTradeRequestMessage badge;
+            var trades = TradesLoaded(out badge).TradeViewModel;
+            var offer = trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single();
+
+            trades.TradeLineActionCommand.Execute(offer);
+            Assert.Equal(TradeLineState.Offer, offer.State);
+            Published<NotificationMessage>(() => trades.TradeLineActionCommand.Execute(offer), m => m.Message == "TradeSuccess");
+            picker.Aliases.ForEach(File.Delete);
+
+            Assert.Equal(2, picker.Shown.Count);
+            Assert.Equal(new object[] { TradeLineState.Close, TradeLineType.Sent, true }, new object[] { offer.State, offer.Type, offer.TradeLine.Handled });
+            var sent = ((TradeSelectPhotoesViewModel)picker.Shown[1]).SelectedPhotos.Single();
+            Assert.Equal("ann.jpg", Path.GetFileName(sent.Name.Replace('\\', '/')));
+            var received = _bob.FetchExchangedPhotosForContactUid(Ann.GetUserId()).SelectMany(s => s.photos).Select(p => p.pid);
+            Assert.Contains(sent.ZalmetoId, received);
         }
 
         [Fact]
