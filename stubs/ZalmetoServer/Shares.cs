@@ -14,7 +14,7 @@ namespace ZalmetoServer
             Add("POST", "zeus/share/photos/trade/event_by_time/{cluster}/{server}", true, r => CreateShare(r, "trade", r.Arg("cluster"), r.Arg("server")));
             Add("POST", "zeus/share/photos/recommendation/{id}", true, ShareRecommendation);
             Add("POST", "zeus/share/accept_all", true, AcceptAll);
-            Add("GET", "zeus/share/friends", true, r => Ok(new { friends = ShareFriends(r.User).Select(UserJson).ToList() }));
+            Add("GET", "zeus/share/friends", true, r => Ok(new { friends = ShareFriends(r.User).Select(UserJson).Concat(AddressesSharedWith(r.User)).ToList() }));
             Add("GET", "zeus/shares/uid/{uid}/all", true, r => SharesWith(r, UserById(r.Arg("uid")), r.Arg("uid")));
             Add("GET", "zeus/shares/email/{email}", true, r => SharesWith(r, UserByEmail(r.Arg("email")), r.Arg("email")));
             Add("GET", "cf/share/exchange-{uid}/photos.json", true, Exchange);
@@ -101,6 +101,13 @@ namespace ZalmetoServer
                 (s.Sender == u.Uid && s.Recipients.Any(x => other != null ? x.Uid == other.Uid || x.Email == other.Email : x.Email == otherEmail))
                 || (other != null && s.Sender == other.Uid && s.Recipients.Any(x => x.Accepted && x.Uid == u.Uid)))
                 .OrderBy(s => s.Time).ToList();
+        }
+
+        // Addresses without an account that the user shared with: listed by email, with no uid.
+        private IEnumerable<object> AddressesSharedWith(User u)
+        {
+            return _shares.Where(s => s.Sender == u.Uid).SelectMany(s => s.Recipients).Select(x => x.Email).Distinct()
+                .Where(e => UserByEmail(e) == null).Select(e => (object)new { uid = (string)null, email = e, fullname = e, facebookId = (string)null });
         }
 
         private Reply SharesWith(Req r, User other, string key)

@@ -142,6 +142,22 @@ namespace Zalmeto.Tests
                 Assert.Equal(web.DownloadData(exchange.Photos.Single().Url), File.ReadAllBytes(file));
             }
         }
+
+        // Photos shared with an address that has no account are listed under it, fetched four a page until a page
+        // comes back short.
+        [Fact]
+        public async Task PhotosSharedWithAnAddressWithoutAnAccountAreFetchedPageByPage()
+        {
+            var day = new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc);
+            var photos = Enumerable.Range(1, 5).Select(i => AnnsUploaded(i + ".jpg", day)).ToList();
+            Assert.NotNull(Ann.StartShare(new Share { Photos = photos, Invitees = new List<Contact> { new Contact { Email = "erin@example.com" } } }, false, false, null, null));
+
+            var friends = await Mvx.Resolve<IPhotoRepository>().GetAllPeopleClustersAsync();
+
+            var erin = friends.Single();
+            Assert.Equal(new[] { "erin@example.com", "erin@example.com" }, new[] { erin.Id, erin.Title });
+            Assert.Equal(photos.Select(p => p.ZalmetoId).OrderBy(id => id), erin.Photos.Select(p => p.ZalmetoId).OrderBy(id => id));
+        }
     }
 
     [Collection("LocalDB")]
