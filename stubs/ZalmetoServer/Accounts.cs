@@ -3,6 +3,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
 
 namespace ZalmetoServer
 {
@@ -52,7 +54,7 @@ namespace ZalmetoServer
                 var from = UserById(inv.From);
                 AddNote(user, "invite", from.Fullname + " invited you to connect.", new { uid = from.Uid, email = from.Email, fullname = from.Fullname });
             }
-            return SignIn(r, user, Guid.NewGuid().ToString("N"));
+            return SignIn(r, user, NewToken());
         }
 
         private Reply Login(Req r)
@@ -68,7 +70,15 @@ namespace ZalmetoServer
             user = UserByEmail(r.F("email"));
             if (user == null || user.Password != r.F("password"))
                 return LoginFail(401, "The email address or password is incorrect.", "INCORRECT_CREDENTIAL");
-            return SignIn(r, user, Guid.NewGuid().ToString("N"));
+            return SignIn(r, user, NewToken());
+        }
+
+        // A sign-in token is base64 of JSON naming the account's type, as the client reads the token that the
+        // Facebook sign-in page hands it.
+        private static string NewToken()
+        {
+            var token = new { token = new { token_user = new { accounttype = "zalmeto", newaccount = "1" } }, id = Guid.NewGuid().ToString("N") };
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(token)));
         }
 
         // Every account here is a Zeus account, so "newaccount" is always set (the client turns Zeus calls off without it).

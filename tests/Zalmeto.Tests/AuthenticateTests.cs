@@ -22,6 +22,13 @@ namespace Zalmeto.Tests
             _program.Dispose();
         }
 
+        // The local database is the process's one: earlier tests' credentials stay in it.
+        private static string SavedToken()
+        {
+            var credential = Mvx.Resolve<ILocalDB>().FetchCredentialByType(LoginType.Zalmeto);
+            return credential == null ? null : credential.Token;
+        }
+
         [Fact]
         public async Task SigningInWithEmailSavesTheTokenTheNextStartReadsAndShowsTheMainView()
         {
@@ -41,6 +48,7 @@ namespace Zalmeto.Tests
         public async Task SigningInIsRefusedForAnEmptyOrMalformedEmailAndAWrongPassword()
         {
             Assert.True(Mvx.Resolve<IZalmetoService>().CreateAccount("Ann", "ann@example.com", "secret1").Succeed);
+            var saved = SavedToken();
             var screen = Mvx.Resolve<AuthenticateViewModel>();
             screen.Password = "secret1";
 
@@ -57,7 +65,7 @@ namespace Zalmeto.Tests
             Assert.Equal("ErrorSignin", screen.Error.Message);
 
             Assert.DoesNotContain("MainViewModel", _program.Shown.Select(t => t.Name));
-            Assert.Null(Mvx.Resolve<ILocalDB>().FetchCredentialByType(LoginType.Zalmeto));
+            Assert.Equal(saved, SavedToken());
         }
 
         [Fact]
@@ -83,6 +91,7 @@ namespace Zalmeto.Tests
         public async Task NoAccountIsMadeForALongNameABadEmailAShortPasswordOrAnEmailInUse()
         {
             Assert.True(Mvx.Resolve<IZalmetoService>().CreateAccount("Bob", "bob@example.com", "secret2").Succeed);
+            var saved = SavedToken();
             var screen = Mvx.Resolve<AuthenticateViewModel>();
             screen.Name = new string('a', 41);
             screen.Email = "ann@example.com";
@@ -107,35 +116,42 @@ namespace Zalmeto.Tests
             Assert.Equal("AccountExist", screen.Error.Message);
 
             Assert.DoesNotContain("MainViewModel", _program.Shown.Select(t => t.Name));
-            Assert.Null(Mvx.Resolve<ILocalDB>().FetchCredentialByType(LoginType.Zalmeto));
+            Assert.Equal(saved, SavedToken());
         }
 
-        // The Facebook page is not reachable here: the window is closed before it ends, and the view then
-        // reports a failed sign-in.
-        private class ClosedFacebookWindow : Dialogs, IUiDialogService
+        // The Facebook page (a WebBrowser window) is not shown here: the window is closed before it ends the first
+        // time, and the second time it hands back the token the server gave the account, as the page's callback does.
+        private class FacebookWindow : Dialogs, IUiDialogService
         {
+            public string Token;
+
             public new bool? ShowDialog(UiDialogServiceRequest request)
             {
                 base.ShowDialog(request);
-                ((FacebookLoginViewModel)request.Context).OnLoginFinish(new LoginResult(), null).Wait();
-                return false;
+                var window = (FacebookLoginViewModel)request.Context;
+                var signedIn = Shown.Count > 1;
+                window.OnLoginFinish(signedIn ? new LoginResult { Succeed = true, Token = Token } : new LoginResult(), signedIn ? "session" : null).Wait();
+                return signedIn;
             }
         }
 
         [Fact]
-        public void FacebookSignInOpensTheServersFacebookPageInADialog()
+        public void FacebookSignInOpensTheServersFacebookPageAndSignsInWithTheTokenItHandsBack()
         {
-            var window = new ClosedFacebookWindow();
+            var window = new FacebookWindow { Token = Mvx.Resolve<IZalmetoService>().CreateAccount("Ann", "ann@example.com", "secret1").Token };
             Mvx.RegisterSingleton<IUiDialogService>(window);
             var screen = Mvx.Resolve<AuthenticateViewModel>();
 
             screen.SigninWithFacebookCommand.Execute("SignIn");
-
             var login = Assert.IsType<FacebookLoginViewModel>(Assert.Single(window.Shown));
             Assert.StartsWith(_program.Server.ZalmetoUrl + "cf/user/openphoto/loginwithfacebook?", login.Url);
             Assert.Contains("&app_id=PF&app_ver=1.0.0", login.Url);
             Assert.Equal("Download", screen.Error.DownloadWord);
             Assert.DoesNotContain("MainViewModel", _program.Shown.Select(t => t.Name));
+
+            screen.SigninWithFacebookCommand.Execute("SignIn");
+            Assert.Equal("MainViewModel", _program.Shown.Last().Name);
+            Assert.Equal(window.Token, SavedToken());
         }
 
         [Fact]
