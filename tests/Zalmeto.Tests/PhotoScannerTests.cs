@@ -10,6 +10,8 @@ using Cirrious.CrossCore;
 using Cirrious.CrossCore.Plugins;
 using Cirrious.MvvmCross.Plugins.File;
 using Xunit;
+using Zalmeto.Core.Logic.ClusterAnalysis;
+using Zalmeto.Core.Logic.ClusterAnalysis.Heuristics;
 using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.PhotoScanner;
@@ -95,6 +97,41 @@ namespace Zalmeto.Tests
             Assert.Equal(ClusterCategoryType.PlaceName, beachCluster.Categories.Single().ClusterCategoryType);
             Assert.Same(known, beachCluster.Photos.Single());
             Assert.Equal(new[] { gone.Id }, dbPhotos.Keys);
+        }
+
+        // Photos of one folder (a Windows path, as the scanner gives it), taken on one day.
+        private static IEnumerable<Photo> Taken(string folder, DateTime day, int count)
+        {
+            return Enumerable.Range(0, count).Select(i => new Photo { Path = folder, Name = day.Day + "-" + i + ".jpg", TakenDate = day });
+        }
+
+        // The shipped settings' heuristics chain: a folder named like a camera's (by name or pattern), of 50 photos or
+        // more over several days, is split by day; every day gets a super-day cluster; all are ordered by count and age.
+        [Fact]
+        public void ALargeCameraFolderOverSeveralDaysIsSplitByDayAndTheClustersAreOrdered()
+        {
+            var july = new DateTime(2014, 7, 1, 12, 0, 0);
+            var photos = Taken(@"C:\Users\Ann\DCIM", july, 30).Concat(Taken(@"C:\Users\Ann\DCIM", july.AddDays(1), 20))
+                .Concat(Taken(@"C:\Users\Ann\100CANON", july.AddDays(5), 25)).Concat(Taken(@"C:\Users\Ann\100CANON", july.AddDays(6), 25))
+                .Concat(Taken(@"C:\Users\Ann\Photos", july.AddDays(8), 50))
+                .Concat(Taken(@"C:\Users\Ann\Camera Roll", july.AddDays(10), 25)).Concat(Taken(@"C:\Users\Ann\Camera Roll", july.AddDays(11), 24))
+                .Concat(Taken(@"C:\Users\Ann\Birthday Party", july.AddDays(20), 30)).Concat(Taken(@"C:\Users\Ann\Birthday Party", july.AddDays(21), 30))
+                .ToList();
+            var manager = new ClusterAnalysisManager(Mvx.Resolve<IConfiguration>());
+            manager.Initialize();
+            var request = new ClusterAnalysisRequestArgs { Photos = photos, ExistClusters = new List<Cluster>(), RefreshLocal = true };
+
+            manager.ExecuteChain(request);
+
+            // Weight: (count - lowest) / (highest - lowest) + (latest mean date - mean date) / (latest - earliest).
+            Assert.Equal(new[]
+            {
+                "Photos Local 50", "2014-07-09 SuperDay 50", "DCIM-2014-07-01 LocalVirtual 30", "2014-07-01 SuperDay 30",
+                "Camera Roll Local 49", "Birthday Party Local 60", "DCIM-2014-07-02 LocalVirtual 20", "2014-07-02 SuperDay 20",
+                "100CANON-2014-07-06 LocalVirtual 25", "2014-07-06 SuperDay 25", "100CANON-2014-07-07 LocalVirtual 25",
+                "2014-07-07 SuperDay 25", "2014-07-11 SuperDay 25", "2014-07-12 SuperDay 24", "2014-07-21 SuperDay 30",
+                "2014-07-22 SuperDay 30"
+            }, request.Clusters.Select(c => c.Title + " " + c.Type + " " + c.Count));
         }
 
         [Fact]
