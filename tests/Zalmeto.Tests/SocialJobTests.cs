@@ -120,8 +120,10 @@ namespace Zalmeto.Tests
         public async Task PhotosAFriendSharedShowAsTheirExchangeAndDownloadToMyPictures()
         {
             var bob = Friend("Bob", "bob@example.com");
-            var photo = Uploaded(bob, "sea.jpg", new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc));
-            Assert.NotNull(bob.StartShare(ShareOf(photo, "ann@example.com"), false));
+            var day = new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc);
+            var share = ShareOf(Uploaded(bob, "sea.jpg", day), "ann@example.com");
+            share.Photos.Add(Uploaded(bob, "sand.jpg", day));
+            Assert.NotNull(bob.StartShare(share, false));
             var pictures = Path.Combine(Program.AppData, "Pictures");
             File.WriteAllText(Path.Combine(Program.AppData, "user-dirs.dirs"), "XDG_PICTURES_DIR=\"" + pictures + "\"\n");
 
@@ -136,10 +138,12 @@ namespace Zalmeto.Tests
             Assert.True(gallery.ShareGroups.Single().IsReceived);
             gallery.SelectAllPhotos();
             Published<NotificationMessage>(gallery.Downloads, m => m.NotificationType == NotificationTypeEnum.Success);
-            var file = Path.Combine(pictures, "Zalmeto_" + DateTime.Now.ToString("MMddyyyy"), "sea.jpg");
+            var files = Directory.GetFiles(Path.Combine(pictures, "Zalmeto_" + DateTime.Now.ToString("MMddyyyy")));
+            Assert.Equal(new[] { "sand.jpg", "sea.jpg" }, files.Select(Path.GetFileName).OrderBy(n => n));
             using (var web = new WebClient())
             {
-                Assert.Equal(web.DownloadData(exchange.Photos.Single().Url), File.ReadAllBytes(file));
+                Assert.Equal(exchange.Photos.Select(p => Convert.ToBase64String(web.DownloadData(p.Url))).OrderBy(b => b),
+                    files.Select(f => Convert.ToBase64String(File.ReadAllBytes(f))).OrderBy(b => b));
             }
         }
 
