@@ -121,11 +121,11 @@ namespace Zalmeto.Tests
 
         // The Facebook page (a WebBrowser window) is not shown here: the window is closed before it ends the first
         // time, and the second time it hands back the token the server gave the account, as the page's callback does.
-        private class FacebookWindow : Dialogs, IUiDialogService
+        private class FacebookWindow : Dialogs
         {
             public string Token;
 
-            public new bool? ShowDialog(UiDialogServiceRequest request)
+            public override bool? ShowDialog(UiDialogServiceRequest request)
             {
                 base.ShowDialog(request);
                 var window = (FacebookLoginViewModel)request.Context;

@@ -21,6 +21,7 @@ using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.Core.Repositories;
 using Zalmeto.Core.Repositories.Messages;
 using Zalmeto.UI.ViewModels;
+using static Zalmeto.Tests.StartedProgram;
 
 namespace Zalmeto.Tests
 {
@@ -50,7 +51,7 @@ namespace Zalmeto.Tests
         protected static IMvxMessenger Messenger { get { return Mvx.Resolve<IMvxMessenger>(); } }
 
         // A small JPEG whose colour comes from its path, so each file has its own hash.
-        protected static string Jpeg(string path, DateTime taken)
+        internal static string Jpeg(string path, DateTime taken)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (var bitmap = new Bitmap(64, 48))
@@ -84,38 +85,6 @@ namespace Zalmeto.Tests
             Photos.GetAllClusters(true, refreshLocal: true);
             return titles.Select(t => (Cluster)Items.WaitFor(m => m.Operation == PhotoItemUpdateOperation.New
                 && m.Payload is Cluster && ((Cluster)m.Payload).Title == t).Payload).ToList();
-        }
-
-        // Subscribes, acts, and waits (20 s at most) for the first matching message.
-        protected static T Await<T>(Action act, Func<T, bool> match) where T : MvxMessage
-        {
-            T found = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                var token = Messenger.Subscribe<T>(m =>
-                {
-                    if (found == null && match(m))
-                    {
-                        found = m;
-                        done.Set();
-                    }
-                }, MvxReference.Strong);
-                act();
-                Assert.True(done.Wait(20000), typeof(T).Name + " did not come");
-                Messenger.Unsubscribe<T>(token);
-            }
-            return found;
-        }
-
-        // For results no message announces: polls for 20 s at most.
-        protected static void Eventually(Func<bool> condition, string what)
-        {
-            var until = DateTime.Now.AddSeconds(20);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < until, what);
-                Thread.Sleep(100);
-            }
         }
 
         public class Updates : IPhotoNotification
@@ -218,14 +187,14 @@ namespace Zalmeto.Tests
             var found = clusters.SelectMany(c => c.Photos).ToList();
             var saved = Mvx.Resolve<ILocalDB>().FetchAllPhotos().Select(p => p.Id).ToList();
             Assert.All(found, p => Assert.Contains(p.Id, saved));
-            Eventually(() => found.All(p => p.Uploaded), "the photos' metadata was not sent");
+            Until(() => found.All(p => p.Uploaded), "the photos' metadata was not sent");
             Assert.True(Mvx.Resolve<IAWSService>().IsInited);
 
             var outside = Jpeg(Path.Combine(Root, "d.jpg"), july);
             File.Move(outside, Path.Combine(clusters[1].FullPath, "d.jpg"));
             var added = (Photo)Items.WaitFor(m => m.Operation == PhotoItemUpdateOperation.New && m.Payload is Photo).Payload;
             Assert.Equal(new[] { clusters[1].FullPath, "d.jpg" }, new[] { added.Path, added.Name });
-            Eventually(() => Mvx.Resolve<ILocalDB>().FetchAllPhotos().Any(p => p.Id == added.Id), "the new photo was not saved");
+            Until(() => Mvx.Resolve<ILocalDB>().FetchAllPhotos().Any(p => p.Id == added.Id), "the new photo was not saved");
         }
     }
 
@@ -247,7 +216,7 @@ namespace Zalmeto.Tests
 
             var page = Mvx.IocConstruct<GalleryPage>();
             var gallery = page.ShowDates();
-            Await<GetAllPhotosForLinkedAlbumMessage>(
+            Published<GetAllPhotosForLinkedAlbumMessage>(
                 () => gallery.SetMonthClusters(new Dictionary<int, ICollection<Cluster>>(), july, months), m => true);
             Assert.Equal(photos.Take(2).Select(p => p.ZalmetoId).OrderBy(id => id), gallery.DisplayPhotos.Select(p => p.Photo.ZalmetoId).OrderBy(id => id));
             Assert.True(gallery.IsCalPrevious);
@@ -255,7 +224,7 @@ namespace Zalmeto.Tests
 
             page.CurrentPage = GalleryPages.Photo;
             var first = gallery.DisplayPhotos[0].Photo;
-            Await<GetPhotoCommentsMessage>(() => gallery.DisplayPhotos[0].OpenCommand.Execute(null), m => true);
+            Published<GetPhotoCommentsMessage>(() => gallery.DisplayPhotos[0].OpenCommand.Execute(null), m => true);
             var lightBox = page.LightBoxViewModel;
             Assert.Equal(first.Name, lightBox.OriginalFileName);
             lightBox.AddCommentCommand.Execute("Nice light");
@@ -265,9 +234,9 @@ namespace Zalmeto.Tests
             lightBox.GotoNextPhotoCommand.Execute(null);
 
             Assert.Equal(gallery.DisplayPhotos[1].Photo.Name, lightBox.OriginalFileName);
-            Eventually(() => Zalmeto.FetchPhotoById(first.ZalmetoId).title == "Sunset", "the title was not saved");
-            Eventually(() => Zalmeto.FetchPhotoById(first.ZalmetoId).rotation == 90, "the rotation was not saved");
-            Eventually(() => Photos.GetAllCommentsForPhoto(first).Result.Any(c => c.Message == "Nice light" && c.FullName == "You"),
+            Until(() => Zalmeto.FetchPhotoById(first.ZalmetoId).title == "Sunset", "the title was not saved");
+            Until(() => Zalmeto.FetchPhotoById(first.ZalmetoId).rotation == 90, "the rotation was not saved");
+            Until(() => Photos.GetAllCommentsForPhoto(first).Result.Any(c => c.Message == "Nice light" && c.FullName == "You"),
                 "the comment was not saved");
         }
     }
@@ -289,7 +258,7 @@ namespace Zalmeto.Tests
             var gallery = page.PhotoGalleryViewModel;
             gallery.InitPhotoData(album, album.Photos);
             gallery.SelectAllPhotos();
-            var done = Await<NotificationMessage>(gallery.Backup, m => m.Message == "PhotoUploaded");
+            var done = Published<NotificationMessage>(gallery.Backup, m => m.Message == "PhotoUploaded");
 
             Assert.Equal("2", done.Params);
             Assert.All(gallery.DisplayPhotos, p => Assert.Equal(StorageState.Both, p.StorageState));
@@ -310,7 +279,7 @@ namespace Zalmeto.Tests
             var old = album.FullPath;
 
             var shown = DisplayCluster.Create(album, Photos);
-            Await<NotificationMessage>(() => shown.SubmitTitleChangeCommand.Execute("Party"), m => m.Message == "AlbumNameChnaged");
+            Published<NotificationMessage>(() => shown.SubmitTitleChangeCommand.Execute("Party"), m => m.Message == "AlbumNameChnaged");
 
             Assert.Equal("Party", shown.Title);
             Assert.Equal("Party", Path.GetFileName(album.FullPath));
@@ -339,7 +308,7 @@ namespace Zalmeto.Tests
             // As the photo repository announces the photos it finds.
             photos.ForEach(p => Messenger.Publish(new NewPhotoMessage(this, p)));
 
-            Await<AutoUploadMessage>(() => Messenger.Publish(new AutoUpdateConfigChangedMessage(this, true)), m => m.UploadProgress.Uploaded == 2);
+            Published<AutoUploadMessage>(() => Messenger.Publish(new AutoUpdateConfigChangedMessage(this, true)), m => m.UploadProgress.Uploaded == 2);
 
             Assert.Equal(new[] { "Uploading 1 of 2 (in progress)", "Uploading 2 of 2" }, shown);
             Assert.All(photos, p => Items.WaitFor(m => m.Operation == PhotoItemUpdateOperation.Update && m.Payload == p));
@@ -364,7 +333,7 @@ namespace Zalmeto.Tests
                 }
             }, MvxReference.Strong);
 
-            Await<BackupMessage>(() =>
+            Published<BackupMessage>(() =>
             {
                 page.DoBackup(new Share { Photos = photos }, 2, 1);
                 Assert.True(first.Wait(20000));
@@ -374,7 +343,7 @@ namespace Zalmeto.Tests
 
             Assert.IsType<ConfirmCancelViewModel>(Program.Dialogs.Shown.Last());
             Assert.Equal(new[] { photos[0].ZalmetoId }, Zalmeto.FetchPhotos().Select(p => p.id));
-            Await<NotificationMessage>(() => page.DoBackup(new Share { Photos = photos.Skip(1).ToList() }, 1, 1), m => m.Message == "PhotoUploaded");
+            Published<NotificationMessage>(() => page.DoBackup(new Share { Photos = photos.Skip(1).ToList() }, 1, 1), m => m.Message == "PhotoUploaded");
             Assert.Equal(2, Zalmeto.FetchPhotos().Count);
             Messenger.Unsubscribe<UploadMessage>(token);
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Xunit;
@@ -9,6 +8,7 @@ using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.Core.Repositories;
 using Zalmeto.Core.Repositories.Messages;
 using Zalmeto.UI.ViewModels;
+using static Zalmeto.Tests.StartedProgram;
 
 namespace Zalmeto.Tests
 {
@@ -56,19 +56,10 @@ namespace Zalmeto.Tests
             var messenger = Mvx.Resolve<IMvxMessenger>();
             var uploads = Mvx.Resolve<IUploadRepository>();
             messenger.Publish(new AutoUpdateConfigChangedMessage(this, true));
-            Assert.True(SpinWait.SpinUntil(() => uploads.IsAutoBackup, TimeSpan.FromSeconds(20)));
+            Until(() => uploads.IsAutoBackup, "automatic backup did not start");
 
-            var stopped = new ManualResetEventSlim();
-            var token = messenger.Subscribe<AutoUploadMessage>(m =>
-            {
-                if (m.UploadState == UploadState.Finish)
-                    stopped.Set();
-            }, MvxReference.Strong);
             // What the settings page does once the changed folders are saved.
-            uploads.RestartAutoBackup();
-
-            Assert.True(stopped.Wait(TimeSpan.FromSeconds(20)));
-            token.Dispose();
+            Published<AutoUploadMessage>(uploads.RestartAutoBackup, m => m.UploadState == UploadState.Finish);
         }
 
         [Fact]

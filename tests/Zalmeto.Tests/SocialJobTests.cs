@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using System.Threading.Tasks;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.File;
@@ -22,6 +19,7 @@ using Zalmeto.Core.Repositories;
 using Zalmeto.Core.Repositories.Messages;
 using Zalmeto.Core.Utility.Cryptography;
 using Zalmeto.UI.ViewModels;
+using static Zalmeto.Tests.StartedProgram;
 
 namespace Zalmeto.Tests
 {
@@ -56,13 +54,7 @@ namespace Zalmeto.Tests
         protected Photo NewPhoto(string name, DateTime taken)
         {
             var photo = new Photo { Path = Path.Combine(Program.AppData, "photos"), Name = name, TakenDate = taken };
-            Directory.CreateDirectory(photo.Path);
-            using (var image = new Bitmap(64, 48))
-            {
-                using (var graphics = Graphics.FromImage(image))
-                    graphics.Clear(Color.FromArgb(name.GetHashCode() | unchecked((int)0xFF000000)));
-                image.Save(photo.FullPath, ImageFormat.Jpeg);
-            }
+            PhotoJob.Jpeg(photo.FullPath, taken);
             return photo;
         }
 
@@ -86,30 +78,6 @@ namespace Zalmeto.Tests
         protected static Share ShareOf(Photo photo, string email)
         {
             return new Share { Photos = new List<Photo> { photo }, Invitees = new List<Contact> { new Contact { Email = email } } };
-        }
-
-        protected static void Until(Func<bool> condition)
-        {
-            Assert.True(SpinWait.SpinUntil(condition, 20000));
-        }
-
-        // Runs the action and returns the first message of that type (and matching the filter) published after it.
-        protected static TMessage Published<TMessage>(Action action, Func<TMessage, bool> filter = null) where TMessage : MvxMessage
-        {
-            TMessage received = null;
-            using (var done = new ManualResetEventSlim())
-            using (Mvx.Resolve<IMvxMessenger>().Subscribe<TMessage>(m =>
-            {
-                if (received != null || (filter != null && !filter(m)))
-                    return;
-                received = m;
-                done.Set();
-            }, MvxReference.Strong))
-            {
-                action();
-                Assert.True(done.Wait(60000));
-            }
-            return received;
         }
     }
 
@@ -325,11 +293,11 @@ namespace Zalmeto.Tests
 
         // The offer's photo picker as its view binds it: cancelled the first time, then every photo it proposes is
         // picked and sent on with Next.
-        private class PhotoPicker : Dialogs, IUiDialogService
+        private class PhotoPicker : Dialogs
         {
             public readonly List<string> Aliases = new List<string>();
 
-            public new bool? ShowDialog(UiDialogServiceRequest request)
+            public override bool? ShowDialog(UiDialogServiceRequest request)
             {
                 base.ShowDialog(request);
                 var picker = (TradeSelectPhotoesViewModel)request.Context;

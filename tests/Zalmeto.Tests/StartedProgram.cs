@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Cirrious.CrossCore;
 using Cirrious.CrossCore.Plugins;
 using Cirrious.MvvmCross.ViewModels;
+using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.Views;
+using Xunit;
 using Zalmeto.Core.Plugins.UIDialogService;
 
 namespace Zalmeto.Tests
@@ -28,6 +31,32 @@ namespace Zalmeto.Tests
             new TestSetup().Initialize();
             Mvx.RegisterSingleton<IMvxViewDispatcher>(Shown);
             Mvx.Resolve<IMvxAppStart>().Start();
+        }
+
+        // Runs the action and returns the first message of that type (and matching the filter) published after it,
+        // waiting 60 s at most.
+        public static TMessage Published<TMessage>(Action action, Func<TMessage, bool> filter = null) where TMessage : MvxMessage
+        {
+            TMessage received = null;
+            using (var done = new ManualResetEventSlim())
+            using (Mvx.Resolve<IMvxMessenger>().Subscribe<TMessage>(m =>
+            {
+                if (received != null || (filter != null && !filter(m)))
+                    return;
+                received = m;
+                done.Set();
+            }, MvxReference.Strong))
+            {
+                action();
+                Assert.True(done.Wait(60000), typeof(TMessage).Name + " did not come");
+            }
+            return received;
+        }
+
+        // For results no message announces: waits 20 s at most.
+        public static void Until(Func<bool> condition, string failure = "the condition never held")
+        {
+            Assert.True(SpinWait.SpinUntil(condition, 20000), failure);
         }
 
         public Dialogs Dialogs
@@ -76,7 +105,7 @@ namespace Zalmeto.Tests
         public readonly List<object> Shown = new List<object>();
         public event TrayBalloonEventHandler OnTrayBalloonEvent;
         public event DialogDispalyEventHandler OnDialogDisplayEvent;
-        public bool? ShowDialog(UiDialogServiceRequest request) { Shown.Add(request.Context); return true; }
+        public virtual bool? ShowDialog(UiDialogServiceRequest request) { Shown.Add(request.Context); return true; }
         public bool? ShowMessageBox(string message) { return true; }
         public bool ShowBrowser(string url) { Browsed.Add(url); return true; }
         public void ShowShareImageBox(string url) { }

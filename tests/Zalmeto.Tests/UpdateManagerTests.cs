@@ -1,6 +1,5 @@
 using System;
 using Cirrious.CrossCore;
-using Cirrious.MvvmCross.Plugins.Messenger;
 using Xunit;
 using Zalmeto.Core.Plugins.UpdateManager;
 using Zalmeto.Core.Repositories.Messages;
@@ -27,9 +26,7 @@ namespace Zalmeto.Tests
             Assert.Equal(UpdateType.Minor, info.Type);
             Assert.Contains("1.2.0", info.Message);
 
-            UpdateMessage published = null;
-            using (Mvx.Resolve<IMvxMessenger>().Subscribe<UpdateMessage>(m => published = m, MvxReference.Strong))
-                manager.CheckUpdateNow();
+            var published = StartedProgram.Published<UpdateMessage>(manager.CheckUpdateNow);
             Assert.Equal(UpdateType.Minor, published.UpdateInfo.Type);
         }
     }
