@@ -70,7 +70,7 @@ namespace Zalmeto.Core.Plugins.Wpf.PhotoScanner
                 {
                     if (!image.PropertyIdList.Contains(DateTimeOriginal))
                         return;
-                    var text = Encoding.ASCII.GetString(image.GetPropertyItem(DateTimeOriginal).Value).TrimEnd('\0');
+                    var text = ExifValue(image.GetPropertyItem(DateTimeOriginal));
                     DateTime taken;
                     if (DateTime.TryParseExact(text, "yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out taken))
                         photo.TakenDate = taken;
