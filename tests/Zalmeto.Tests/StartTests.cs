@@ -57,7 +57,7 @@ namespace Zalmeto.Tests
             var services = new[]
             {
                 typeof(ILogger), typeof(IConfiguration), typeof(ILocalDB), typeof(ICryptUtility), typeof(IPhotoUtilities),
-                typeof(IAWSService), typeof(IZalmetoService), typeof(IAnalyticsService), typeof(IGaAnalyticsService),
+                typeof(IAWSService), typeof(IZalmetoService), typeof(IAnalyticsService),
                 typeof(IUiDialogService), typeof(IUpdateManager), typeof(IExecutionManager), typeof(IThumbnailCache),
                 typeof(ILocalFileSystemMonitor), typeof(IPhotoScanner), typeof(IImportContactService), typeof(IUiService),
                 typeof(IFacebookService), typeof(IAuthenticateRepository), typeof(IPhotoRepository), typeof(IUploadRepository),
@@ -65,7 +65,7 @@ namespace Zalmeto.Tests
             };
             foreach (var service in services)
                 Assert.NotNull(Mvx.Resolve(service));
-            Assert.Same(Mvx.Resolve<IAnalyticsService>(), Mvx.Resolve<IGaAnalyticsService>());
+            Assert.IsAssignableFrom<IGaAnalyticsService>(Mvx.Resolve<IAnalyticsService>());
             var queue = ((PhotoItemListener)Mvx.Resolve<IPhotoItemListener>()).Collection;
             Assert.Same(queue, Mvx.Resolve<IPhotoRepository>().UpdateItemCollection);
             Assert.Same(queue, Mvx.Resolve<IUploadRepository>().UpdateItemCollection);

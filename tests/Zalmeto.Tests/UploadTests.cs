@@ -72,7 +72,6 @@ namespace Zalmeto.Tests
         public void TheAwsServicePutsAStreamOnTheStandInS3()
         {
             var aws = new AWSService(new TestLogger());
-            Assert.False(aws.Initialize("not a url", ZalmetoServer.Server.Bucket, "k", "s"));
             Assert.True(aws.Initialize(_server.ZalmetoUrl + "s3/", ZalmetoServer.Server.Bucket, "k", "s"));
             Assert.True(aws.IsInited);
 

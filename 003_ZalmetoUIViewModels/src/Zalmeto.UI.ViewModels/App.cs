@@ -32,7 +32,6 @@ namespace Zalmeto.UI.ViewModels
             Mvx.LazyConstructAndRegisterSingleton<IAWSService, AWSService>();
             Mvx.LazyConstructAndRegisterSingleton<IZalmetoService, ZalmetoService>();
             Mvx.LazyConstructAndRegisterSingleton<IAnalyticsService, AnalyticsService>();
-            Mvx.RegisterSingleton<IGaAnalyticsService>(() => (IGaAnalyticsService)Mvx.Resolve<IAnalyticsService>());
             Zalmeto.Core.Plugins.UIDialogService.PluginLoader.Instance.EnsureLoaded();
             Mvx.LazyConstructAndRegisterSingleton<IUpdateManager, UpdateManager>();
             Mvx.LazyConstructAndRegisterSingleton<IExecutionManager, Zalmeto.Core.Plugins.Wpf.ExecutionManager.ExecutionManager>();

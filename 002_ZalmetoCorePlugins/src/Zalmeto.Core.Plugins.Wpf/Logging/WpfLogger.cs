@@ -40,14 +40,8 @@ namespace Zalmeto.Core.Plugins.Wpf.Logging
         {
             if (args == null || args.Length == 0)
                 return message;
-            try
-            {
-                if (message.Contains("{0"))
-                    return string.Format(message, args);
-            }
-            catch (FormatException)
-            {
-            }
+            if (message.Contains("{0"))
+                return string.Format(message, args);
             return message + " " + string.Join(" ", args);
         }
 

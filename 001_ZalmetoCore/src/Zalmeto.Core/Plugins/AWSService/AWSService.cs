@@ -25,13 +25,6 @@ namespace Zalmeto.Core.Plugins.AWSService
 
         public bool Initialize(string uploadPath, string bucket, string key, string secret)
         {
-            Uri uri;
-            if (string.IsNullOrEmpty(bucket) || !Uri.TryCreate(uploadPath, UriKind.Absolute, out uri)
-                || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
-            {
-                _logger.Error("AWSService: bad upload path ({0}) or bucket ({1})", uploadPath, bucket);
-                return false;
-            }
             var config = new AmazonS3Config
             {
                 ServiceURL = uploadPath.TrimEnd('/'),

@@ -63,7 +63,7 @@ namespace Zalmeto.Core.Plugins.UpdateManager
 
         private static bool IsYes(string value)
         {
-            return string.Equals(value, "true", StringComparison.OrdinalIgnoreCase) || value == "1";
+            return string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
         }
     }
 }
