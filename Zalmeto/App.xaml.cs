@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Windows;
+using System.Windows.Interop;
 using System.Windows.Threading;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
@@ -10,6 +12,7 @@ using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.UIDialogService;
 using Zalmeto.Core.Plugins.Wpf.UIDialogService;
 using Zalmeto.Core.Repositories.Messages;
+using Zalmeto.UI.ViewModels;
 using Zalmeto.UI.ViewModels.ViewModels;
 
 namespace Zalmeto
@@ -25,12 +28,29 @@ namespace Zalmeto
             // The messenger posts main-thread deliveries to the context current when Setup creates it.
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Dispatcher));
             var window = new Window { Title = "Zalmeto", Width = 1100, Height = 760 };
+            // The Windows Run key that Settings writes starts the program with /StartMinimized.
+            if (e.Args.Contains("/StartMinimized"))
+                window.WindowState = WindowState.Minimized;
             window.Show();
+            HwndSource.FromHwnd(new WindowInteropHelper(window).Handle).AddHook(OnWindowMessage);
 
             new Setup().Initialize();
             Mvx.RegisterSingleton<IMvxViewDispatcher>(new WpfPresenter(window));
             _friendRequestToken = Mvx.Resolve<IMvxMessenger>().SubscribeOnMainThread<NewFriendRequestMessage>(OnNewFriendRequest, MvxReference.Strong);
             Mvx.Resolve<IMvxAppStart>().Start();
+        }
+
+        // The user's close (title bar, Alt+F4, taskbar) asks first: Stop closes the window and ends the program, Resume
+        // keeps it open. The program's own Shutdown (sign-out, update) closes the window without asking.
+        private IntPtr OnWindowMessage(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            const int WM_SYSCOMMAND = 0x0112, SC_CLOSE = 0xF060;
+            if (msg == WM_SYSCOMMAND && (wParam.ToInt32() & 0xFFF0) == SC_CLOSE)
+                handled = Mvx.Resolve<IUiDialogService>().ShowDialog(new UiDialogServiceRequest(new ConfirmCloseAppViewModel())
+                {
+                    Title = "", Width = 360, Height = 160, HasBorder = false, CanResize = false
+                }) != true;
+            return IntPtr.Zero;
         }
 
         // New friend requests while the program is in the background open the tray popup (unless notifications are off).
