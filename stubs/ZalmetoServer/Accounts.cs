@@ -1,5 +1,6 @@
 // Stand-in for the Zalmeto web service: accounts, sign-in with password or token, profile, flags,
-// password reset, the version check and the analytics summary.
+// password reset, the Facebook sign-in page, the version check and the installer it offers, the analytics summary
+// and the plain pages the client opens in the browser (terms, privacy, the site's root).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -10,6 +11,8 @@ namespace ZalmetoServer
 {
     public partial class Server
     {
+        private const string FacebookEmail = "facebook.user@example.com";
+
         private void AddAccountRoutes()
         {
             Add("POST", "cf/user/register.json", false, Register);
@@ -20,7 +23,14 @@ namespace ZalmetoServer
             Add("POST", "cf/user/marketing/update.json", true, r => SetFlag(r, "acceptMarketing"));
             Add("POST", "cf/user/autobackup/update.json", true, r => SetFlag(r, "autobackup"));
             Add("POST", "v2/user/password/request.json", false, ResetPassword);
+            Add("GET", "cf/user/openphoto/loginwithfacebook", false, FacebookLogin);
+            Add("GET", "cf/user/openphoto/loginwithfacebook/done", false, r => Page("Signed in", "You are signed in to Zalmeto with Facebook."));
             Add("GET", "cf/appversion/checkVersionStatus.json", false, CheckVersion);
+            Add("GET", "download/Zalmeto-{version}.exe", false, r => r.Arg("version") != LatestVersion ? new Reply { Status = 404, Raw = new byte[0] }
+                : new Reply { Raw = Encoding.UTF8.GetBytes("Zalmeto " + LatestVersion + " installer") });
+            Add("GET", "cf/tos", false, r => Page("Terms of Service", "This Zalmeto service keeps what you send it in memory until it stops."));
+            Add("GET", "cf/privacy", false, r => Page("Privacy Policy", "Your photos, contacts and account stay in this service's memory on this machine."));
+            Add("GET", "", false, r => Page("Zalmeto", "Zalmeto indexes the photos on your computer, backs them up and shares them with your friends."));
             Add("POST", "analytics.json", true, Analytics);
         }
 
@@ -81,6 +91,25 @@ namespace ZalmetoServer
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(token)));
         }
 
+        // No Facebook is reachable from here: the page signs in this service's own Facebook account (made on first
+        // use) and ends on an address whose query carries the Zalmeto token and session, as the real page does.
+        private Reply FacebookLogin(Req r)
+        {
+            var user = UserByEmail(FacebookEmail);
+            if (user == null)
+                _users.Add(user = new User { Uid = NewId("u"), Email = FacebookEmail, Fullname = "Facebook User", Refer = r.Q("refer"), Created = Now() });
+            var token = NewToken();
+            SignIn(r, user, token);
+            var done = "cf/user/openphoto/loginwithfacebook/done?token=" + Uri.EscapeDataString(token) + "&sessionid=" + r.NewSession;
+            return new Reply { Status = 302, Location = ZalmetoUrl + done, Raw = new byte[0] };
+        }
+
+        private static Reply Page(string title, string text)
+        {
+            var html = "<html><head><title>" + title + "</title></head><body><h1>" + title + "</h1><p>" + text + "</p></body></html>";
+            return new Reply { Raw = Encoding.UTF8.GetBytes(html), ContentType = "text/html; charset=utf-8" };
+        }
+
         // Every account here is a Zeus account, so "newaccount" is always set (the client turns Zeus calls off without it).
         private Reply SignIn(Req r, User user, string token)
         {
@@ -127,10 +156,12 @@ namespace ZalmetoServer
         private Reply CheckVersion(Req r)
         {
             var newer = LatestVersion != null && CompareVersions(LatestVersion, r.Q("app_ver")) > 0;
+            var prompt = newer ? "Zalmeto " + LatestVersion + " is available." : "";
+            var link = newer ? ZalmetoUrl + "download/Zalmeto-" + LatestVersion + ".exe" : "";
             return Ok(new
             {
-                hasnewversion = new { hasnew = newer ? "true" : "false", prompt_message = newer ? "Zalmeto " + LatestVersion + " is available." : "", download_link = "" },
-                mustupgrade = new { must = "false", prompt_message = "", download_link = "" }
+                hasnewversion = new { hasnew = newer ? "true" : "false", prompt_message = prompt, download_link = link },
+                mustupgrade = new { must = newer && Critical ? "true" : "false", prompt_message = prompt, download_link = link }
             });
         }
 

@@ -23,10 +23,10 @@ namespace ZalmetoServer
             int port;
             if (args.Length < 1 || !int.TryParse(args[0], out port))
             {
-                Console.Error.WriteLine("usage: mono ZalmetoServer.exe <port> [latestAppVersion]");
+                Console.Error.WriteLine("usage: mono ZalmetoServer.exe <port> [latestAppVersion [critical]]");
                 return 2;
             }
-            var server = new Server(port, args.Length > 1 ? args[1] : null);
+            var server = new Server(port, args.Length > 1 ? args[1] : null, args.Length > 2 && args[2] == "critical");
             server.Start();
             Console.WriteLine("ZalmetoServer " + server.ZalmetoUrl);
             Console.WriteLine("ZeusServer " + server.ZeusUrl);
@@ -115,10 +115,12 @@ namespace ZalmetoServer
         private HttpListener _listener;
         private int _nextId;
 
-        public Server(int port, string latestVersion = null)
+        // critical: the latest version is a must-upgrade.
+        public Server(int port, string latestVersion = null, bool critical = false)
         {
             Port = port;
             LatestVersion = latestVersion;
+            Critical = critical;
             AddAccountRoutes();
             AddPhotoRoutes();
             AddShareRoutes();
@@ -128,6 +130,7 @@ namespace ZalmetoServer
 
         public int Port { get; private set; }
         public string LatestVersion { get; private set; }
+        public bool Critical { get; private set; }
         public string ZalmetoUrl { get { return "http://127.0.0.1:" + Port + "/"; } }
         public string ZeusUrl { get { return ZalmetoUrl + "zeus/"; } }
 
@@ -230,7 +233,7 @@ namespace ZalmetoServer
 
         private Reply Dispatch(Req req)
         {
-            var segs = req.Path.Length == 0 ? new string[0] : req.Path.Split('/');
+            var segs = req.Path.Split('/');
             foreach (var route in _routes)
             {
                 Dictionary<string, string> args;

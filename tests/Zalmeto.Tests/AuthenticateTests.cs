@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Cirrious.CrossCore;
 using Xunit;
@@ -120,17 +122,20 @@ namespace Zalmeto.Tests
         }
 
         // The Facebook page (a WebBrowser window) is not shown here: the window is closed before it ends the first
-        // time, and the second time it hands back the token the server gave the account, as the page's callback does.
+        // time; the second time it loads the page and, as Behaviors.cs does, hands back the token and session that
+        // the address the page ends on carries.
         private class FacebookWindow : Dialogs
         {
-            public string Token;
-
             public override bool? ShowDialog(UiDialogServiceRequest request)
             {
                 base.ShowDialog(request);
                 var window = (FacebookLoginViewModel)request.Context;
                 var signedIn = Shown.Count > 1;
-                window.OnLoginFinish(signedIn ? new LoginResult { Succeed = true, Token = Token } : new LoginResult(), signedIn ? "session" : null).Wait();
+                var end = new Dictionary<string, string>();
+                if (signedIn)
+                    using (var page = WebRequest.Create(window.Url).GetResponse())
+                        end = ZalmetoServer.Server.ParseQuery(page.ResponseUri.Query.TrimStart('?'));
+                window.OnLoginFinish(signedIn ? new LoginResult { Succeed = true, Token = end["token"] } : new LoginResult(), signedIn ? end["sessionid"] : null).Wait();
                 return signedIn;
             }
         }
@@ -138,7 +143,7 @@ namespace Zalmeto.Tests
         [Fact]
         public void FacebookSignInOpensTheServersFacebookPageAndSignsInWithTheTokenItHandsBack()
         {
-            var window = new FacebookWindow { Token = Mvx.Resolve<IZalmetoService>().CreateAccount("Ann", "ann@example.com", "secret1").Token };
+            var window = new FacebookWindow();
             Mvx.RegisterSingleton<IUiDialogService>(window);
             var screen = Mvx.Resolve<AuthenticateViewModel>();
 
@@ -151,7 +156,10 @@ namespace Zalmeto.Tests
 
             screen.SigninWithFacebookCommand.Execute("SignIn");
             Assert.Equal("MainViewModel", _program.Shown.Last().Name);
-            Assert.Equal(window.Token, SavedToken());
+            // The session is kept only when the server took the page's token.
+            login = (FacebookLoginViewModel)window.Shown.Last();
+            Assert.NotNull(login.Session);
+            Assert.Equal(login.Token, SavedToken());
         }
 
         [Fact]
@@ -182,6 +190,7 @@ namespace Zalmeto.Tests
 
             var server = _program.Server.ZalmetoUrl;
             Assert.Equal(new[] { server + "cf/tos", server + "cf/privacy", server }, _program.Dialogs.Browsed);
+            Assert.All(_program.Dialogs.Browsed, url => Assert.StartsWith("<html>", new WebClient().DownloadString(url)));
         }
     }
 }
