@@ -19,15 +19,10 @@ namespace Cirrious.MvvmCross.Plugins.File
         void DeleteFolder(string folderPath, bool recursive);
     }
 
-    // Absolute paths are used as they are; relative ones are relative to basePath (default: the current directory).
+    // Absolute paths are used as they are; relative ones are relative to the current directory when it was made.
     public class MvxFileStore : IMvxFileStore
     {
-        private readonly string _basePath;
-
-        public MvxFileStore(string basePath = null)
-        {
-            _basePath = basePath ?? Environment.CurrentDirectory;
-        }
+        private readonly string _basePath = Environment.CurrentDirectory;
 
         public string PathCombine(string items0, string items1)
         {

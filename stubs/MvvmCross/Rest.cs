@@ -12,20 +12,18 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
     public class MvxRestRequest
     {
         public MvxRestRequest(string url, string verb = "GET", string accept = "application/json", string tag = null)
-            : this(new Uri(url), verb, accept, tag)
+            : this(new Uri(url), verb, accept)
         {
         }
 
-        public MvxRestRequest(Uri uri, string verb = "GET", string accept = "application/json", string tag = null)
+        public MvxRestRequest(Uri uri, string verb = "GET", string accept = "application/json")
         {
             Uri = uri;
             Verb = verb;
             Accept = accept;
-            Tag = tag;
             Headers = new Dictionary<string, string>();
         }
 
-        public string Tag { get; set; }
         public Uri Uri { get; set; }
         public string Verb { get; set; }
         public string ContentType { get; set; }
@@ -46,13 +44,13 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
 
     public abstract class MvxTextBasedRestRequest : MvxRestRequest
     {
-        protected MvxTextBasedRestRequest(string url, string verb = "POST", string accept = "application/json", string tag = null)
-            : base(url, verb, accept, tag)
+        protected MvxTextBasedRestRequest(string url, string verb = "POST", string accept = "application/json")
+            : base(url, verb, accept)
         {
         }
 
-        protected MvxTextBasedRestRequest(Uri uri, string verb = "POST", string accept = "application/json", string tag = null)
-            : base(uri, verb, accept, tag)
+        protected MvxTextBasedRestRequest(Uri uri, string verb = "POST", string accept = "application/json")
+            : base(uri, verb, accept)
         {
         }
 
@@ -66,7 +64,7 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
     public class MvxStringRestRequest : MvxTextBasedRestRequest
     {
         public MvxStringRestRequest(string url, string body = null, string verb = "POST", string accept = "application/json", string tag = null)
-            : base(url, verb, accept, tag)
+            : base(url, verb, accept)
         {
             Body = body;
             ContentType = "application/json";
@@ -88,13 +86,13 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
     public class MvxWwwFormRestRequest<T> : MvxTextBasedRestRequest
     {
         public MvxWwwFormRestRequest(string url, string verb = "POST", string accept = "application/json", string tag = null)
-            : base(url, verb, accept, tag)
+            : base(url, verb, accept)
         {
             Init();
         }
 
         public MvxWwwFormRestRequest(Uri uri, string verb = "POST", string accept = "application/json", string tag = null)
-            : base(uri, verb, accept, tag)
+            : base(uri, verb, accept)
         {
             Init();
         }
@@ -124,13 +122,13 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
     {
         private readonly string _boundary = "----MvxBoundary" + Guid.NewGuid().ToString("N");
 
-        public MvxMultiPartFormRestRequest(string url, string verb = "POST", string accept = "application/json", string tag = null)
-            : this(new Uri(url), verb, accept, tag)
+        public MvxMultiPartFormRestRequest(string url, string verb = "POST", string accept = "application/json")
+            : this(new Uri(url), verb, accept)
         {
         }
 
-        public MvxMultiPartFormRestRequest(Uri uri, string verb = "POST", string accept = "application/json", string tag = null)
-            : base(uri, verb, accept, tag)
+        public MvxMultiPartFormRestRequest(Uri uri, string verb = "POST", string accept = "application/json")
+            : base(uri, verb, accept)
         {
             StreamsToSend = new List<IStreamForUpload>();
             FieldsToSend = new Dictionary<string, string>();
@@ -196,31 +194,18 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
         }
     }
 
-    public class MvxRestResponse
-    {
-        public string Tag { get; set; }
-        public HttpStatusCode StatusCode { get; set; }
-        public CookieCollection CookieCollection { get; set; }
-    }
-
-    public class MvxStreamRestResponse : MvxRestResponse
+    public class MvxStreamRestResponse
     {
         public Stream Stream { get; set; }
-    }
-
-    public interface IMvxAbortable
-    {
-        void Abort();
     }
 
     // Sends asynchronously; success gets the open response stream (the caller disposes it). Failures, non-2xx
     // answers (a WebException carrying the response) and exceptions from successAction go to errorAction.
     public class MvxRestClient
     {
-        public IMvxAbortable MakeRequest(MvxRestRequest restRequest, Action<MvxStreamRestResponse> successAction, Action<Exception> errorAction)
+        public void MakeRequest(MvxRestRequest restRequest, Action<MvxStreamRestResponse> successAction, Action<Exception> errorAction)
         {
             var request = (HttpWebRequest)WebRequest.Create(restRequest.Uri);
-            var handle = new Abortable(request);
             try
             {
                 request.Method = restRequest.Verb;
@@ -250,8 +235,8 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
                     {
                         request.ContentLength = 0;
                     }
-                    GetResponse(request, restRequest, successAction, errorAction);
-                    return handle;
+                    GetResponse(request, successAction, errorAction);
+                    return;
                 }
                 request.BeginGetRequestStream(result =>
                 {
@@ -261,7 +246,7 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
                         {
                             restRequest.ProcessRequestStream(stream);
                         }
-                        GetResponse(request, restRequest, successAction, errorAction);
+                        GetResponse(request, successAction, errorAction);
                     }
                     catch (Exception e)
                     {
@@ -273,44 +258,22 @@ namespace Cirrious.MvvmCross.Plugins.Network.Rest
             {
                 errorAction(e);
             }
-            return handle;
         }
 
-        private static void GetResponse(HttpWebRequest request, MvxRestRequest restRequest, Action<MvxStreamRestResponse> successAction, Action<Exception> errorAction)
+        private static void GetResponse(HttpWebRequest request, Action<MvxStreamRestResponse> successAction, Action<Exception> errorAction)
         {
             request.BeginGetResponse(result =>
             {
                 try
                 {
                     var response = (HttpWebResponse)request.EndGetResponse(result);
-                    successAction(new MvxStreamRestResponse
-                    {
-                        Tag = restRequest.Tag,
-                        StatusCode = response.StatusCode,
-                        CookieCollection = response.Cookies,
-                        Stream = response.GetResponseStream()
-                    });
+                    successAction(new MvxStreamRestResponse { Stream = response.GetResponseStream() });
                 }
                 catch (Exception e)
                 {
                     errorAction(e);
                 }
             }, null);
-        }
-
-        private sealed class Abortable : IMvxAbortable
-        {
-            private readonly HttpWebRequest _request;
-
-            public Abortable(HttpWebRequest request)
-            {
-                _request = request;
-            }
-
-            public void Abort()
-            {
-                _request.Abort();
-            }
         }
     }
 }

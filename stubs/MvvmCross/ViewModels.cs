@@ -1,10 +1,8 @@
 // Stand-in for MvvmCross 3 (Cirrious.MvvmCross.ViewModels, .Views): property change notification, view models,
 // commands, the application and its start, view-model requests and their loading.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
-using System.Linq;
 using System.Linq.Expressions;
 using System.Windows.Input;
 using Cirrious.CrossCore;
@@ -71,26 +69,15 @@ namespace Cirrious.MvvmCross.ViewModels
 
     public abstract class MvxViewModel : MvxNotifyPropertyChanged, IMvxViewModel
     {
-        protected bool ShowViewModel<TViewModel>(object parameterValuesObject = null, IMvxBundle presentationBundle = null, MvxRequestedBy requestedBy = null)
-            where TViewModel : IMvxViewModel
+        // The view models take no parameters: parameterValuesObject is passed empty.
+        protected bool ShowViewModel<TViewModel>(object parameterValuesObject = null) where TViewModel : IMvxViewModel
         {
-            return MvxViewModelRequest.Show(MvxViewModelRequest.For<TViewModel>(parameterValuesObject, presentationBundle, requestedBy));
+            return MvxViewModelRequest.Show(MvxViewModelRequest.For<TViewModel>());
         }
     }
 
     public interface IMvxBundle
     {
-        IDictionary<string, string> Data { get; }
-    }
-
-    public class MvxBundle : IMvxBundle
-    {
-        public MvxBundle(IDictionary<string, string> data = null)
-        {
-            Data = data ?? new Dictionary<string, string>();
-        }
-
-        public IDictionary<string, string> Data { get; private set; }
     }
 
     public class MvxRequestedBy
@@ -100,28 +87,10 @@ namespace Cirrious.MvvmCross.ViewModels
     public class MvxViewModelRequest
     {
         public Type ViewModelType { get; set; }
-        public IDictionary<string, string> ParameterValues { get; set; }
-        public IDictionary<string, string> PresentationValues { get; set; }
-        public MvxRequestedBy RequestedBy { get; set; }
 
-        // ParameterValues come from the public properties of parameterValuesObject (e.g. an anonymous object).
-        public static MvxViewModelRequest For<TViewModel>(object parameterValuesObject = null, IMvxBundle presentationBundle = null, MvxRequestedBy requestedBy = null)
+        public static MvxViewModelRequest For<TViewModel>()
         {
-            var values = new Dictionary<string, string>();
-            if (parameterValuesObject != null)
-            {
-                foreach (var property in parameterValuesObject.GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
-                {
-                    values[property.Name] = Convert.ToString(property.GetValue(parameterValuesObject, null), CultureInfo.InvariantCulture);
-                }
-            }
-            return new MvxViewModelRequest
-            {
-                ViewModelType = typeof(TViewModel),
-                ParameterValues = values,
-                PresentationValues = presentationBundle != null ? presentationBundle.Data : null,
-                RequestedBy = requestedBy ?? new MvxRequestedBy()
-            };
+            return new MvxViewModelRequest { ViewModelType = typeof(TViewModel) };
         }
 
         // Hands the request to the registered view dispatcher; false when there is none.

@@ -14,13 +14,6 @@ namespace ZalmetoServer
         {
             Add("PUT", "s3/{bucket}/{*key}", false, PutObject);
             Add("GET", "s3/{bucket}/{*key}", false, GetObject);
-            Add("HEAD", "s3/{bucket}/{*key}", false, GetObject);
-            // In case the SDK drops the "s3/" path of the service URL.
-            Add("PUT", Bucket + "/{*key}", false, r =>
-            {
-                r.Args["bucket"] = Bucket;
-                return PutObject(r);
-            });
         }
 
         private Reply PutObject(Req r)
@@ -47,7 +40,7 @@ namespace ZalmetoServer
             var ext = Path.GetExtension(key).ToLowerInvariant();
             var type = ext == ".jpg" || ext == ".jpeg" ? "image/jpeg" : ext == ".png" ? "image/png" : ext == ".gif" ? "image/gif"
                 : ext == ".json" ? "application/json" : "application/octet-stream";
-            return new Reply { Raw = r.Method == "HEAD" ? new byte[0] : data, ContentType = type };
+            return new Reply { Raw = data, ContentType = type };
         }
 
         // "<hex size>[;chunk-signature=...]\r\n<data>\r\n" ... "0[;...]\r\n" then optional trailer lines.
