@@ -37,6 +37,7 @@ namespace Zalmeto.Tests
             var notify = new NewVersionNotifyViewModel { UpdateInfo = info };
             Assert.True(Mvx.Resolve<IZalmetoService>().DownloadFile(notify.Url, notify.LocalPath));
             Assert.Equal(new WebClient().DownloadData(info.Link), File.ReadAllBytes(notify.LocalPath));
+            File.Delete(notify.LocalPath);
         }
     }
 }
