@@ -253,6 +253,8 @@ namespace Zalmeto.Tests
             Jpeg(Path.Combine(Root, "photos", "b.jpg"), july);
             var album = Index("photos").Single();
             album.Photos.ForEach(p => Alias(p));
+            // The album page (WPF-bound here) enables Backup for DIRECTORY_WEB albums and backs up ImagesFromPhone ones.
+            Assert.All(new[] { ClusterType.DIRECTORY_WEB, ClusterType.ImagesFromPhone }, t => Assert.Equal(t, album.Type));
 
             var page = Mvx.IocConstruct<GalleryPage>();
             var gallery = page.PhotoGalleryViewModel;

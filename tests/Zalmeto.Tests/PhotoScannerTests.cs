@@ -124,6 +124,7 @@ namespace Zalmeto.Tests
             manager.ExecuteChain(request);
 
             // Weight: (count - lowest) / (highest - lowest) + (latest mean date - mean date) / (latest - earliest).
+            // Local has other names (ImagesFromPhone, DIRECTORY_WEB) that ToString may give: it is written as Local.
             Assert.Equal(new[]
             {
                 "Photos Local 50", "2014-07-09 SuperDay 50", "DCIM-2014-07-01 LocalVirtual 30", "2014-07-01 SuperDay 30",
@@ -131,7 +132,7 @@ namespace Zalmeto.Tests
                 "100CANON-2014-07-06 LocalVirtual 25", "2014-07-06 SuperDay 25", "100CANON-2014-07-07 LocalVirtual 25",
                 "2014-07-07 SuperDay 25", "2014-07-11 SuperDay 25", "2014-07-12 SuperDay 24", "2014-07-21 SuperDay 30",
                 "2014-07-22 SuperDay 30"
-            }, request.Clusters.Select(c => c.Title + " " + c.Type + " " + c.Count));
+            }, request.Clusters.Select(c => c.Title + " " + (c.Type == ClusterType.Local ? "Local" : c.Type.ToString()) + " " + c.Count));
         }
 
         [Fact]

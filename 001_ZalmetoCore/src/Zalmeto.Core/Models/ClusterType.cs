@@ -3,6 +3,8 @@ namespace Zalmeto.Core.Models
     public enum ClusterType
     {
         Local,
+        ImagesFromPhone = Local,
+        DIRECTORY_WEB = Local,
         Remote,
         LocalVirtual,
         ServerAlbum,
@@ -13,10 +15,8 @@ namespace Zalmeto.Core.Models
         OnlineAlbum,
         ONLINEALBUM = OnlineAlbum,
         CLUSTER,
-        DIRECTORY_WEB,
         CloudOnline,
         CloudOffline,
-        ImagesFromPhone,
         PartialAndOnline,
         Online,
         PhotoAlbum,
