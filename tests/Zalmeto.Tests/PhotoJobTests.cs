@@ -238,6 +238,10 @@ namespace Zalmeto.Tests
             Until(() => Zalmeto.FetchPhotoById(first.ZalmetoId).rotation == 90, "the rotation was not saved");
             Until(() => Photos.GetAllCommentsForPhoto(first).Result.Any(c => c.Message == "Nice light" && c.FullName == "You"),
                 "the comment was not saved");
+
+            // March 2013 has no month cluster on this computer: it opens with the online photos taken in it.
+            Published<ListServerAlbumMessage>(() => gallery.GotoPreviousCalenderCommand.Execute(null), m => true);
+            Assert.Equal(new[] { photos[2].ZalmetoId }, gallery.DisplayPhotos.Select(p => p.Photo.ZalmetoId));
         }
     }
 

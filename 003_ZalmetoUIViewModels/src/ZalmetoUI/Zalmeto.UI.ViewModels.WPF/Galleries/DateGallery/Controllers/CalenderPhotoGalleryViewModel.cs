@@ -90,7 +90,7 @@ namespace Zalmeto.UI.ViewModels
 
             if (ct == null && IsRemoteMonthAvailable(dt))
             {
-                ct = new Cluster { StartDate = dt , Type = ClusterType.ServerAlbum};
+                ct = new Cluster { StartDate = dt , Type = ClusterType.ServerAlbum, Id = null };
                 LoadCluster(ct);
             }
         }
