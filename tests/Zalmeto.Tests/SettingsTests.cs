@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Xunit;
+using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Configuration;
+using Zalmeto.Core.Plugins.ExecutionManager;
+using Zalmeto.Core.Plugins.Wpf.ExecutionManager;
 using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.Core.Repositories;
 using Zalmeto.Core.Repositories.Messages;
@@ -60,6 +64,19 @@ namespace Zalmeto.Tests
 
             // What the settings page does once the changed folders are saved.
             Published<AutoUploadMessage>(uploads.RestartAutoBackup, m => m.UploadState == UploadState.Finish);
+
+            // A folder removed: the backup queued behind a running one is dropped, and the next backup runs.
+            var page = Mvx.IocConstruct<PhotoJob.GalleryPage>();
+            var running = new ManualResetEventSlim();
+            Mvx.Resolve<IExecutionManager>().PushAction(ExecutionManager.CreateExecutionItem(ExecutionType.Backup, () => running.Wait(20000)));
+            page.DoBackup(new Share { Photos = new List<Photo>() }, 0, (int)GalleryPages.LightBox);
+            uploads.CancelBackup();
+            var next = Published<NotificationMessage>(() =>
+            {
+                page.DoBackup(new Share { Photos = new List<Photo>() }, 0, (int)GalleryPages.Photo);
+                running.Set();
+            });
+            Assert.Equal("PhotoUploaded", next.Message);
         }
 
         [Fact]

@@ -103,6 +103,9 @@ namespace Zalmeto.Core.Repositories
 
         public void CancelBackup()
         {
+            _executionManager.Cancel();
+            _executionManager.Continue();
+            _executionManager.Restart();
         }
         private void OnNewPhotoMessage(NewPhotoMessage message)
         {
