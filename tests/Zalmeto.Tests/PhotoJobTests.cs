@@ -311,8 +311,9 @@ namespace Zalmeto.Tests
                 if (e.PropertyName == "AutoBackupMessage")
                     shown.Add(widget.AutoBackupMessage + (widget.IsAutoBackupInProgress ? " (in progress)" : ""));
             };
-            // As the photo repository announces the photos it finds.
+            // As the photo repository announces the photos it finds, on each of two scans (the second reads them anew).
             photos.ForEach(p => Messenger.Publish(new NewPhotoMessage(this, p)));
+            photos.ForEach(p => Messenger.Publish(new NewPhotoMessage(this, Mvx.Resolve<IPhotoScanner>().LoadPhotoInfo(Path.Combine(p.Path, p.Name)))));
 
             Published<AutoUploadMessage>(() => Messenger.Publish(new AutoUpdateConfigChangedMessage(this, true)), m => m.UploadProgress.Uploaded == 2);
 

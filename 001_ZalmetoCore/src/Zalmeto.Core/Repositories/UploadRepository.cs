@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Zalmeto.Core.Models;
@@ -110,7 +111,7 @@ namespace Zalmeto.Core.Repositories
         private void OnNewPhotoMessage(NewPhotoMessage message)
         {
             var photo = message.Photo;
-            if (string.IsNullOrEmpty(photo.ZalmetoId))
+            if (string.IsNullOrEmpty(photo.ZalmetoId) && _autoBackupPhotos.All(p => p.Id != photo.Id))
             {
                 _autoBackupPhotos.Add(photo);
                 _totalphotos = _autoBackupPhotos.Count;
