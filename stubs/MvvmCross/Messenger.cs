@@ -30,14 +30,11 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
         private readonly object _keepAlive;
 
         // keepAlive: the delivery delegate, so closures live as long as the token does.
-        public MvxSubscriptionToken(Guid id, Action unsubscribe, object keepAlive)
+        public MvxSubscriptionToken(Action unsubscribe, object keepAlive)
         {
-            Id = id;
             _unsubscribe = unsubscribe;
             _keepAlive = keepAlive;
         }
-
-        public Guid Id { get; private set; }
 
         public void Dispose()
         {
@@ -50,7 +47,6 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
         void Publish<TMessage>(TMessage message) where TMessage : MvxMessage;
         MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak) where TMessage : MvxMessage;
         MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak) where TMessage : MvxMessage;
-        void Unsubscribe<TMessage>(MvxSubscriptionToken subscriptionId) where TMessage : MvxMessage;
     }
 
     // Messages go to the subscribers of their exact runtime type. Subscribe delivers on the publisher's thread;
@@ -72,11 +68,6 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
         public MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak) where TMessage : MvxMessage
         {
             return Add(deliveryAction, reference, _mainContext);
-        }
-
-        public void Unsubscribe<TMessage>(MvxSubscriptionToken subscriptionId) where TMessage : MvxMessage
-        {
-            Remove(typeof(TMessage), subscriptionId.Id);
         }
 
         public void Publish<TMessage>(TMessage message) where TMessage : MvxMessage
@@ -135,7 +126,7 @@ namespace Cirrious.MvvmCross.Plugins.Messenger
                 }
                 forType[id] = subscription;
             }
-            return new MvxSubscriptionToken(id, () => Remove(typeof(TMessage), id), deliveryAction);
+            return new MvxSubscriptionToken(() => Remove(typeof(TMessage), id), deliveryAction);
         }
 
         private void Remove(Type type, Guid id)

@@ -352,7 +352,7 @@ namespace Zalmeto.Tests
             Assert.Equal(new[] { photos[0].ZalmetoId }, Zalmeto.FetchPhotos().Select(p => p.id));
             Published<NotificationMessage>(() => page.DoBackup(new Share { Photos = photos.Skip(1).ToList() }, 1, 1), m => m.Message == "PhotoUploaded");
             Assert.Equal(2, Zalmeto.FetchPhotos().Count);
-            Messenger.Unsubscribe<UploadMessage>(token);
+            token.Dispose();
         }
     }
 }
