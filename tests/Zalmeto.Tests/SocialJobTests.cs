@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.File;
@@ -247,8 +249,18 @@ namespace Zalmeto.Tests
             Assert.Equal("ann@example.com", bob.FetchConnectedUsers().Single().email);
             Assert.Equal(InviteContactStatus.invited, carol.FetchSentInvites(InviteContactStatus.all).Single().status);
 
-            invite.SelectIndex = 2;
-            Until(() => carol.FetchSentInvites(InviteContactStatus.ignored).Count == 1 && invite.MyFriends.Count == 1);
+            // Each answer goes once, also when switching on to another tab: the badge counts Dave's request.
+            var badges = new ConcurrentQueue<int>();
+            using (Mvx.Resolve<IMvxMessenger>().Subscribe<NewFriendRequestMessage>(m => badges.Enqueue(m.Count), MvxReference.Strong))
+            {
+                invite.SelectIndex = 2;
+                Until(() => badges.Count > 0 && carol.FetchSentInvites(InviteContactStatus.all).Single().status == InviteContactStatus.ignored && invite.MyFriends.Count == 1);
+                invite.SelectIndex = 0;
+                SpinWait.SpinUntil(() => badges.Count > 1, 2000);
+            }
+            Console.Error.WriteLine("DBG " + string.Join(",", badges) + " " + string.Join(",", invite.RequestedContacts.Select(c => c.Name + c.State)));
+            Assert.Equal(new[] { 1 }, badges);
+            Assert.Single(bob.GetAllNotifications(), n => n.type == "invite_accepted");
             Assert.Equal("Bob", invite.MyFriends[0].Name);
             Assert.Equal(InviteContactStatus.invited, dave.FetchSentInvites(InviteContactStatus.all).Single().status);
         }

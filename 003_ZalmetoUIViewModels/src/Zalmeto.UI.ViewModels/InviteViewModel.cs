@@ -310,10 +310,10 @@ namespace Zalmeto.UI.ViewModels
             {
                 if (_tabIndex != value)
                 {
-                    _tabIndex = value;
                     //Save the requests when switch way from Received tab
-                    if (_tabIndex != 1)
+                    if (_tabIndex == 1)
                         SaveRequests();
+                    _tabIndex = value;
                     if (_tabIndex == 0)
                     {
                         //Sent Pending - Requests to Connect tab

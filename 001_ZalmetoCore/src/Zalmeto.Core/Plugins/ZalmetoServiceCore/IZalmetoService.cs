@@ -28,7 +28,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
         Pending = 4,
         Accepted = accepted,
         Ignored = ignored,
-        Responded = accepted,
+        Responded = 5,
         Expired = ignored
     }
 
