@@ -115,6 +115,17 @@ namespace Zalmeto.Tests
                 Assert.Equal(exchange.Photos.Select(p => Convert.ToBase64String(web.DownloadData(p.Url))).OrderBy(b => b),
                     files.Select(f => Convert.ToBase64String(File.ReadAllBytes(f))).OrderBy(b => b));
             }
+
+            // One of them opened in the tab's light box and shared on from its header.
+            var carol = Friend("Carol", "carol@example.com");
+            collect.Open(exchange, exchange.Photos[0]);
+            var header = collect.LightBoxViewModel.HeaderViewModel;
+            header.ShowShareCommand.Execute(null);
+            header.ShareViewModel.UpdateSuggestCommand.Execute("carol@example.com");
+            header.ShareViewModel.AddInviteeByKeyDownCommand.Execute(null);
+            Published<NotificationMessage>(() => header.ShareCommand.Execute(true), m => m.Message == "SinglePhotoShared");
+            var received = carol.FetchExchangedPhotosForContactUid(Ann.GetUserId()).Single();
+            Assert.Equal(exchange.Photos[0].ZalmetoId, received.photos.Single().pid);
         }
 
         // Photos shared with an address that has no account are listed under it, fetched four a page until a page

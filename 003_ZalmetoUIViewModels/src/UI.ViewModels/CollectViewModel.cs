@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace Zalmeto.UI.ViewModels
@@ -22,6 +23,7 @@ namespace Zalmeto.UI.ViewModels
         private readonly IConfiguration _configuration;
         private readonly ITradeRepository _tradeRepository;
         private readonly IUploadRepository _uploadRepository;
+        private readonly IContactRepository _contactRepository;
         private readonly IPhotoRepository _photoRepository;
         private readonly IAnalyticsService _analyticsService;
         private readonly IMvxMessenger _messenger;
@@ -45,7 +47,7 @@ namespace Zalmeto.UI.ViewModels
         
         public CollectViewModel(IMvxMessenger messenger,IConfiguration config, IPhotoRepository photo, 
             ITradeRepository trade, IAnalyticsService analysts, IUploadRepository upload, 
-            IExecutionManager executionManager)
+            IExecutionManager executionManager, IContactRepository contact)
         {
             _configuration = config;
             _tradeRepository = trade;
@@ -71,6 +73,7 @@ namespace Zalmeto.UI.ViewModels
 
             _uploadRepository = upload;
             _executionManager = executionManager;
+            _contactRepository = contact;
         }
 
         private void OnUploadMessage(UploadMessage message)
@@ -342,6 +345,43 @@ namespace Zalmeto.UI.ViewModels
 
         public void DoShare(Share share,int shareSource)
         {
+            CancellationToken ct = _executionManager.CancellationToken;
+            ExecutionItem reportExecute = ExecutionManager.CreateExecutionItem(ExecutionType.FileHash, () =>
+            {
+                _executionManager.PauseResetEvent.WaitOne();
+                if (!ct.IsCancellationRequested)
+                {
+                    Task.Delay(20000).Wait();
+                    _tradeRepository.ReportTrade(share, false, false, null, null);
+                    ShowToastMessage(share.Photos.Count, shareSource, true);
+                }
+                ct.ThrowIfCancellationRequested();
+            });
+            ExecutionItem inviteExecute = ExecutionManager.CreateExecutionItem(ExecutionType.FileHash, () =>
+            {
+                _executionManager.PauseResetEvent.WaitOne();
+                if (!ct.IsCancellationRequested)
+                {
+                    _contactRepository.AddContactsToInvitedContactsAsync(share.Invitees);
+                    _executionManager.PushAction(reportExecute);
+                }
+                ct.ThrowIfCancellationRequested();
+            });
+            ExecutionItem shareExecute = ExecutionManager.CreateExecutionItem(ExecutionType.FileHash, () =>
+            {
+                _uploadRepository.UploadPhotos(share.Photos);
+                ct.ThrowIfCancellationRequested();
+                _executionManager.PushAction(inviteExecute);
+            });
+            try
+            {
+                _executionManager.PushAction(shareExecute);
+            }
+            catch (Exception error)
+            {
+                _uploadRepository.GetLogger().Error("CollectPhotoGallery View DoShare Error{0}", error);
+                throw;
+            }
         }
 
         public void DoBackup(Share share,int count,int backupSource)
