@@ -355,11 +355,15 @@ namespace Zalmeto.Tests
             picker.Aliases.ForEach(File.Delete);
 
             Assert.Equal(2, picker.Shown.Count);
-            Assert.Equal(new object[] { TradeLineState.Close, TradeLineType.Sent, true }, new object[] { offer.State, offer.Type, offer.TradeLine.Handled });
+            Assert.Equal(new object[] { TradeLineState.Complete, TradeLineType.Completed, true }, new object[] { offer.State, offer.Type, offer.TradeLine.Handled });
             var sent = ((TradeSelectPhotoesViewModel)picker.Shown[1]).SelectedPhotos.Single();
             Assert.Equal("ann.jpg", Path.GetFileName(sent.Name.Replace('\\', '/')));
             var received = _bob.FetchExchangedPhotosForContactUid(Ann.GetUserId()).SelectMany(s => s.photos).Select(p => p.pid);
             Assert.Contains(sent.ZalmetoId, received);
+            // Polled again, the line both have shared on is complete, no longer an offer.
+            Mvx.Resolve<ITradeRepository>().CheckTradeNow();
+            Until(() => trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single().State == TradeLineState.Complete);
+            Assert.Equal("Gave 1 received 1.", trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single().TradeMessage);
         }
 
         [Fact]

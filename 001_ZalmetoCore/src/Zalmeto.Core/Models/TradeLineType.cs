@@ -11,7 +11,7 @@ namespace Zalmeto.Core.Models
         Receive = SetupByOtherPeople,
         Sent,
         Sended = Sent,
-        Completed,
+        Completed = Both,
         Handled,
         WaitingForTrade
     }
