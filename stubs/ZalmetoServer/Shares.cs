@@ -12,6 +12,8 @@ namespace ZalmetoServer
         {
             Add("POST", "zeus/share/photos", true, r => CreateShare(r, "plain", null, null));
             Add("POST", "zeus/share/photos/trade/event_by_time/{cluster}/{server}", true, r => CreateShare(r, "trade", r.Arg("cluster"), r.Arg("server")));
+            // Friends invited to a trade have no event of their own in it: their side goes by the trade's id.
+            Add("POST", "zeus/share/photos/trade/event_by_time/{cluster}", true, r => CreateShare(r, "trade", r.Arg("cluster"), r.Arg("cluster")));
             Add("POST", "zeus/share/photos/recommendation/{id}", true, ShareRecommendation);
             Add("POST", "zeus/share/accept_all", true, AcceptAll);
             Add("GET", "zeus/share/friends", true, r => Ok(new { friends = ShareFriends(r.User).Select(UserJson).Concat(AddressesSharedWith(r.User)).ToList() }));

@@ -314,15 +314,20 @@ namespace Zalmeto.Tests
             Assert.Equal(new object[] { "Bob", TradeLineType.ServerSuggest }, new object[] { suggested.Title, suggested.Type });
         }
 
-        // The offer's photo picker as its view binds it: cancelled the first time, then every photo it proposes is
-        // picked and sent on with Next.
+        // The trade's pickers as their views bind them: the photo picker is cancelled the first time, then every
+        // photo it proposes is picked and sent on with Next; the friend picker is given Dave's address.
         private class PhotoPicker : Dialogs
         {
-            public readonly List<string> Aliases = new List<string>();
-
             public override bool? ShowDialog(UiDialogServiceRequest request)
             {
                 base.ShowDialog(request);
+                var friends = request.Context as TradeSelectFriendViewModel;
+                if (friends != null)
+                {
+                    friends.UpdateSuggestCommand.Execute("dave@example.com");
+                    friends.SubmitCommand.Execute(null);
+                    return true;
+                }
                 var picker = (TradeSelectPhotoesViewModel)request.Context;
                 var next = picker.NextCommand;
                 if (Shown.Count == 1)
@@ -332,10 +337,6 @@ namespace Zalmeto.Tests
                 }
                 picker.SelectAllCommand.Execute(null);
                 next.Execute(null);
-                // A proposed photo is the path Ann uploaded it from, split at its last '/': copied to where
-                // Photo.FullPath (Path + "\" + Name) points, as PhotoJob.Alias does.
-                foreach (var photo in picker.SelectedPhotos)
-                    Aliases.Add(PhotoJob.Alias(photo).FullPath);
                 return true;
             }
         }
@@ -352,7 +353,6 @@ namespace Zalmeto.Tests
             trades.TradeLineActionCommand.Execute(offer);
             Assert.Equal(TradeLineState.Offer, offer.State);
             Published<NotificationMessage>(() => trades.TradeLineActionCommand.Execute(offer), m => m.Message == "TradeSuccess");
-            picker.Aliases.ForEach(File.Delete);
 
             Assert.Equal(2, picker.Shown.Count);
             Assert.Equal(new object[] { TradeLineState.Complete, TradeLineType.Completed, true }, new object[] { offer.State, offer.Type, offer.TradeLine.Handled });
@@ -364,6 +364,23 @@ namespace Zalmeto.Tests
             Mvx.Resolve<ITradeRepository>().CheckTradeNow();
             Until(() => trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single().State == TradeLineState.Complete);
             Assert.Equal("Gave 1 received 1.", trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single().TradeMessage);
+        }
+
+        [Fact]
+        public void MoreFriendsInvitedToATradeReceiveItsPhotosAndAreListedOnIt()
+        {
+            Mvx.RegisterSingleton<IUiDialogService>(new PhotoPicker());
+            NewTradeRequestMessage badge;
+            var trades = TradesLoaded(out badge).TradeViewModel;
+            var party = (DisplayTrade)trades.Clusters.Single(t => t.Trade.Id == _annParty);
+
+            trades.InviteMorePeopleCommand.Execute(party); // the photos' pick is cancelled: nothing is sent
+            Published<NotificationMessage>(() => trades.InviteMorePeopleCommand.Execute(party), m => m.Message == "Photos Shared");
+
+            Assert.Equal(new[] { "dave@example.com", "carol@example.com" }, party.TradeLines.Select(l => l.Contact.Email));
+            var pending = Ann.FetchPendingTrades().Single(t => t.cluster_id == _annParty).pendings;
+            Assert.Equal(new[] { "carol@example.com", "dave@example.com" }, pending.Select(p => p.matchEmail).OrderBy(e => e));
+            Assert.Equal(party.Trade.Photos.Single().ZalmetoId, pending.Single(p => p.matchEmail == "dave@example.com").itemsShared.Single().pid);
         }
 
         [Fact]

@@ -302,7 +302,7 @@ namespace Zalmeto.UI.ViewModels
             _tradedPhotos  = new Collection<SelectablePhoto>();
             SelectablePhoto sp;
 
-            if (_tradeline.SendedItems != null) //protect against old contract
+            if (_tradeline != null && _tradeline.SendedItems != null) //protect against old contract
             {
                 foreach (var i in _tradeline.SendedItems.Where(item => !string.IsNullOrEmpty(item.path)).Select(item => new SelectablePhoto(new Photo() { Path = Path.GetDirectoryName(item.path), Name = Path.GetFileName(item.path) })))
                 {
@@ -312,12 +312,12 @@ namespace Zalmeto.UI.ViewModels
                 }
             }
 
-            foreach (var pp in _tradeline.ToSendItems)
+            foreach (var pp in _tradeline != null ? _tradeline.ToSendItems : _trade.Photos.Select(p => new ToSendItem { pid = p.ZalmetoId, path = p.FullPath }))
             {
                 if (string.IsNullOrEmpty(pp.path)) continue;
 
                 Photo p = _photoRepository.GetPhotoByPath(pp.path);
-                if (p == null) p = new Photo() {Path = Path.GetDirectoryName(pp.path), Name = Path.GetFileName(pp.path)};
+                if (p == null) p = new Photo() {Path = Path.GetDirectoryName(pp.path), Name = Path.GetFileName(pp.path), ZalmetoId = pp.pid};
 
                 sp = new SelectablePhoto(p);
                 if (isBack)

@@ -415,7 +415,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
             }
 
             var uri = isRecommand ? _zeusUrl + "share/photos/recommendation/" + serverId :
-                (!String.IsNullOrEmpty(serverId) && !String.IsNullOrEmpty(clusterId)) ? _zeusUrl + "share/photos/trade/event_by_time/" + clusterId + "/" + serverId : _zeusUrl + "share/photos";
+                !String.IsNullOrEmpty(clusterId) ? _zeusUrl + "share/photos/trade/event_by_time/" + clusterId + "/" + serverId : _zeusUrl + "share/photos";
             var request = new MvxStringRestRequest(uri, null, "POST", "application/json", null)
             {
                 Body = sb.ToString(),
