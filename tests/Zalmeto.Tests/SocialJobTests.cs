@@ -355,7 +355,7 @@ namespace Zalmeto.Tests
             Published<NotificationMessage>(() => trades.TradeLineActionCommand.Execute(offer), m => m.Message == "TradeSuccess");
 
             Assert.Equal(2, picker.Shown.Count);
-            Assert.Equal(new object[] { TradeLineState.Complete, TradeLineType.Completed, true }, new object[] { offer.State, offer.Type, offer.TradeLine.Handled });
+            Assert.Equal(new object[] { TradeLineState.Close, TradeLineType.Sent, true }, new object[] { offer.State, offer.Type, offer.TradeLine.Handled });
             var sent = ((TradeSelectPhotoesViewModel)picker.Shown[1]).SelectedPhotos.Single();
             Assert.Equal("ann.jpg", Path.GetFileName(sent.Name.Replace('\\', '/')));
             var received = _bob.FetchExchangedPhotosForContactUid(Ann.GetUserId()).SelectMany(s => s.photos).Select(p => p.pid);

@@ -6,13 +6,13 @@ namespace Zalmeto.Core.Models
         SetupByMe,
         SetupByOtherPeople,
         Both,
-        Offer = SetupByMe,
-        Request = ServerSuggest,
-        Receive = SetupByOtherPeople,
         Sent,
         Sended = Sent,
-        Completed = Both,
         Handled,
-        WaitingForTrade
+        WaitingForTrade,
+        Completed = Both,
+        Offer = SetupByMe,
+        Request = ServerSuggest,
+        Receive = SetupByOtherPeople
     }
 }
