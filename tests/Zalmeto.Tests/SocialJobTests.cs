@@ -269,7 +269,6 @@ namespace Zalmeto.Tests
                 invite.SelectIndex = 0;
                 SpinWait.SpinUntil(() => badges.Count > 1, 2000);
             }
-            Console.Error.WriteLine("DBG " + string.Join(",", badges) + " " + string.Join(",", invite.RequestedContacts.Select(c => c.Name + c.State)));
             Assert.Equal(new[] { 1 }, badges);
             Assert.Single(bob.GetAllNotifications(), n => n.type == "invite_accepted");
             Assert.Equal("Bob", invite.MyFriends[0].Name);
