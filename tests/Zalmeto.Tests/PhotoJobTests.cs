@@ -349,6 +349,7 @@ namespace Zalmeto.Tests
             }, m => m.State == BackupState.Cancelled);
 
             Assert.IsType<ConfirmCancelViewModel>(Program.Dialogs.Shown.Last());
+            Until(() => !widget.IsUploading, "the widget still shows the upload");
             Assert.Equal(new[] { photos[0].ZalmetoId }, Zalmeto.FetchPhotos().Select(p => p.id));
             Published<NotificationMessage>(() => page.DoBackup(new Share { Photos = photos.Skip(1).ToList() }, 1, 1), m => m.Message == "PhotoUploaded");
             Assert.Equal(2, Zalmeto.FetchPhotos().Count);

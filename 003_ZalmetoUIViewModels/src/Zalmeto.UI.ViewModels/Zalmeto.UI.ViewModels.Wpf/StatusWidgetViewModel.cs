@@ -28,7 +28,7 @@ namespace Zalmeto.UI.ViewModels
 
         private void OnBackupMessage(BackupMessage message)
         {
-            if (message.State == BackupState.Completed)
+            if (message.State == BackupState.Completed || message.State == BackupState.Cancelled)
             {   
                 IsUploading = false;
                 ShowUploadProgress = false;
