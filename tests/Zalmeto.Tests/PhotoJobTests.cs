@@ -216,6 +216,7 @@ namespace Zalmeto.Tests
 
             var page = Mvx.IocConstruct<GalleryPage>();
             var gallery = page.ShowDates();
+            july.Type = ClusterType.CLUSTER; // as the date page shows the server's month clusters
             Published<GetAllPhotosForLinkedAlbumMessage>(
                 () => gallery.SetMonthClusters(new Dictionary<int, ICollection<Cluster>>(), july, months), m => true);
             Assert.Equal(photos.Take(2).Select(p => p.ZalmetoId).OrderBy(id => id), gallery.DisplayPhotos.Select(p => p.Photo.ZalmetoId).OrderBy(id => id));
@@ -223,25 +224,32 @@ namespace Zalmeto.Tests
             Assert.False(gallery.IsCalNext);
 
             page.CurrentPage = GalleryPages.Photo;
-            var first = gallery.DisplayPhotos[0].Photo;
             Published<GetPhotoCommentsMessage>(() => gallery.DisplayPhotos[0].OpenCommand.Execute(null), m => true);
             var lightBox = page.LightBoxViewModel;
-            Assert.Equal(first.Name, lightBox.OriginalFileName);
+            Assert.Equal(gallery.DisplayPhotos[0].Photo.Name, lightBox.OriginalFileName);
+            lightBox.GotoNextPhotoCommand.Execute(null);
+            Assert.Equal(gallery.DisplayPhotos[1].Photo.Name, lightBox.OriginalFileName);
+
+            // March 2013 has no month cluster on this computer: it opens with the online photos taken in it, whose
+            // edits and download go to the server.
+            page.CurrentPage = GalleryPages.Photo;
+            Published<ListServerAlbumMessage>(() => gallery.GotoPreviousCalenderCommand.Execute(null), m => true);
+            var march = gallery.DisplayPhotos.Single().Photo;
+            Assert.Equal(photos[2].ZalmetoId, march.ZalmetoId);
+            Published<GetPhotoCommentsMessage>(() => gallery.DisplayPhotos[0].OpenCommand.Execute(null), m => true);
             lightBox.AddCommentCommand.Execute("Nice light");
-            lightBox.EditableTitle = "Sunset";
+            lightBox.EditableTitle = "Snow";
             lightBox.SavePhotoInfoCommand.Execute(null);
             lightBox.RotateRight();
             lightBox.GotoNextPhotoCommand.Execute(null);
+            Program.Dialogs.Folder = Root;
+            Published<NotificationMessage>(lightBox.Download, m => m.Message == "SingleDownloaded");
 
-            Assert.Equal(gallery.DisplayPhotos[1].Photo.Name, lightBox.OriginalFileName);
-            Until(() => Zalmeto.FetchPhotoById(first.ZalmetoId).title == "Sunset", "the title was not saved");
-            Until(() => Zalmeto.FetchPhotoById(first.ZalmetoId).rotation == 90, "the rotation was not saved");
-            Until(() => Photos.GetAllCommentsForPhoto(first).Result.Any(c => c.Message == "Nice light" && c.FullName == "You"),
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Root, "photos", "2.jpg")), File.ReadAllBytes(Root + "\\2.jpg"));
+            Until(() => Zalmeto.FetchPhotoById(march.ZalmetoId).title == "Snow", "the title was not saved");
+            Until(() => Zalmeto.FetchPhotoById(march.ZalmetoId).rotation == 90, "the rotation was not saved");
+            Until(() => Photos.GetAllCommentsForPhoto(march).Result.Any(c => c.Message == "Nice light" && c.FullName == "You"),
                 "the comment was not saved");
-
-            // March 2013 has no month cluster on this computer: it opens with the online photos taken in it.
-            Published<ListServerAlbumMessage>(() => gallery.GotoPreviousCalenderCommand.Execute(null), m => true);
-            Assert.Equal(new[] { photos[2].ZalmetoId }, gallery.DisplayPhotos.Select(p => p.Photo.ZalmetoId));
         }
     }
 

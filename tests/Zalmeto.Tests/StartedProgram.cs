@@ -110,7 +110,8 @@ namespace Zalmeto.Tests
         public bool ShowBrowser(string url) { Browsed.Add(url); return true; }
         public void ShowShareImageBox(string url) { }
         public void ShowShareLocalImageBox(string file) { }
-        public string SelectFileSystemFolder() { return null; }
+        public string Folder;
+        public string SelectFileSystemFolder() { return Folder; }
         public void ExitApp(int exitCode = 0) { }
         public void ShowAppWindow() { }
         public bool IsAppWindowVisable() { return true; }
