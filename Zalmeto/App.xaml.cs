@@ -8,18 +8,21 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.ViewModels;
 using Cirrious.MvvmCross.Views;
+using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.UIDialogService;
 using Zalmeto.Core.Plugins.Wpf.UIDialogService;
 using Zalmeto.Core.Repositories.Messages;
 using Zalmeto.UI.ViewModels;
 using Zalmeto.UI.ViewModels.ViewModels;
+using NotificationType = Zalmeto.UI.ViewModels.ViewModels.NotificationType;
 
 namespace Zalmeto
 {
     public partial class App : Application
     {
         private MvxSubscriptionToken _friendRequestToken;
+        private MvxSubscriptionToken _notificationToken;
         private int _friendRequests;
 
         protected override void OnStartup(StartupEventArgs e)
@@ -37,6 +40,7 @@ namespace Zalmeto
             new Setup().Initialize();
             Mvx.RegisterSingleton<IMvxViewDispatcher>(new WpfPresenter(window));
             _friendRequestToken = Mvx.Resolve<IMvxMessenger>().SubscribeOnMainThread<NewFriendRequestMessage>(OnNewFriendRequest, MvxReference.Strong);
+            _notificationToken = Mvx.Resolve<IMvxMessenger>().SubscribeOnMainThread<NotificationReceivedMessage>(OnNotificationReceived, MvxReference.Strong);
             Mvx.Resolve<IMvxAppStart>().Start();
         }
 
@@ -58,10 +62,39 @@ namespace Zalmeto
         {
             var more = message.Count > _friendRequests;
             _friendRequests = message.Count;
+            if (more)
+                ShowTrayPopup(new NotificationViewModel { Type = NotificationType.NewFriend, Count = message.Count });
+        }
+
+        // So do the server's notifications of a new trade, a friend to trade with and an accepted invitation.
+        private void OnNotificationReceived(NotificationReceivedMessage message)
+        {
+            foreach (var notification in message.NewNotifications)
+            {
+                switch (notification.Type)
+                {
+                    case "new_trade":
+                        var trade = (tradeNotificationData)notification.Data;
+                        ShowTrayPopup(new NotificationViewModel { Type = NotificationType.Trade, Contact = new Contact { Name = trade.fullname, Email = trade.email } });
+                        break;
+                    case "recommendation":
+                        var match = (RecommandationNotificationData)notification.Data;
+                        ShowTrayPopup(new NotificationViewModel { Type = NotificationType.Match, Contact = new Contact { Name = match.matchFullname } });
+                        break;
+                    case "invite_accepted":
+                        var friend = (FriendRequestNotificationData)notification.Data;
+                        ShowTrayPopup(new NotificationViewModel { Type = NotificationType.Contact, Contact = new Contact { Name = friend.fullname, Email = friend.email } });
+                        break;
+                }
+            }
+        }
+
+        private void ShowTrayPopup(NotificationViewModel popup)
+        {
             var show = string.Equals(Mvx.Resolve<IConfiguration>().NotificationShowType, NotificationShowType.Show.ToString(), StringComparison.OrdinalIgnoreCase);
             var dialogs = Mvx.Resolve<IUiDialogService>() as WpfUiDialogService;
-            if (more && show && dialogs != null && !MainWindow.IsActive)
-                dialogs.ShowTrayPopup(new NotificationViewModel { Type = NotificationType.NewFriend, Count = message.Count });
+            if (show && dialogs != null && !MainWindow.IsActive)
+                dialogs.ShowTrayPopup(popup);
         }
     }
 }
