@@ -24,6 +24,7 @@ namespace ZalmetoServer
             Add("POST", "cf/user/autobackup/update.json", true, r => SetFlag(r, "autobackup"));
             Add("POST", "v2/user/password/request.json", false, ResetPassword);
             Add("GET", "cf/user/openphoto/loginwithfacebook", false, FacebookLogin);
+            Add("GET", "cf/user/openphoto/loginandjump.json", false, LoginAndJump);
             Add("GET", "cf/user/openphoto/loginwithfacebook/done", false, r => Page("Signed in", "You are signed in to Zalmeto with Facebook."));
             Add("GET", "cf/appversion/checkVersionStatus.json", false, CheckVersion);
             Add("GET", "download/Zalmeto-{version}.exe", false, r => r.Arg("version") != LatestVersion ? new Reply { Status = 404, Raw = new byte[0] }
@@ -102,6 +103,16 @@ namespace ZalmetoServer
             SignIn(r, user, token);
             var done = "cf/user/openphoto/loginwithfacebook/done?token=" + Uri.EscapeDataString(token) + "&sessionid=" + r.NewSession;
             return new Reply { Status = 302, Location = ZalmetoUrl + done, Raw = new byte[0] };
+        }
+
+        // The browser is signed in with the client's token and sent on to the page named by r.
+        private Reply LoginAndJump(Req r)
+        {
+            User user;
+            if (!_tokens.TryGetValue(r.Q("token"), out user))
+                return Fail(401, "The sign-in token is not valid.");
+            SignIn(r, user, r.Q("token"));
+            return new Reply { Status = 302, Location = r.Q("r"), Raw = new byte[0] };
         }
 
         private static Reply Page(string title, string text)

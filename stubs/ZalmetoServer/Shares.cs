@@ -20,6 +20,7 @@ namespace ZalmetoServer
             Add("GET", "zeus/shares/uid/{uid}/all", true, r => SharesWith(r, UserById(r.Arg("uid")), r.Arg("uid")));
             Add("GET", "zeus/shares/email/{email}", true, r => SharesWith(r, UserByEmail(r.Arg("email")), r.Arg("email")));
             Add("GET", "cf/share/exchange-{uid}/photos.json", true, Exchange);
+            Add("GET", "cf/share/exchange-{uid}", true, Exchange);
             Add("POST", "photofinder/share/reminderTradeEmail.json", true, Reminder);
             Add("GET", "zeus/trade/device/{device}", true, Trades);
             Add("GET", "zeus/trade/pending", true, PendingTrades);
@@ -145,6 +146,9 @@ namespace ZalmetoServer
                 json["lastUpdateTime"] = DateText(s.Time);
                 return json;
             }));
+            // The site's page of the exchange (no .json): the photos' names as plain HTML.
+            if (!r.Path.EndsWith(".json", StringComparison.Ordinal))
+                return Page("Photos exchanged with " + other.Fullname, string.Join("<br>", photos.Select(p => p["filenameOriginal"])));
             return Ok(Page(photos, r.Q("pageSize"), r.Q("page")));
         }
 

@@ -363,6 +363,13 @@ namespace Zalmeto.Tests
             Mvx.Resolve<ITradeRepository>().CheckTradeNow();
             Until(() => trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single().State == TradeLineState.Complete);
             Assert.Equal("Gave 1 received 1.", trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single().TradeMessage);
+            // Viewed, it signs the browser in with the saved credential and ends on the photos exchanged with Bob.
+            Mvx.Resolve<IAuthenticateRepository>().SaveCredential(new Credential { Type = LoginType.Cloud, Token = Ann.Login("ann@example.com", "secret1", "PF", "1.0.0").Token });
+            trades.TradeLineActionCommand.Execute(trades.Clusters.Single(t => t.Trade.Id == _annEvent).TradeLines.Single());
+            var browser = (HttpWebRequest)WebRequest.Create(picker.Browsed.Single());
+            browser.CookieContainer = new CookieContainer();
+            using (var page = new StreamReader(browser.GetResponse().GetResponseStream()))
+                Assert.Contains("bob.jpg", page.ReadToEnd());
         }
 
         [Fact]

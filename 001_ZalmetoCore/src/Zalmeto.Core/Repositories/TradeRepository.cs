@@ -296,7 +296,7 @@ namespace Zalmeto.Core.Repositories
 
 		private string GetTradeLineUrl( TradeLine line)
 		{
-			return "";
+			return _zalmetoService.GetLongJumpUrl(_localDb.FetchCredentialByType(LoginType.Zalmeto).Token, _zalmetoService.GetBaseUrl() + "cf/share/exchange-" + line.ContactId);
 		}
 
 		private ICollection<Trade> InitTrades(bool reload)
