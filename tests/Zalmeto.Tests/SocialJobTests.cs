@@ -314,13 +314,19 @@ namespace Zalmeto.Tests
         }
 
         // The trade's pickers as their views bind them: the photo picker is cancelled the first time, then every
-        // photo it proposes is picked and sent on with Next; the friend picker is given Dave's address.
+        // photo it proposes is unselected, picked and sent on with Next; the friend picker goes Back when it comes
+        // third, else it is given Dave's address.
         private class PhotoPicker : Dialogs
         {
             public override bool? ShowDialog(UiDialogServiceRequest request)
             {
                 base.ShowDialog(request);
                 var friends = request.Context as TradeSelectFriendViewModel;
+                if (friends != null && Shown.Count == 3)
+                {
+                    friends.GoBackCommand.Execute(null);
+                    return false;
+                }
                 if (friends != null)
                 {
                     friends.UpdateSuggestCommand.Execute("dave@example.com");
@@ -334,6 +340,7 @@ namespace Zalmeto.Tests
                     picker.CancelCommand.Execute(null);
                     return false;
                 }
+                picker.UnselectAllCommand.Execute(null);
                 picker.SelectAllCommand.Execute(null);
                 next.Execute(null);
                 return true;
@@ -375,13 +382,16 @@ namespace Zalmeto.Tests
         [Fact]
         public void MoreFriendsInvitedToATradeReceiveItsPhotosAndAreListedOnIt()
         {
-            Mvx.RegisterSingleton<IUiDialogService>(new PhotoPicker());
+            var picker = new PhotoPicker();
+            Mvx.RegisterSingleton<IUiDialogService>(picker);
             NewTradeRequestMessage badge;
             var trades = TradesLoaded(out badge).TradeViewModel;
             var party = (DisplayTrade)trades.Clusters.Single(t => t.Trade.Id == _annParty);
 
             trades.InviteMorePeopleCommand.Execute(party); // the photos' pick is cancelled: nothing is sent
             Published<NotificationMessage>(() => trades.InviteMorePeopleCommand.Execute(party), m => m.Message == "Photos Shared");
+
+            Assert.Equal(5, picker.Shown.Count); // after Back from the friends, the photos are picked again
 
             Assert.Equal(new[] { "dave@example.com", "carol@example.com" }, party.TradeLines.Select(l => l.Contact.Email));
             var pending = Ann.FetchPendingTrades().Single(t => t.cluster_id == _annParty).pendings;

@@ -70,7 +70,7 @@ namespace Zalmeto.UI.ViewModels
         {
             get
             {
-                return _photos.Where(sp => sp.Selected).Select(sp => sp.Photo).ToArray();
+                return _photos.Where(sp => sp.Selected).Select(sp => sp.Photo).ToList();
             }
         }
 
