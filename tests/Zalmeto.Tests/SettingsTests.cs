@@ -80,11 +80,18 @@ namespace Zalmeto.Tests
         }
 
         [Fact]
-        public void TheTradeTutorialShowsOnTheTradeTabAndComesBackFromTheHeadersHelp()
+        public void TheTutorialStripsShowFromTheSavedFlagsAndTheTradeOneComesBackFromTheHeadersHelp()
         {
             var config = Mvx.Resolve<IConfiguration>();
             var trade = Mvx.Resolve<TradeViewModel>();
             var collect = (CollectViewModel)trade.TradeEventsVM;
+
+            // The friends page: "Got it" keeps the strip off.
+            var invite = (InviteViewModel)trade.InviteVM;
+            Assert.True(invite.ShowContactsTutorial);
+            invite.ShowContactsTutorial = false;
+            var saved = new TestConfiguration(_program.AppData, AppDomain.CurrentDomain.BaseDirectory);
+            Assert.False(saved.ShowContactsTutorial);
 
             trade.CurrentTab = TradeTabs.TradeEvent;
             Assert.True(collect.ShowTradeTutorial);

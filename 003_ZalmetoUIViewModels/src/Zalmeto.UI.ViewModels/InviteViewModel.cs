@@ -87,6 +87,7 @@ namespace Zalmeto.UI.ViewModels
             _contacts = contactRepository.GetAllContacts(false);
             contactRepository.ContactChanged += OnContactChanged;
             NeedShowInviteContactCompleteTutorial = false;
+            _showContactsTutorial = Mvx.Resolve<IConfiguration>().ShowContactsTutorial;
             Stage = InviteStage.Import;
             GroupContacts = new ObservableCollection<GroupContact>();
             NewContact = new NewContact();
