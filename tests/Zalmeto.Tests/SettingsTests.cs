@@ -86,12 +86,16 @@ namespace Zalmeto.Tests
             var trade = Mvx.Resolve<TradeViewModel>();
             var collect = (CollectViewModel)trade.TradeEventsVM;
 
-            // The friends page: "Got it" keeps the strip off.
+            // The friends page and the header's Back up: "Got it" keeps the strip off.
             var invite = (InviteViewModel)trade.InviteVM;
+            var header = Mvx.Resolve<MyZalmetoHeaderViewModel>();
+            header.BackupCommand.Execute(null);
             Assert.True(invite.ShowContactsTutorial);
-            invite.ShowContactsTutorial = false;
+            Assert.True(header.ShowFirstBackupTutorial);
+            invite.ShowContactsTutorial = header.ShowFirstBackupTutorial = false;
             var saved = new TestConfiguration(_program.AppData, AppDomain.CurrentDomain.BaseDirectory);
             Assert.False(saved.ShowContactsTutorial);
+            Assert.False(saved.ShowBackupTutorial);
 
             trade.CurrentTab = TradeTabs.TradeEvent;
             Assert.True(collect.ShowTradeTutorial);

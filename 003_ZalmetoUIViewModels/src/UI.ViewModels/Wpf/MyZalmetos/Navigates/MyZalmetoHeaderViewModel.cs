@@ -566,6 +566,7 @@ namespace Zalmeto.UI.ViewModels
         {
             _analyticsService.FirePageAction("Backup[Event]");
             ShowBackupPremium = true;
+            ShowFirstBackupTutorial = _configuration.ShowBackupTutorial;
             var session = Session as IBackupable;
             if (session != null)
             {
