@@ -7,6 +7,7 @@ using Xunit;
 using Zalmeto.Core.Models;
 using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.ExecutionManager;
+using Zalmeto.Core.Plugins.ImportContacts;
 using Zalmeto.Core.Plugins.Wpf.ExecutionManager;
 using Zalmeto.Core.Plugins.ZalmetoServiceCore;
 using Zalmeto.Core.Repositories;
@@ -83,6 +84,7 @@ namespace Zalmeto.Tests
         public void TheTutorialStripsShowFromTheSavedFlagsAndTheTradeOneComesBackFromTheHeadersHelp()
         {
             var config = Mvx.Resolve<IConfiguration>();
+            Mvx.RegisterSingleton<IImportContactService>(new InviteJobTests.AddressBook());
             var trade = Mvx.Resolve<TradeViewModel>();
             var collect = (CollectViewModel)trade.TradeEventsVM;
 
@@ -96,6 +98,16 @@ namespace Zalmeto.Tests
             var saved = new TestConfiguration(_program.AppData, AppDomain.CurrentDomain.BaseDirectory);
             Assert.False(saved.ShowContactsTutorial);
             Assert.False(saved.ShowBackupTutorial);
+
+            // An import that brings contacts shows the "import done" strip until "Got it".
+            var shown = new List<bool>();
+            invite.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "NeedShowInviteContactCompleteTutorial") shown.Add(invite.NeedShowInviteContactCompleteTutorial);
+            };
+            invite.ImportHotmailCommand.Execute(null);
+            invite.HideImportContactCompleteTutorialCommand.Execute(null);
+            Assert.Equal(new[] { true, false }, shown);
 
             trade.CurrentTab = TradeTabs.TradeEvent;
             Assert.True(collect.ShowTradeTutorial);

@@ -198,7 +198,7 @@ namespace Zalmeto.Tests
     public class InviteJobTests : SocialTestBase
     {
         // Stands in for the Windows-only address-book import (login windows), asked by provider.
-        private class AddressBook : IImportContactService
+        internal class AddressBook : IImportContactService
         {
             public readonly List<ContactProvider> Asked = new List<ContactProvider>();
 

@@ -600,6 +600,8 @@ namespace Zalmeto.UI.ViewModels
                 DataReady = false;
                 var c = Mvx.Resolve<IConfiguration>();
                 c.ShowContactsTutorial = false;
+                NeedShowInviteContactCompleteTutorial = true;
+                RaisePropertyChanged(() => NeedShowInviteContactCompleteTutorial);
                 _currentContactProvider = service.Provider;
                 if (service.Provider == ContactProvider.Facebook)
                     GenerateFBContactsToInvite(contactCollection);
