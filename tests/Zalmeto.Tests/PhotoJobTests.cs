@@ -218,7 +218,7 @@ namespace Zalmeto.Tests
             var gallery = page.ShowDates();
             july.Type = ClusterType.CLUSTER; // as the date page shows the server's month clusters
             Published<GetAllPhotosForLinkedAlbumMessage>(
-                () => gallery.SetMonthClusters(new Dictionary<int, ICollection<Cluster>>(), july, months), m => true);
+                () => gallery.SetMonthClusters(new Dictionary<int, ICollection<Cluster>> { { 2014, new List<Cluster> { july } } }, july, months), m => true);
             Assert.Equal(photos.Take(2).Select(p => p.ZalmetoId).OrderBy(id => id), gallery.DisplayPhotos.Select(p => p.Photo.ZalmetoId).OrderBy(id => id));
             Assert.True(gallery.IsCalPrevious);
             Assert.False(gallery.IsCalNext);
@@ -250,6 +250,14 @@ namespace Zalmeto.Tests
             Until(() => Zalmeto.FetchPhotoById(march.ZalmetoId).rotation == 90, "the rotation was not saved");
             Until(() => Photos.GetAllCommentsForPhoto(march).Result.Any(c => c.Message == "Nice light" && c.FullName == "You"),
                 "the comment was not saved");
+
+            // Forward to July on this computer: a photo never rotated opens unrotated, whatever the last one showed.
+            page.CurrentPage = GalleryPages.Photo;
+            Published<GetAllPhotosForLinkedAlbumMessage>(() => gallery.GotoNextCalenderCommand.Execute(null), m => true);
+            Published<GetPhotoCommentsMessage>(() => gallery.DisplayPhotos[0].OpenCommand.Execute(null), m => true);
+            Assert.Equal(0, lightBox.RotateAngle);
+            lightBox.RotateRight();
+            Assert.Equal(90, lightBox.RotateAngle);
         }
     }
 

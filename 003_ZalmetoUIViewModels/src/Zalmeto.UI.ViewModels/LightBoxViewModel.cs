@@ -93,6 +93,7 @@ namespace Zalmeto.UI.ViewModels
 
             _photos = photos;
             _current = _photos.IndexOf(photo);
+            _rotate = _photos[_current].RotateAngle;
 
             GetPhotoComments();
             RaiseAllPropertiesChanged();
