@@ -155,6 +155,7 @@ namespace Zalmeto.Tests
         {
             var bob = Friend("Bob", "bob@example.com");
             Mvx.Resolve<IContactRepository>().SaveContact2DB(new Contact { Email = "bob@example.com", Name = "Bob" });
+            Mvx.Resolve<IContactRepository>().SaveContact2DB(new Contact { Email = "gina@example.com", Name = "Gina" });
             var day = new DateTime(2014, 7, 1, 12, 0, 0, DateTimeKind.Utc);
             var photos = new List<Photo> { NewPhoto("beach.jpg", day), NewPhoto("sea.jpg", day) };
             var gallery = Mvx.IocConstruct<PhotoJob.GalleryPage>().PhotoGalleryViewModel;
@@ -181,6 +182,7 @@ namespace Zalmeto.Tests
             Assert.Contains("bob@example.com", invited);
             Assert.Contains("erin@example.com", invited);
             Assert.DoesNotContain("frank@example", invited);
+            Assert.DoesNotContain("gina@example.com", invited); // a contact not shared with is not invited
         }
 
         [Fact]

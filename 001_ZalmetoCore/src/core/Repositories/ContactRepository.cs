@@ -291,7 +291,7 @@ namespace Zalmeto.Core.Repositories
                 if (_invitedContacts == null)
                     FetchAllInvitedContacts();
                 var kcontacts = _zalmetoService.FetchAllBririroContacts();
-                var invitees = _contacts.Select(c => new InviteeContact(c)).Except(_invitedContacts, _inviteeContactComparer).ToList();
+                var invitees = contacts.Select(c => new InviteeContact(c)).Except(_invitedContacts, _inviteeContactComparer).ToList();
                 foreach (var contact in invitees)
                 {
                     if (kcontacts.Any(kc => kc.email == contact.Email))
