@@ -121,6 +121,13 @@ namespace ZalmetoServer
             return new Reply { Raw = Encoding.UTF8.GetBytes(html), ContentType = "text/html; charset=utf-8" };
         }
 
+        // Ends every session, as the real service does when they expire: calls answer 403 until signed in again.
+        public void ExpireSessions()
+        {
+            lock (_lock)
+                _sessions.Clear();
+        }
+
         // Every account here is a Zeus account, so "newaccount" is always set (the client turns Zeus calls off without it).
         private Reply SignIn(Req r, User user, string token)
         {

@@ -447,6 +447,19 @@ namespace Zalmeto.Tests
         }
 
         [Fact]
+        public async Task TheFriendRequestPollSignsInAgainWithTheTokenWhenTheSessionHasExpired()
+        {
+            var bob = Friend("Bob", "bob@example.com");
+            Assert.True(await bob.SendInvite(new List<Contact> { new Contact { Email = "ann@example.com" } }, ""));
+            Mvx.Resolve<IContactRepository>();
+            Program.Server.ExpireSessions();
+
+            var badge = Published<NewFriendRequestMessage>(() => Mvx.Resolve<IMvxMessenger>().Publish(new SystemInitiateMessage(this)));
+
+            Assert.Equal(1, badge.Count);
+        }
+
+        [Fact]
         public async Task ServerNotificationsArePublishedOnceKeptAndMarkedConsumed()
         {
             var bob = Friend("Bob", "bob@example.com");

@@ -1089,7 +1089,10 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
 
 
                         if (LoginWithToken(_token, "PC").Succeed)
+                        {
+                            request.CookieContainer = _cookies;
                             continue;
+                        }
                         return response;
                     }
                     catch (JsonException e)
