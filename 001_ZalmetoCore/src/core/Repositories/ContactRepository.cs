@@ -394,7 +394,14 @@ namespace Zalmeto.Core.Repositories
 
         void OnPollTimer(object state)
         {
-            NewFriendRequestTimeStamp = CheckNewFriendRequest();
+            try
+            {
+                NewFriendRequestTimeStamp = CheckNewFriendRequest();
+            }
+            catch (Exception e)
+            {
+                _logger.Error("Friend request poll failed - error({0})", e);
+            }
             SetPoll();
         }
 
