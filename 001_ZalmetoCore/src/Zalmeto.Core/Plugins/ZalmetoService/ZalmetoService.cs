@@ -978,7 +978,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
             var uri = _zeusUrl + "notifications";
             var request = new MvxWwwFormRestRequest<string>(uri, "POST", "application/json", null) { CookieContainer = _cookies, Verb = "GET" };
             var response = GetWebResponseSync<NotificationsResponse>(request);
-            if (response == null || response.result.notifications == null || response.code != 200)
+            if (response == null || response.result == null || response.result.notifications == null || response.code != 200)
             {
                 return new List<ZalmetoNotification>();
             }
