@@ -223,11 +223,12 @@ namespace Zalmeto.Core.Repositories
         }
         private void FetchReceivedInvitesNew()
         {
+            var refreshTime = DateTime.Now;
             var invitesNew = _zalmetoService.FetchReceivedInvites(InviteContactStatus.invited, _lastRefreshTime);
             var countNew = invitesNew.Count;
             if (countNew > 0)
             {
-                _lastRefreshTime = DateTime.Now;
+                _lastRefreshTime = refreshTime;
 
                 _messenger.Publish(new NewReceivedInviteMessage(this, invitesNew));
             }
