@@ -261,8 +261,7 @@ namespace Zalmeto.Core.Repositories
                 var ret = _zalmetoService.UpdateReceivedInvite("accept", user, type);
                 if (ret)
                 {
-                    _newFriendRequestCount--;
-                    _messenger.Publish(new NewFriendRequestMessage(this, _newFriendRequestCount));
+                    _messenger.Publish(new NewFriendRequestMessage(this, ModifyNewFriendRequestCount(-1)));
                 }
                 return ret;
             });
@@ -275,8 +274,7 @@ namespace Zalmeto.Core.Repositories
                 var ret = _zalmetoService.UpdateReceivedInvite("ignore", user, type);
                 if (ret)
                 {
-                    _newFriendRequestCount--;
-                    _messenger.Publish(new NewFriendRequestMessage(this, _newFriendRequestCount));
+                    _messenger.Publish(new NewFriendRequestMessage(this, ModifyNewFriendRequestCount(-1)));
                 }
                 return ret;
             });
