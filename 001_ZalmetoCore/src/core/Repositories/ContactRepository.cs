@@ -349,6 +349,7 @@ namespace Zalmeto.Core.Repositories
                 if (_invitedContacts.All(kc => kc.Email != c.contactInfo))
                 {
                     _localDb.SaveInviteeContact(invitee);
+                    _invitedContacts.Add(invitee);
                 }
                 invitees.Add(invitee);
 
