@@ -762,7 +762,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
                         string header = string.Format(headerTemplate, "photo", photo.Name, "image/jpeg");
                         var headerbytes = Encoding.UTF8.GetBytes(header);
                         requestStream.Write(headerbytes, 0, headerbytes.Length);
-                        requestStream.Write(contents, 0, contents.Length);
+                        reSized.CopyTo(requestStream);
 
 
                         var boundarybytes = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
