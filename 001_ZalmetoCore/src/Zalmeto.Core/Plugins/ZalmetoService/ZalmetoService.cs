@@ -1120,10 +1120,12 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
             {
                 try
                 {
-                    var response = await request.GetResponseAsync();
-                    var httpWebResponse = response;
-                    var responseReader = new StreamReader(httpWebResponse.GetResponseStream());
-                    var jsonString = responseReader.ReadToEnd();
+                    string jsonString;
+                    using (var response = await request.GetResponseAsync())
+                    using (var responseReader = new StreamReader(response.GetResponseStream()))
+                    {
+                        jsonString = responseReader.ReadToEnd();
+                    }
 
                     try
                     {
