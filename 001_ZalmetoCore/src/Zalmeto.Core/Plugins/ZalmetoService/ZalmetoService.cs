@@ -1602,8 +1602,8 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
             return Task.Factory.StartNew<bool>(() =>
                 {
                     var ids = string.Join(",", contacts.Select(c =>
-                        string.Format("{{\"invId\":\"{0}\",\"invType\":\"{1}\" {2}}}", c.Type == ContactType.Facebook ? c.UserId : c.Email,
-                                                          c.Type == ContactType.Facebook ? "facebook" : "email",string.IsNullOrEmpty(c.Name)? string.Empty: string.Format(",\"fullname\":\"{0}\"",c.Name))));
+                        string.Format("{{\"invId\":{0},\"invType\":\"{1}\" {2}}}", JsonConvert.ToString(c.Type == ContactType.Facebook ? c.UserId : c.Email),
+                                                          c.Type == ContactType.Facebook ? "facebook" : "email",string.IsNullOrEmpty(c.Name)? string.Empty: string.Format(",\"fullname\":{0}",JsonConvert.ToString(c.Name)))));
                     var uri = _zeusUrl + "contact/invite?refer=PF";
                     var requestBody = "{\"invitees\":[" + ids + "]}";
                     var request = new MvxStringRestRequest(uri, null, "POST", "application/json", null)
