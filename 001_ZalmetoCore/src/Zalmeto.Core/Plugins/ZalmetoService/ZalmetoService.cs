@@ -1733,7 +1733,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
                 return false;
             }
 
-            return false;
+            return true;
         }
 
         public bool CheckEmail(string email)
