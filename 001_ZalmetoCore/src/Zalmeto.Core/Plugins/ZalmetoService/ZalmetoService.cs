@@ -1738,7 +1738,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
 
         public bool CheckEmail(string email)
         {
-            var uri = _url + "cf/user/checkemail.json?email=" + email;
+            var uri = _url + "cf/user/checkemail.json?email=" + Uri.EscapeDataString(email);
             var request = new MvxWwwFormRestRequest<string>(uri, "POST", "application/json", null) { CookieContainer = _cookies, Verb = "GET" };
             var response = GetWebResponseSync<Response>(request);
             return response != null && 200 == response.code;
@@ -1753,7 +1753,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
             {
                 return new string[0];
             }
-            string allemails = enumerable.Aggregate(string.Empty, (current, item) => current + item + ",");
+            string allemails = enumerable.Aggregate(string.Empty, (current, item) => current + Uri.EscapeDataString(item) + ",");
             string uri = _zeusUrl + "validate_users?" +
                              "emails=" + allemails.Substring(0, allemails.Length - 1);
             var request = new MvxWwwFormRestRequest<string>(uri, "POST", "application/json", null) { CookieContainer = _cookies, Verb = "GET" };
