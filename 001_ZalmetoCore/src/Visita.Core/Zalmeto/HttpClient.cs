@@ -117,6 +117,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
                 });
 
                 waitHandler.WaitOne();
+                waitHandler.Dispose();
                 if (ex != null)
                 {
                     if (IsNetworkDown)
@@ -223,6 +224,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
                     }
             }, request);
                 waitHandler.WaitOne();
+                waitHandler.Dispose();
             return result;
         }
     }
