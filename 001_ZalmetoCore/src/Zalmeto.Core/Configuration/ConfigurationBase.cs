@@ -37,8 +37,8 @@ namespace Zalmeto.Core.Plugins.Configuration
             if (!isConfigFileExists)
             {
                 fileStore.EnsureFolderExists(appDataPath);
-                fileStore.TryReadTextFile(fullCommonConfigurationFilePath, out fileContent);
-                fileStore.WriteFile(fullConfigurationFilePath, fileContent);
+                if (fileStore.TryReadTextFile(fullCommonConfigurationFilePath, out fileContent))
+                    fileStore.WriteFile(fullConfigurationFilePath, fileContent);
             }
 
             if (!fileStore.TryReadTextFile(fullConfigurationFilePath, out fileContent))
