@@ -127,7 +127,8 @@ namespace Zalmeto.Core.Plugins.Analytics
             Dictionary<string, object> paraDictionary = new Dictionary<string, object>(_baseParas);
             AddDictionary(paraDictionary, (Dictionary<string, object>)paras);
             GetServerData();
-            AddDictionary(paraDictionary, this._zalmetoServerParas);
+            lock (_zalmetoServerParas)
+                AddDictionary(paraDictionary, this._zalmetoServerParas);
             paraDictionary.Add("z", i);
             
             MvxWwwFormRestRequest<string> request = 
