@@ -24,9 +24,9 @@ namespace Zalmeto.Core.Utility
         public override void Write(byte[] buffer, int offset, int count)
         {
             _inner.Write(buffer, offset, count);
+            _written += count;
             if (_maxBytesPerSecond <= 0)
                 return;
-            _written += count;
             var due = _written * 1000 / _maxBytesPerSecond - _watch.ElapsedMilliseconds;
             if (due > 0)
                 Thread.Sleep((int)due);
