@@ -17,6 +17,7 @@ namespace Zalmeto.Core.Utility.CoR
 
         public virtual void Execute(T arg)
         {
+            this.WasExecuted = true;
             if (this.Successor != null)
             {
                 this.Successor.Execute(arg);
