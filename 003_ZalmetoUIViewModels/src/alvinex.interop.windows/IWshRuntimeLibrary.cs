@@ -9,10 +9,13 @@ namespace IWshRuntimeLibrary {
     [ComImport]
     public interface IWshShortcut
     {
+        void _VtblGap1_3();
         [DispId(1001)]
         string Description { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        void _VtblGap2_5();
         [DispId(1005)]
         string TargetPath { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        void _VtblGap3_5();
         [DispId(0x7d1)]
         void Save();
     }
