@@ -549,9 +549,11 @@ namespace Zalmeto.UI.ViewModels
 
         private void SetStartup(bool enable, string appName, string path)
         {
-            var rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-            if (enable) rk.SetValue(appName, path + " /StartMinimized");
-            else { if (rk.GetValue(appName) != null) rk.DeleteValue(appName); }
+            using (var rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
+            {
+                if (enable) rk.SetValue(appName, "\"" + path + "\" /StartMinimized");
+                else { if (rk.GetValue(appName) != null) rk.DeleteValue(appName); }
+            }
         }
 
         private MvxCommand _defaultSettingCommand;
