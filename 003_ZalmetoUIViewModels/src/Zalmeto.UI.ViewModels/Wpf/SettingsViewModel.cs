@@ -533,6 +533,10 @@ namespace Zalmeto.UI.ViewModels
             if (folders.Count == 0)
             {
                 _dialogService.ShowMessageBox("You must have at least one folder selected to continue!");
+                foreach (var path in existPath)
+                {
+                    PhotoFolders.Add(new FolderItem { Path = path, Selected = false });
+                }
                 return;
             }
 
