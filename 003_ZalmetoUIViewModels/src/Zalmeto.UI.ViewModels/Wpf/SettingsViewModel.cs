@@ -342,7 +342,7 @@ namespace Zalmeto.UI.ViewModels
             {
                 ErrorMsgExStorageVisibility = Visibility.Visible;
                 ErrorMsgUnaccessVisibility = Visibility.Collapsed;
-                _analyticsService.FirePageAction("Add-Folder/Error/Network-Folder-Not-Permitted[Event]");
+                _analyticsService.FirePageAction("Add-Folder/Error/Removable-Folder-Not-Permitted[Event]");
             }
             else
             {
