@@ -1003,12 +1003,12 @@ namespace Zalmeto.UI.ViewModels
             _configuration.AutoUploadType = AutoUpload.ToString();
             //save folders if changed
             var validFolder = new Collection<string>();
-            var defaultFolder = _configuration.DefaultPhotoSearchPaths;
-            var foldersChanged = PhotoFolders.Count != defaultFolder.Count;
+            var savedFolder = _configuration.PhotoSearchPaths;
+            var foldersChanged = PhotoFolders.Count != savedFolder.Count;
             foreach (var folder in PhotoFolders)
             {
                 if (foldersChanged ||
-                    defaultFolder.All(p => string.Compare(p, folder.Path, StringComparison.OrdinalIgnoreCase) != 0))
+                    savedFolder.All(p => string.Compare(p, folder.Path, StringComparison.OrdinalIgnoreCase) != 0))
                     foldersChanged = true;
                 validFolder.Add(folder.Path);
             }
