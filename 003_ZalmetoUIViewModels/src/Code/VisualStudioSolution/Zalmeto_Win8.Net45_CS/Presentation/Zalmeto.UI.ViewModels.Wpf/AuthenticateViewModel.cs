@@ -200,9 +200,9 @@ namespace Zalmeto.UI.ViewModels
             {
                 if (this._ForgatPasswordExpander != value)
                 {
-                    ((IGaAnalyticsService)(this._analyticsService)).SendPageviewAnalyticsRequest("[Desktop-PC]/Splash/Forgot_Password[Event]");
                     if (value)
                     {
+                        ((IGaAnalyticsService)(this._analyticsService)).SendPageviewAnalyticsRequest("[Desktop-PC]/Splash/Forgot_Password[Event]");
                         ((IGaAnalyticsService)(this._analyticsService)).SendPageviewAnalyticsRequest("[Desktop-PC]/Splash/Forgot_Password[Page]");
                         this.SingninExpander = false;
                         this.CreateAccountExpander = false;
