@@ -508,6 +508,7 @@ namespace Zalmeto.UI.ViewModels
             }
             catch (Newtonsoft.Json.JsonException)
             {
+                this.Error.Message = "ErrorSignin";
             }
                    
     }
