@@ -547,7 +547,9 @@ namespace Zalmeto.UI.ViewModels
                 this.CanAcceptUserInput = true;
             }
 
+            this.CanAcceptUserInput = false;
             var result = await Task.Factory.StartNew<PasswordResetResponse>(ReqResetPassword);
+            this.CanAcceptUserInput = true;
             if (null == result)
             {
                 this.Error.Message = "ErrorSigninNetworkDown";
