@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using System.Threading.Tasks;
 using Cirrious.CrossCore;
@@ -21,6 +23,7 @@ using Zalmeto.Core.Repositories;
 using Zalmeto.Core.Repositories.Messages;
 using Zalmeto.Core.Utility.Cryptography;
 using Zalmeto.UI.ViewModels;
+using Zalmeto.UI.ViewModels.DisplayItems;
 using static Zalmeto.Tests.StartedProgram;
 
 namespace Zalmeto.Tests
@@ -275,6 +278,36 @@ namespace Zalmeto.Tests
             Assert.Single(bob.GetAllNotifications(), n => n.type == "invite_accepted");
             Assert.Equal("Bob", invite.MyFriends[0].Name);
             Assert.Equal(InviteContactStatus.invited, dave.FetchSentInvites(InviteContactStatus.all).Single().status);
+        }
+
+        // The program's contact repository, recording the invite type each request is accepted with.
+        private class AcceptedTypes : RealProxy
+        {
+            public readonly List<string> Types = new List<string>();
+            private readonly IContactRepository _repository = Mvx.Resolve<IContactRepository>();
+
+            public AcceptedTypes() : base(typeof(IContactRepository)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                if (call.MethodName == "AcceptInviteAsync")
+                    Types.Add((string)call.Args[1]);
+                return new ReturnMessage(call.MethodBase.Invoke(_repository, call.Args), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void ARequestIsAcceptedWithTheInviteTypeItCameWith()
+        {
+            var accepted = new AcceptedTypes();
+            Mvx.RegisterSingleton((IContactRepository)accepted.GetTransparentProxy());
+            var request = new DisplayReceivedContacts { Name = "Bob", Email = "bob-facebook-id", InviteType = "facebook" };
+
+            request.AcceptRequestCommand.Execute(null);
+
+            Until(() => accepted.Types.Count == 1);
+            Assert.Equal("facebook", accepted.Types.Single());
         }
     }
 

@@ -73,7 +73,7 @@ namespace Zalmeto.UI.ViewModels.DisplayItems
             {
                 _analyticsService.FirePageAction("Received-Requests/Accept[Event]");
 
-                var result = await _contactRepository.AcceptInviteAsync(Email, "email");
+                var result = await _contactRepository.AcceptInviteAsync(Email, InviteType);
                 if (result)
                 {
                     State = InviteContactStatus.Accepted;
