@@ -55,6 +55,8 @@ namespace Zalmeto.UI.ViewModels.DisplayItems
             catch (Exception ex)
             {
                 _logger.Error("DownloadFile Exception : " + ex);
+                State = InviteContactStatus.Pending;
+                RaiseAllPropertiesChanged();
             }
         }
 
