@@ -6,6 +6,7 @@ using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.File;
 using Xunit;
 using Zalmeto.Core.Models;
+using Zalmeto.Core.Plugins.ActionManager;
 using Zalmeto.Core.Plugins.Configuration;
 using Zalmeto.Core.Plugins.LocalDB;
 using Zalmeto.Core.Plugins.Logging;
@@ -122,6 +123,16 @@ namespace Zalmeto.Tests
 
             _db.DeleteAllContent();
             Assert.DoesNotContain(Reopen().FetchAllContacts(), c => c.Email == email);
+        }
+
+        [Fact]
+        public void AStoredActionIsDroppedWithAllContent()
+        {
+            var action = new ActionItem { Id = Guid.NewGuid() };
+            _db.SaveAction(action);
+
+            _db.DeleteAllContent();
+            Assert.DoesNotContain(Reopen().GetActions(), a => a.Id == action.Id);
         }
 
         [Fact]

@@ -702,6 +702,7 @@ namespace Zalmeto.Core.Plugins.Wpf.LocalDB.Shared
             _dbInstance.DropType<Notification>();
             _dbInstance.DropType<FaceClassifier>();
             _dbInstance.DropType<ContactRequest>();
+            _dbInstance.DropType<ActionItem>();
         }
 
         public void Dispose()
