@@ -76,7 +76,7 @@ namespace Zalmeto.Core.Plugins.Wpf.ImportContacts
             if (!String.IsNullOrEmpty(resp))
             {
                 NameValueCollection queryStringCollection = new NameValueCollection();
-                string[] keyValuePairs = resp.Split('#');
+                string[] keyValuePairs = resp.Split('#', '&');
 
                 foreach (string k in keyValuePairs)
                 {
