@@ -179,7 +179,7 @@ namespace Zalmeto.Core.Plugins.Wpf.FacebookService
 			try
 			{
 				var fb = new FacebookClient(_accessToken);
-                me = fb.Get("\\me\\friends");
+                me = fb.Get("me/friends");
                 return me;
             }
 

@@ -143,7 +143,7 @@ namespace Zalmeto.Core.Plugins.Wpf.FacebookService.Shared
             try
             {
                 var fbClient = new FacebookClient(_accessToken);
-                myInfo = fbClient.Get(@"\me\friends");
+                myInfo = fbClient.Get("me/friends");
             }
             catch (FacebookOAuthException fex)
             {
