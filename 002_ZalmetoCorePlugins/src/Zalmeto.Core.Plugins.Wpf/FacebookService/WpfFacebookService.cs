@@ -186,6 +186,11 @@ namespace Zalmeto.Core.Plugins.Wpf.FacebookService
 			catch (FacebookOAuthException)
 			{
                 getNewToken();
+                if (FacebookToken != _accessToken)
+                {
+                    _accessToken = FacebookToken;
+                    return GetFriendInfo();
+                }
             }
             catch (Exception)
             {

@@ -147,7 +147,12 @@ namespace Zalmeto.Core.Plugins.Wpf.FacebookService.Shared
             }
             catch (FacebookOAuthException fex)
             {
+                var oldToken = _accessToken;
                 getNewToken();
+                if (_accessToken != oldToken)
+                {
+                    myInfo = GetFriendInfo();
+                }
             }
             catch (Exception exp)
             {
