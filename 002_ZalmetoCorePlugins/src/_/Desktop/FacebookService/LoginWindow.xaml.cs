@@ -76,7 +76,7 @@ namespace Zalmeto.Core.Plugins.Wpf.FacebookService
 
                         FacebookServiceBase.SaveFacebookCredential(credential);
 
-                        this.Close();
+                        this.DialogResult = true;
                     }
 
                     else
