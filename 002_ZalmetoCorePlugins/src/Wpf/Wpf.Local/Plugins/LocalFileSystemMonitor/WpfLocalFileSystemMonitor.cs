@@ -330,7 +330,10 @@ namespace Zalmeto.Core.Plugins.Wpf.LocalFileSystemMonitor
 
             _watches.Clear();
 
-            _rawChangesQueue.Clear();
+            lock (_syncObj)
+            {
+                _rawChangesQueue.Clear();
+            }
         }
 
         public int WaitInterval
