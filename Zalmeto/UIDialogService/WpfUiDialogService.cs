@@ -178,11 +178,13 @@ namespace Zalmeto.Core.Plugins.Wpf.UIDialogService
                 };
                 popup.Left = area.Right - popup.Width;
                 popup.Top = area.Bottom - popup.Height;
+                CloseEventHandler close = (s, e) => popup.Dispatcher.Invoke(() => popup.Close());
                 popup.Closed += (s, e) =>
                 {
                     if (_trayPopup == popup) _trayPopup = null;
+                    notification.OnClose -= close;
                 };
-                notification.OnClose += (s, e) => CloseTrayPopup();
+                notification.OnClose += close;
                 _trayPopup = popup;
                 popup.Show();
                 return true;
