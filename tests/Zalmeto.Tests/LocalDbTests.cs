@@ -145,8 +145,6 @@ namespace Zalmeto.Tests
             Assert.Null(_db.FetchCredentialByType(LoginType.Facebook));
 
             _db.RemoveCredentialByType(LoginType.Zalmeto);
-            Assert.Equal("old", Reopen().FetchCredentialByType(LoginType.Cloud).Token);
-            _db.RemoveCredentialByType(LoginType.Zalmeto);
             Assert.Null(Reopen().FetchCredentialByType(LoginType.Cloud));
         }
     }

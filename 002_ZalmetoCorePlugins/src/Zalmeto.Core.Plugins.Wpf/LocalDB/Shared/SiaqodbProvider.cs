@@ -223,9 +223,10 @@ namespace Zalmeto.Core.Plugins.Wpf.LocalDB.Shared
         public void RemoveCredentialByType(LoginType type)
         {
             var credential = FetchCredentialByType(type);
-            if (credential != null)
+            while (credential != null)
             {
                 _dbInstance.Delete(credential);
+                credential = FetchCredentialByType(type);
             }
         }
 
