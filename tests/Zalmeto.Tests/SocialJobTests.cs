@@ -434,6 +434,22 @@ namespace Zalmeto.Tests
             Assert.Equal(party.Trade.Photos.Single().ZalmetoId, pending.Single(p => p.matchEmail == "dave@example.com").itemsShared.Single().pid);
         }
 
+        // The photo picker as its view shows it before Next is bound: a photo picked, then the picker again after Back.
+        [Fact]
+        public void ThePhotosPickedBeforeBackAreStillPickedWhenThePhotoPickerComesAgain()
+        {
+            var trade = new Trade { Photos = new List<Photo> { NewPhoto("sea.jpg", Day), NewPhoto("sand.jpg", Day) } };
+            var first = Mvx.Resolve<TradeSelectPhotoesViewModel>();
+            first.Init(trade, new List<Photo>(), null);
+            first.SelectPhotoCommand.Execute(first.Photos.First());
+
+            var again = Mvx.Resolve<TradeSelectPhotoesViewModel>();
+            again.Init(trade, first.SelectedPhotos, null, true);
+
+            Assert.Equal(new[] { true, false }, again.Photos.Select(p => p.Selected));
+            Assert.True(again.NextCommand.CanExecute(null));
+        }
+
         [Fact]
         public void ARemindMailsTheFriendWhoHasNotTradedBack()
         {

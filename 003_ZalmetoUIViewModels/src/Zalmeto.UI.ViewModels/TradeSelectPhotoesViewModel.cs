@@ -138,7 +138,8 @@ namespace Zalmeto.UI.ViewModels
                 {
                     _selected = value;
                     RaisePropertyChanged("Selected");
-                    _nextCommand.RaiseCanExecuteChanged();
+                    if (_nextCommand != null)
+                        _nextCommand.RaiseCanExecuteChanged();
                 }
             }
         }
@@ -321,7 +322,7 @@ namespace Zalmeto.UI.ViewModels
 
                 sp = new SelectablePhoto(p);
                 if (isBack)
-                    sp.Selected = _selectedPhotoes.Any(selected => selected.Id == p.Id);
+                    sp.Selected = _selectedPhotoes.Any(selected => selected.FullPath == p.FullPath);
                 else
                     _selectedPhotoes.Add(p);
                 _photos.Add(sp);
