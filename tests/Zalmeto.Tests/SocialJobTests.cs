@@ -434,6 +434,17 @@ namespace Zalmeto.Tests
             Assert.Equal(party.Trade.Photos.Single().ZalmetoId, pending.Single(p => p.matchEmail == "dave@example.com").itemsShared.Single().pid);
         }
 
+        // A trade saved before the trade tab has loaded its trades is left for that load to show.
+        [Fact]
+        public void ATradeSavedBeforeTheTradeTabLoadsIsLeftForTheLoad()
+        {
+            var tab = Mvx.Resolve<CollectViewModel>();
+
+            Mvx.Resolve<IMvxMessenger>().Publish(new TradeMessage(this, new Trade(_annParty)));
+
+            Assert.Null(tab.TradeViewModel.Clusters);
+        }
+
         // The photo picker as its view shows it before Next is bound: a photo picked, then the picker again after Back.
         [Fact]
         public void ThePhotosPickedBeforeBackAreStillPickedWhenThePhotoPickerComesAgain()

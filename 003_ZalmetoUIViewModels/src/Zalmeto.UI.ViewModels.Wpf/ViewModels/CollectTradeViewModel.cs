@@ -81,6 +81,8 @@ namespace Zalmeto.UI.ViewModels
         private void OnTradeMessage(TradeMessage message)
         {
             var trade = message.Trade;
+            if (Clusters == null)
+                return;
             foreach (var display in Clusters)
             {
                 if (display.Trade.Id == trade.Id)
@@ -90,6 +92,7 @@ namespace Zalmeto.UI.ViewModels
                 }
             }
             Clusters.Insert(0, DisplayTradeBase.Create(trade));
+            IsEducation = Clusters.Count == 0;
         }
 
         public ObservableCollection<DisplayTradeBase> Clusters
