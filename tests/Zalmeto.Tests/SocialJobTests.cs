@@ -461,6 +461,20 @@ namespace Zalmeto.Tests
             Assert.True(again.NextCommand.CanExecute(null));
         }
 
+        // The friend picker as its view drives it: an address typed, the box cleared, then Finish.
+        [Fact]
+        public void AnAddressTypedAndClearedInTheFriendPickerIsNotInvited()
+        {
+            var friends = Mvx.Resolve<TradeSelectFriendViewModel>();
+            friends.Init(Mvx.Resolve<IContactRepository>().GetAllContacts(false), new Trade(), true);
+
+            friends.UpdateSuggestCommand.Execute("gina@example.com");
+            friends.UpdateSuggestCommand.Execute("");
+            friends.SubmitCommand.Execute(null);
+
+            Assert.Empty(friends.Invitees);
+        }
+
         [Fact]
         public void ARemindMailsTheFriendWhoHasNotTradedBack()
         {

@@ -192,7 +192,7 @@ namespace Zalmeto.UI.ViewModels
 
             public int GetHashCode(Contact obj)
             {
-                return obj.Email.GetHashCode();
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Email);
             }
 
             #endregion
@@ -281,11 +281,11 @@ namespace Zalmeto.UI.ViewModels
                 _stringinput = input.Trim();
                 _inputString = !existOnes.Any() ? input.Trim() : string.Empty;
                 
-                if (IsEmailSyntaxValid(_inputString.ToLower()))
+                if (IsEmailSyntaxValid(_inputString.ToLower()) && !Invitees.OfType<InvalidContact>().Any())
                     CanSubmit = true;
             }
             else
-                _stringinput = String.Empty;
+                _stringinput = _inputString = String.Empty;
 
             HasSuggest = Suggestions.Count > 0;
         }
