@@ -338,6 +338,24 @@ namespace Zalmeto.Tests
             Assert.Equal(photos.Select(p => p.ZalmetoId).OrderBy(id => id), Zalmeto.FetchPhotos().Select(p => p.id).OrderBy(id => id));
         }
 
+        // The widget's "preparing the backup" state follows the prepare messages, on and off.
+        [Fact]
+        public void TheWidgetShowsAndHidesThatTheAutomaticBackupIsBeingPrepared()
+        {
+            var widget = Mvx.Resolve<StatusWidgetViewModel>();
+            var shown = new List<bool>();
+            widget.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "IsPrepareBackup")
+                    shown.Add(widget.IsPrepareBackup);
+            };
+
+            Messenger.Publish(new PrepareForAutoBackup(this, InitClusterStage.Scan, true));
+            Messenger.Publish(new PrepareForAutoBackup(this, InitClusterStage.Finish, false));
+
+            Assert.Equal(new[] { true, false }, shown);
+        }
+
         // "Cancel all" during a backup asks first, stops the rest of it, and later backups still run.
         [Fact]
         public void CancelAllStopsTheRunningBackupAndTheNextOneRuns()

@@ -87,6 +87,7 @@ namespace Zalmeto.UI.ViewModels
                 IsPrepareBackup = true;            
             else
                 IsPrepareBackup = false;            
+            RaisePropertyChanged(() => IsPrepareBackup);
         }
 
         public bool IsPrepareBackup { get; set; }
@@ -147,7 +148,7 @@ namespace Zalmeto.UI.ViewModels
             catch(Exception)
             {}
 
-            if (Regex.IsMatch(path, @"^(\w+:|\\)(\\[^\\]+\\[^\\]+\\).*(\\[^\\]+)$"))
+            if (path != null && Regex.IsMatch(path, @"^(\w+:|\\)(\\[^\\]+\\[^\\]+\\).*(\\[^\\]+)$"))
             {
                 return Regex.Replace(path, @"^(\w+:|\\)(\\[^\\]+\\[^\\]+\\).*(\\[^\\]+)$", @"$1\...$3");
             }
