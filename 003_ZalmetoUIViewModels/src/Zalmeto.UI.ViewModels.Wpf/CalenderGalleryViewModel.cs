@@ -467,8 +467,9 @@ namespace Zalmeto.UI.ViewModels
         /// Remove the photo if it exist
         /// </summary>
         /// <param name="photo">input photo</param>
+        /// <param name="deleted">whether the photo is deleted</param>
         /// <returns></returns>
-        private bool RemoveIfPhotoExist(Photo photo)
+        private bool RemoveIfPhotoExist(Photo photo, bool deleted)
         {
             //only remove local photo
             if (!photo.IsRemote)
@@ -477,7 +478,7 @@ namespace Zalmeto.UI.ViewModels
                 {
                     foreach (Cluster c in kv.Value)
                     {
-                        Photo p = c.Photos.Where(pt => pt.Id == photo.Id && pt.TakenDate != photo.TakenDate).FirstOrDefault();
+                        Photo p = c.Photos.Where(pt => pt.Id == photo.Id && (deleted || pt.TakenDate != photo.TakenDate)).FirstOrDefault();
 
                         if (p != null)
                         {
@@ -486,7 +487,7 @@ namespace Zalmeto.UI.ViewModels
                             {
                                 //remove display cluster
                                 var d = _currentClusterList.Where(item => item.StartDate.Month == c.StartDate.Month).FirstOrDefault();
-                                if (d != null)
+                                if (d != null && kv.Key == CurrentYear)
                                     _currentClusterList.Remove(d);
                                 kv.Value.Remove(c);
                                 if (kv.Value.Count == 0)
@@ -509,7 +510,13 @@ namespace Zalmeto.UI.ViewModels
         private void HandlePhotoChanged(Photo photo, PhotoItemUpdateOperation operationType)
         {
             if (!IsValidDate(photo.TakenDate) || photo.IsRemote) return;
-            bool exist = RemoveIfPhotoExist(photo);
+            bool exist = RemoveIfPhotoExist(photo, operationType == PhotoItemUpdateOperation.NoLongerExists);
+            if (operationType == PhotoItemUpdateOperation.NoLongerExists)
+            {
+                if (exist)
+                    RefreshView();
+                return;
+            }
             int year = photo.TakenDate.Year;
             ICollection<Cluster> clusters;
 
@@ -677,8 +684,7 @@ namespace Zalmeto.UI.ViewModels
                 if (value != _showCalender)
                 {
                     _showCalender = value;
-                    if (_showCalender)
-                        RaisePropertyChanged(() => ShowCalender);
+                    RaisePropertyChanged(() => ShowCalender);
                 }
             }
         }
