@@ -135,6 +135,7 @@ namespace Zalmeto.UI.ViewModels
             set
             {
                 _mainImage = value;
+                RaisePropertyChanged(() => MainImage);
             }
         }
 
