@@ -457,7 +457,7 @@ namespace Zalmeto.UI.ViewModels
                
                 await _tradeRepository.SendReminderAsync(Contact, RemindMessageViewModel.Message, TradeLine.SendedItems[0].pid, Parent.Count, Trade);
                 var messenger = Mvx.Resolve<IMvxMessenger>();
-                messenger.Publish(new NotificationMessage(this, NotificationTypeEnum.Reminder, NotificationState.Error, "ReminderSuccess", Contact.Email));
+                messenger.Publish(new NotificationMessage(this, NotificationTypeEnum.Reminder, NotificationState.Success, "ReminderSuccess", Contact.Email));
             }
             catch (Exception e)
             {
