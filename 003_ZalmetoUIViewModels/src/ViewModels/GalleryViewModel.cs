@@ -157,7 +157,7 @@ namespace Zalmeto.UI.ViewModels
         public async Task Share()
         {
             var photos = new List<Photo>();
-            var selecteds = _currentClusterList.Where(c => c.Selected);
+            var selecteds = _currentClusterList.Where(c => c.Selected).ToList();
             foreach (var cluster in selecteds)
             {
                 if (cluster.Cluster.Photos != null)
