@@ -120,7 +120,7 @@ namespace Zalmeto.UI.ViewModels
                 if (!IsRemoteMonthAvailable(startDateTime))
                 {
                     InitPhotoData(cluster,
-                        cluster.Photos.Where(p => p.TakenDate > startDateTime && p.TakenDate < endDateTime));
+                        cluster.Photos.Where(p => p.TakenDate >= startDateTime && p.TakenDate < endDateTime));
                 }
                 else
                 {
