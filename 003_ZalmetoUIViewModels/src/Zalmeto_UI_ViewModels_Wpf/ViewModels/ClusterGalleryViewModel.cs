@@ -585,10 +585,10 @@ namespace Zalmeto.UI.ViewModels
             switch (st)
             {
                 case MyZalmetoSort.Reset:
-                    page = "Reset-To-Default-View[Event]";
+                    page = "Reset-To-Default-View";
                     break;
                 case MyZalmetoSort.BestMatch:
-                    page = "Sharing-Suggestions[Event]";
+                    page = "Sharing-Suggestions";
                     break;
                 default:
                     page = "";
