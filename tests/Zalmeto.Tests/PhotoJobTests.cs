@@ -196,6 +196,20 @@ namespace Zalmeto.Tests
             Assert.Equal(new[] { clusters[1].FullPath, "d.jpg" }, new[] { added.Path, added.Name });
             Until(() => Mvx.Resolve<ILocalDB>().FetchAllPhotos().Any(p => p.Id == added.Id), "the new photo was not saved");
         }
+
+        // Metadata the server could not take is not taken for sent: the next scan sends it.
+        [Fact]
+        public void MetadataNotSentWhileTheServerIsDownIsSentByTheNextScan()
+        {
+            Jpeg(Path.Combine(Root, "photos", "a.jpg"), new DateTime(2014, 7, 1, 12, 0, 0));
+            Program.Server.Stop();
+            var photo = Index("photos").Single().Photos.Single();
+            Assert.False(SpinWait.SpinUntil(() => photo.Uploaded, 3000), "the metadata was taken for sent");
+
+            Program.Server.Start();
+            Photos.GetAllClusters(true, refreshLocal: true);
+            Until(() => Mvx.Resolve<ILocalDB>().FetchAllPhotos().Any(p => p.Id == photo.Id && p.Uploaded), "the metadata was not sent");
+        }
     }
 
     [Collection("LocalDB")]

@@ -935,13 +935,14 @@ namespace Zalmeto.Core.Repositories
                     skipCount = 0;
                     foreach (Photo photo in beUploadPhotos)
                         _photoScanner.LoadExif(photo);
-                    _kooboodelService.UploadPhotoMetaData(beUploadPhotos);
+                    var uploaded = _kooboodelService.UploadPhotoMetaData(beUploadPhotos);
                     foreach (Photo photo in beUploadPhotos)
                     {
                         photo.Exif = null;
-                        photo.Uploaded = true;
+                        photo.Uploaded |= uploaded;
                     }
-                    _localDb.SavePhotos(beUploadPhotos);
+                    if (uploaded)
+                        _localDb.SavePhotos(beUploadPhotos);
                 }
                 Task.Delay(100).Wait();
             }
