@@ -197,6 +197,25 @@ namespace Zalmeto.Tests
             Until(() => Mvx.Resolve<ILocalDB>().FetchAllPhotos().Any(p => p.Id == added.Id), "the new photo was not saved");
         }
 
+        // Removing a folder keeps the sibling folder whose name begins with its name: a file added there later joins it.
+        [Fact]
+        public void RemovingAFolderKeepsTheSiblingWhoseNameBeginsWithIts()
+        {
+            var july = new DateTime(2014, 7, 1, 12, 0, 0);
+            Jpeg(Path.Combine(Root, "photos", "Trip", "a.jpg"), july);
+            Jpeg(Path.Combine(Root, "photos", "Trip 2", "b.jpg"), july);
+            var clusters = Index("Trip", "Trip 2");
+
+            Directory.Delete(clusters[0].FullPath, true);
+            Items.WaitFor(m => m.Operation == PhotoItemUpdateOperation.Delete && m.Payload is Cluster && ((Cluster)m.Payload).FullPath == clusters[0].FullPath);
+            File.Move(Jpeg(Path.Combine(Root, "d.jpg"), july), Path.Combine(clusters[1].FullPath, "d.jpg"));
+
+            var added = Items.WaitFor(m => m.Operation == PhotoItemUpdateOperation.New && m.Payload is Photo && ((Photo)m.Payload).Name == "d.jpg"
+                || m.Payload is Cluster && ((Cluster)m.Payload).Photos.Any(p => p.Name == "d.jpg"));
+            Assert.IsType<Photo>(added.Payload);
+            Assert.Contains(clusters[1].Photos.Single().Id, Mvx.Resolve<ILocalDB>().FetchAllPhotos().Select(p => p.Id));
+        }
+
         // Metadata the server could not take is not taken for sent: the next scan sends it.
         [Fact]
         public void MetadataNotSentWhileTheServerIsDownIsSentByTheNextScan()

@@ -143,7 +143,7 @@ namespace Zalmeto.Core.Repositories
             try
             {
                 var deletedClusters = new List<Cluster>();
-                foreach (Cluster cluster in _localClusters.Values.ToList().Where(cluster => cluster.FullPath.StartsWith(path)))
+                foreach (Cluster cluster in _localClusters.Values.ToList().Where(cluster => cluster.FullPath == path || cluster.FullPath.StartsWith(path + Path.DirectorySeparatorChar)))
                 {
                     _localClusters.Remove(cluster.FullPath);
                     deletedClusters.Add(cluster);
