@@ -34,7 +34,8 @@ namespace Zalmeto.Core.Repositories
         private readonly ILocalFileSystemMonitor _monitor;
         private readonly ILogger _logger;
         private readonly IMvxFileStore _fileStore;
-        private Dictionary<string, Cluster> _localClusters = new Dictionary<string, Cluster>();
+        private IDictionary<string, Cluster> _localClusters = new ConcurrentDictionary<string, Cluster>();
+        private readonly object _fileSystemChangeLock = new object();
         private List<Cluster> _serverClusters;
         private LinkedAlbumPhotoEqualityComparer _linkedAlbumPhotoEqualityComparer = new LinkedAlbumPhotoEqualityComparer();
         private readonly AutoResetEvent _eventWork = new AutoResetEvent(false);
@@ -83,7 +84,7 @@ namespace Zalmeto.Core.Repositories
 
         private void OnLocalFileSystemMonitorEvent(object sender, LocalFileSystemMonitorEventArg e)
         {
-            Task.Factory.StartNew(() => OnFileSystemChanged(e));
+            Task.Factory.StartNew(() => { lock (_fileSystemChangeLock) OnFileSystemChanged(e); });
         }
 
         void OnFileSystemChanged(LocalFileSystemMonitorEventArg arg)
@@ -170,7 +171,7 @@ namespace Zalmeto.Core.Repositories
         void ProcessRenamedFile(FileSystemChange change)
         {
             ProcessDeletedFile(change);
-            ProcessNewFile(change);
+            ProcessNewFile(new FileSystemChange { Type = FileSystemChangeType.CreateFile, Path = change.NewPath ?? change.Path });
         }
 
         void ProcessUpdateFile(FileSystemChange change)
@@ -220,8 +221,8 @@ namespace Zalmeto.Core.Repositories
                 }
                 else
                 {
-                    if (cluster.MainImage == (foundPhoto.ZalmetoId ?? foundPhoto.Id))
-                        cluster.MainImage = foundPhoto.ZalmetoId ?? foundPhoto.Id;
+                    if (cluster.MainImage == foundPhoto.Id)
+                        cluster.MainImage = cluster.Photos[0].Id;
                     UpdateItemCollection.Add(new PhotoItemUpdateMessage()
                     {
                         Payload = foundPhoto,
@@ -240,6 +241,8 @@ namespace Zalmeto.Core.Repositories
             _logger.Info("[ProcessNewFile] File= " + change.Path);
             bool newCluster = false;
             var photo = _photoScanner.LoadPhotoInfo(change.Path);
+            if (photo == null)
+                return;
             _messenger.Publish<NewPhotoMessage>(new NewPhotoMessage(this, photo));
 
             Cluster cluster = FindContainingCluster(photo);
