@@ -49,6 +49,7 @@ namespace Zalmeto.Core.Repositories
         public void UploadPhotos(ICollection<Photo> photos)
         {
             var isCancelled = false;
+            var failed = false;
             AddTotal(photos.Count);
             try
             {
@@ -86,6 +87,7 @@ namespace Zalmeto.Core.Repositories
             catch (Exception e)
             {
                 _logger.Error("UploadPhotoAsync exception({0})", e);
+                failed = true;
                 throw;
             }
             finally
@@ -98,7 +100,7 @@ namespace Zalmeto.Core.Repositories
                     RaiseBackupCancelledEvent();
                 }
                 else
-                    RaiseBackupEvent();
+                    RaiseBackupEvent(failed);
             }
         }
 
@@ -137,7 +139,8 @@ namespace Zalmeto.Core.Repositories
         {
             _autoBackupCancellationTokenSource = new CancellationTokenSource();
             _totalphotos = _autoBackupPhotos.Count;
-            _executionManager.StartAutoBackup(() => AutoBackup(_autoBackupCancellationTokenSource.Token));
+            var token = _autoBackupCancellationTokenSource.Token;
+            _executionManager.StartAutoBackup(() => AutoBackup(token));
         }
 
         private void AutoBackup(CancellationToken token)
@@ -151,6 +154,8 @@ namespace Zalmeto.Core.Repositories
                 }
                 var photo = _autoBackupPhotos.Take(token);
                 _executionManager.PauseResetEvent.WaitOne();
+                if (token.IsCancellationRequested)
+                    _autoBackupPhotos.Add(photo);
                 token.ThrowIfCancellationRequested();
                 try
                 {
