@@ -109,7 +109,7 @@ namespace Zalmeto.Core.Repositories
                });
 
             }
-            return null;
+            return Task.FromResult<ICollection<ZalmetoPhoto>>(new List<ZalmetoPhoto>());
         }
 
         Album kooboodlAlbumToAlbum(ZalmetoAlbum kAlbum)
@@ -144,7 +144,7 @@ namespace Zalmeto.Core.Repositories
         {
             if (string.IsNullOrEmpty(id)) return null;
 
-            return _allAlbums.First(a => a.Id == id);
+            return GetAllAlbums().FirstOrDefault(a => a.Id == id);
         }
 
         public void SaveAlbum(Album album)
