@@ -28,7 +28,7 @@ namespace Zalmeto.Core.Models
                 Id = this.Id,
                 Count = this.Count,
                 Photos = new List<Photo>(this.Photos),
-                Categories = new List<ClusterCategory>(),
+                Categories = new List<ClusterCategory>(this.Categories),
                 StartDate = this.StartDate,
                 EndDate = this.EndDate,
                 MeanDate = this.MeanDate,

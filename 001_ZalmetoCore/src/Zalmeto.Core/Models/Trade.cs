@@ -17,6 +17,7 @@ namespace Zalmeto.Core.Models
             StartDate = start ?? DateTime.MinValue;
             EndDate = end ?? DateTime.MaxValue;
             TradeLines = new List<TradeLine>();
+            Photos = new List<Photo>();
         }
         private string _id;
         public string Id { get { return _id; } set { _id = value; } }
@@ -40,7 +41,7 @@ namespace Zalmeto.Core.Models
 
         public DateTime LastUpdateTime
         {
-            get { var time = TradeLines.Max(t => t.LastActivityTime); return time; }
+            get { var time = TradeLines.Select(t => t.LastActivityTime).DefaultIfEmpty().Max(); return time; }
         }
 
 
