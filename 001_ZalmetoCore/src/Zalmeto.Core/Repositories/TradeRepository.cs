@@ -278,6 +278,7 @@ namespace Zalmeto.Core.Repositories
 		public void RemoveTrade(Trade trade)
 		{
 			lock (_syncObj)
+			lock (_dbSyncObj)
 			{
 				if (_trades.Contains(trade))
 					_trades.Remove(trade);
