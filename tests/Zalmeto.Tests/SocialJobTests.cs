@@ -525,7 +525,7 @@ namespace Zalmeto.Tests
         {
             var bob = Friend("Bob", "bob@example.com");
             Assert.True(await bob.SendInvite(new List<Contact> { new Contact { Email = "ann@example.com" } }, ""));
-            Mvx.Resolve<IContactRepository>();
+            Mvx.Resolve<IContactRepository>(); // made now, so it hears the start message below
             Program.Server.ExpireSessions();
 
             var badge = Published<NewFriendRequestMessage>(() => Mvx.Resolve<IMvxMessenger>().Publish(new SystemInitiateMessage(this)));
