@@ -100,7 +100,7 @@ namespace Zalmeto.Core.Plugins.Wpf.FacebookService
 
                 friendsList.Add(contact);
             }
-            dynamic rr = GetTagedPhotos();
+            dynamic taggedPhotos = GetTagedPhotos();
             return friendsList;
         }
 
