@@ -30,12 +30,12 @@ namespace Zalmeto.Core.Plugins.Wpf.ImportContacts
                 {
                     ResponseData.VerifiedUrl = LoginWebBrowser.Source.AbsoluteUri;
                     dynamic doc = LoginWebBrowser.Document;
-                    string dd = doc.documentElement.InnerHtml.ToString();
-                    int s = dd.IndexOf('[');
-                    int l = dd.LastIndexOf(']');
+                    string html = doc.documentElement.InnerHtml.ToString();
+                    int s = html.IndexOf('[');
+                    int l = html.LastIndexOf(']');
                     if (s > 0 && l > 0 && l > s)
                     {
-                        ResponseData.Data = dd.Substring(s, l - s + 1);
+                        ResponseData.Data = html.Substring(s, l - s + 1);
                     }
                     DialogResult = true;
                 }
