@@ -467,11 +467,11 @@ namespace Zalmeto.Core.Plugins.Wpf.LocalDB.Shared
 
         public void DeleteAction(ActionItem item)
         {
-            var notificationQuery = _dbInstance.Cast<ActionItem>().Where(dbItem => dbItem.Id == item.Id);
+            var actionQuery = _dbInstance.Cast<ActionItem>().Where(dbItem => dbItem.Id == item.Id);
             _dbInstance.Flush();
 
-            foreach (var not in notificationQuery)
-                _dbInstance.Delete(not);
+            foreach (var action in actionQuery)
+                _dbInstance.Delete(action);
         }
 
         public ICollection<ActionItem> GetActions()
