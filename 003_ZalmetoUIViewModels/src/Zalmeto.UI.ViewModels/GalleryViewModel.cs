@@ -170,7 +170,7 @@ namespace Zalmeto.UI.ViewModels
             var nav = _navigator as INavigateCluster;
             if (nav != null)
             {
-                nav.DoShare(share, 2);
+                nav.DoShare(share, ContentItemType.Album);
             }
         }
 

@@ -327,7 +327,7 @@ namespace Zalmeto.UI.ViewModels
             var clusterNavigator = _navigator as INavigateCluster;
             if (clusterNavigator != null)
             {
-                clusterNavigator.DoShare(share, 1);
+                clusterNavigator.DoShare(share, (int)GalleryPages.Photo);
             }
             var completionSource = new TaskCompletionSource<int>();
             completionSource.SetResult(0);
@@ -358,7 +358,7 @@ namespace Zalmeto.UI.ViewModels
             var clusterNavigator = _navigator as INavigateCluster;
             if (clusterNavigator != null)
             {
-                clusterNavigator.DoBackup(share, share.Photos.Count, 1);
+                clusterNavigator.DoBackup(share, share.Photos.Count, (int)GalleryPages.Photo);
             }
         }
 
@@ -373,7 +373,7 @@ namespace Zalmeto.UI.ViewModels
             var clusterNavigator = _navigator as INavigateCluster;
             if (clusterNavigator != null)
             {
-                clusterNavigator.DoDownload(share, share.Photos.Count, 1);
+                clusterNavigator.DoDownload(share, share.Photos.Count, (int)GalleryPages.Photo);
             }
 
             DeselectAllPhotos();
