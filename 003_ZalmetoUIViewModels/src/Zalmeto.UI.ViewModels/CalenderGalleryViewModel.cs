@@ -114,7 +114,7 @@ namespace Zalmeto.UI.ViewModels
             _tokenClusters = messenger.SubscribeOnMainThread<CalenderClusterMessage>(OnCalenderClusterMessage);
             _tokenYearMonth = messenger.SubscribeOnMainThread<GetAllYearMonthMessage>(OnGetAllYearMonthMessage);
 
-            DoSort(0);
+            DoSort((int)MyZalmetoSort.Reset);
             Refresh();
         }
         #endregion

@@ -66,7 +66,7 @@ namespace Zalmeto.UI.ViewModels
 
             DefaultSortLevel2 = MyZalmetoSort.Alphabetical;
             DefaultSortOrder = MyZalmetoSort.Ascending;
-            DoSort(0);
+            DoSort((int)MyZalmetoSort.Reset);
 
             _tokenSortPopup = _messenger.Subscribe<ShowSortMessage>(OnShowPopup);
             _tokenAutoUpload = messenger.SubscribeOnMainThread<AutoUploadMessage>(AutoUploadMessage => Refresh());
@@ -415,7 +415,7 @@ namespace Zalmeto.UI.ViewModels
                                               RaisePropertyChanged(()=>ShowSortTutorial);
                                               if (uiContext != null)
                                               {
-                                                  uiContext.Send(x => DoSort(1), null);
+                                                  uiContext.Send(x => DoSort((int)MyZalmetoSort.BestMatch), null);
                                               }
                                           }
                                       });
@@ -625,12 +625,12 @@ namespace Zalmeto.UI.ViewModels
             var st = (MyZalmetoSort)sortType;
             _sortType = sortType;
 
-            if ((int)st < 10)
+            if (st < MyZalmetoSort.SortLevel2)
             {
                 Filter((MyZalmetoSort)sortType);
 
             }
-            else if ((int)st < 30)
+            else if (st < MyZalmetoSort.SortLevel3)
                 SortLevel2(st, _orderSort);
             else
                 SortLevel2(_level2Sort, st);

@@ -149,7 +149,7 @@ namespace Zalmeto.UI.ViewModels {
             }
             IsEducation = ( _photos.Count == 0);
             if (_sortType < 0) {
-                DoSort(2);
+                DoSort((int)MyZalmetoSort.All);
             }
             else {
                 DoSort(_sortType);

@@ -130,7 +130,7 @@ namespace Zalmeto.UI.ViewModels
 
             if (_sortType < 0)
             {
-                DoSort(0);
+                DoSort((int)MyZalmetoSort.Reset);
             }
             else
             {
@@ -151,11 +151,11 @@ namespace Zalmeto.UI.ViewModels
             MyZalmetoSort type = (MyZalmetoSort)sortType;
             _sortType = sortType; //set sort
 
-            if ((int)type < 10)
+            if (type < MyZalmetoSort.SortLevel2)
             {
                 SortLevel1(type);
             }
-            else if ((int)type < 30)
+            else if (type < MyZalmetoSort.SortLevel3)
                 SortLevel2(type, _orderSort);
             else
                 SortLevel2(_level2Sort, type);
