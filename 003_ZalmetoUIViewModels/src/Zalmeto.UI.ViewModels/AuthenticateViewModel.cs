@@ -437,9 +437,7 @@ namespace Zalmeto.UI.ViewModels
             string appId = this._config.AppId;
             string appVer = this._config.AppVer;
 
-            var result = this._zalmetoService.Login(this.Email, this.Password, appId, appVer, "PC");
-
-            return result;
+            return this._zalmetoService.Login(this.Email, this.Password, appId, appVer, "PC");
         }
 
         private void SigninWithFacebook(string Action)

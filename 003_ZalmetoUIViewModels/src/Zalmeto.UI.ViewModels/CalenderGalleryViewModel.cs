@@ -174,9 +174,7 @@ namespace Zalmeto.UI.ViewModels
             int place = Source.LastIndexOf(Find, System.StringComparison.Ordinal);
             if (place > 0)
             {
-                string result = Source.Remove(place, Find.Length).Insert(place, Replace);
-
-                return result;
+                return Source.Remove(place, Find.Length).Insert(place, Replace);
             }
             else
             {

@@ -103,8 +103,7 @@ namespace Zalmeto.UI.ViewModels
         {
             get
             {
-                int count = Cluster.Photos.Count<Photo>(p => !string.IsNullOrEmpty(p.ZalmetoId));
-                return count;
+                return Cluster.Photos.Count<Photo>(p => !string.IsNullOrEmpty(p.ZalmetoId));
             }
         }
 
@@ -112,8 +111,7 @@ namespace Zalmeto.UI.ViewModels
         {
             get
             {
-                int count = Cluster.Photos.Count<Photo>(p => p.Shared == true);
-                return count;
+                return Cluster.Photos.Count<Photo>(p => p.Shared == true);
             }
         }
 

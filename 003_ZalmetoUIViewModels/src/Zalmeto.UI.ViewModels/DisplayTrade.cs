@@ -52,8 +52,7 @@ namespace Zalmeto.UI.ViewModels
             get 
             {
                 var currents = Trade.Photos.Skip(Trade.Photos.Count > 4 ? 1 : 0).Select(p => p.FullPath).ToList();
-                var count = currents.Count;
-                for (var j = count; j < 4; j++)
+                for (var j = currents.Count; j < 4; j++)
                 {
                     currents.Add("DefaultThumbnail");
                 }
@@ -68,8 +67,7 @@ namespace Zalmeto.UI.ViewModels
             int Place = Source.LastIndexOf(Find, StringComparison.Ordinal);
             if (Place > 0)
             {
-                string result = Source.Remove(Place, Find.Length).Insert(Place, Replace);
-                return result;
+                return Source.Remove(Place, Find.Length).Insert(Place, Replace);
             }
             else
             {

@@ -243,7 +243,7 @@ namespace Zalmeto.UI.ViewModels
         {
             get
             {
-                var show = TradeLine.ToSendItems.Count != 0
+                return TradeLine.ToSendItems.Count != 0
                            &&
                            (
                                !(ShowRemindMessage == false
@@ -252,8 +252,6 @@ namespace Zalmeto.UI.ViewModels
                                && State != TradeLineState.Sent)
                             || State == TradeLineState.Uploading
                            );
-
-                return show;
             }
         }
 

@@ -266,8 +266,7 @@ namespace Zalmeto.UI.ViewModels
 
         private bool NeedSaveChange()
         {
-            var needChange = false;
-            return needChange;
+            return false;
         } 
         #endregion
 

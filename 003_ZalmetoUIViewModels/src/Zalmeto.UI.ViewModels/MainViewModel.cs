@@ -396,8 +396,7 @@ namespace Zalmeto.UI.ViewModels
                     (AutoUploadType)Enum.Parse(AutoUpload.GetType(),
                             _configuration.AutoUploadType, true);
 
-            bool user = _configuration.UsedTokenLoginSuccess;
-            if (user)
+            if (_configuration.UsedTokenLoginSuccess)
             {
                 _messenger.Publish<AutoUpdateConfigChangedMessage>(new AutoUpdateConfigChangedMessage(
                   this, AutoUpload == AutoUploadType.FullBackup));

@@ -49,8 +49,7 @@ namespace Zalmeto.UI.ViewModels
 				// downloading
 
 				// deal result
-				var result = await task;
-				var bSucceed = result;
+				var bSucceed = await task;
 				if (bSucceed)
 				{
 					Process.Start(LocalPath);
