@@ -266,7 +266,7 @@ namespace Zalmeto.UI.ViewModels
             if (!String.IsNullOrEmpty(input))
             {
                 input = input.Trim();
-                var existOnes = _contacts.Cast<Contact>().Where(c => c.Email.ToLower().Contains(input.ToLower()) || c.Name.ToLower().Contains(input.ToLower())).OrderBy(c => c.Email);
+                var existOnes = _contacts.Where(c => c.Email.ToLower().Contains(input.ToLower()) || c.Name.ToLower().Contains(input.ToLower())).OrderBy(c => c.Email);
                 foreach (var e in existOnes)
                 {
                     var suggestedContact = SuggestedContact.FromContact(e);
