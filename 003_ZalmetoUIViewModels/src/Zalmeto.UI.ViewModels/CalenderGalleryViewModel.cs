@@ -841,10 +841,10 @@ namespace Zalmeto.UI.ViewModels
         private void GotoPreviousCalender()
         {
             _analyticsService.FirePageAction("Calendar-Nav/Previous-Year[Event]");
-            int nextYear = _allYearsSorted.LastOrDefault(d => d < CurrentYear);
-            if (nextYear > 0)
+            int previousYear = _allYearsSorted.LastOrDefault(d => d < CurrentYear);
+            if (previousYear > 0)
             {
-                CurrentYear = nextYear;
+                CurrentYear = previousYear;
             }
         }
 

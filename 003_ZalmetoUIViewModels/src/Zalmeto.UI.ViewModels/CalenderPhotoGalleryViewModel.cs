@@ -293,8 +293,8 @@ namespace Zalmeto.UI.ViewModels
                 if (_monthYearClusters != null && _selectedMonth > 0)
                 {
                     var monthDt = new DateTime(_currentYear, _selectedMonth, 1);
-                    var nextMonth = _allMonths.Where(m => m < monthDt).FirstOrDefault();
-                    if (nextMonth != DateTime.MinValue) return true;
+                    var previousMonth = _allMonths.Where(m => m < monthDt).FirstOrDefault();
+                    if (previousMonth != DateTime.MinValue) return true;
                 }
 
                 return false;
@@ -443,8 +443,8 @@ namespace Zalmeto.UI.ViewModels
             if (_monthYearClusters != null)
             {
                 var monthDt = new DateTime(_currentYear, _selectedMonth, 1);
-                var nextMonth = _allMonths.Where(m => m < monthDt).LastOrDefault();
-                if (nextMonth != DateTime.MinValue) LoadClusterForMonth(nextMonth);
+                var previousMonth = _allMonths.Where(m => m < monthDt).LastOrDefault();
+                if (previousMonth != DateTime.MinValue) LoadClusterForMonth(previousMonth);
             }
         }
 
