@@ -514,12 +514,12 @@ namespace Zalmeto.UI.ViewModels
             var existPath = _config.PhotoSearchPaths;
             var foldersChanged = PhotoFolders.Count != existPath.Count;
             var folders = new Collection<string>();
-            var wasEmpty = false;
+            var folderRemoved = false;
             foreach (var folder in existPath)
             {
                 if (PhotoFolders.Where(p => string.Compare(p.Path, folder, StringComparison.OrdinalIgnoreCase) == 0).FirstOrDefault() == null)
                 {
-                    wasEmpty = true;
+                    folderRemoved = true;
                     break;
                 }
             }
@@ -542,7 +542,7 @@ namespace Zalmeto.UI.ViewModels
 
             _config.PhotoSearchPaths = folders;
             _uploadRepository.RestartAutoBackup();
-            if (wasEmpty)
+            if (folderRemoved)
             {
                 _photoRepository.ResetClusters();
                 _uploadRepository.CancelBackup();
