@@ -412,8 +412,8 @@ namespace Zalmeto.UI.ViewModels
         /// <param name="isRemote">whether is remote</param>
         private void AddMonthYear(int year, bool isRemote)
         {
-            int _m = _allYears.Where(d => d == year).FirstOrDefault();
-            if (_m == 0)
+            int existingYear = _allYears.Where(d => d == year).FirstOrDefault();
+            if (existingYear == 0)
             {
                 _allYears.Add(year);
                 _allYearsSorted.Add(year);
@@ -436,8 +436,8 @@ namespace Zalmeto.UI.ViewModels
         /// <param name="isRemote">input is remote</param>
         private void RemoveMonthYear(int year, bool isRemote)
         {
-            int _m = _allYears.Where(d => d == year).FirstOrDefault();
-            if (_m != 0)
+            int existingYear = _allYears.Where(d => d == year).FirstOrDefault();
+            if (existingYear != 0)
             {
                 bool canRemove = false;
                 int yearRemote = _yearRemote.Where(d => d == year).FirstOrDefault();
@@ -448,10 +448,10 @@ namespace Zalmeto.UI.ViewModels
 
                 if (canRemove)
                 {
-                    _allYears.Remove(_m);
-                    _allYearsSorted.Remove(_m);
+                    _allYears.Remove(existingYear);
+                    _allYearsSorted.Remove(existingYear);
 
-                    if (CurrentYear == _m)
+                    if (CurrentYear == existingYear)
                         GenerateDisplayClusters(null, null);
                 }
 
@@ -596,9 +596,9 @@ namespace Zalmeto.UI.ViewModels
             if (_currentYear != 0 || _currentYear != 9999)
             {
                 //Gets the previous cluster
-                int _m = 0;
+                int existingYear = 0;
                 if (_allYears != null)
-                    _m = _allYears.Where(c => c == year).FirstOrDefault();
+                    existingYear = _allYears.Where(c => c == year).FirstOrDefault();
             }
         }
 
@@ -724,8 +724,8 @@ namespace Zalmeto.UI.ViewModels
             foreach (DateTime dt in allYearMonths)
             {
                 _remoteClusterMonths.Add(dt);
-                int _m = _allYears.Where(d => d == dt.Year).FirstOrDefault();
-                if (_m == 0)
+                int existingYear = _allYears.Where(d => d == dt.Year).FirstOrDefault();
+                if (existingYear == 0)
                 {
                     AddMonthYear(dt.Year, true);
                     _yearRemote.Add(dt.Year);
