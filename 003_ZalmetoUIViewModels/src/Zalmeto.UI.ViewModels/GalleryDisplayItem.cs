@@ -14,10 +14,10 @@ namespace Zalmeto.UI.ViewModels
         public GalleryDisplayItem(IPhotoRepository photoRepository)
         {
             _photoRepository = photoRepository;
-            _analyticsS = Mvx.Resolve<IAnalyticsService>();
+            _analyticsService = Mvx.Resolve<IAnalyticsService>();
         }
 
-        private IAnalyticsService _analyticsS;
+        private IAnalyticsService _analyticsService;
 
         private MvxCommand _openCommand;
         public ICommand OpenCommand
@@ -32,7 +32,7 @@ namespace Zalmeto.UI.ViewModels
         public event EventHandler Opened;
         protected void RaiseOpened()
         {
-            _analyticsS.FirePageAction("Double-Click-to-Open[Event]");
+            _analyticsService.FirePageAction("Double-Click-to-Open[Event]");
             var handler = Opened;
             lock (this)
             {
