@@ -17,7 +17,7 @@ namespace Zalmeto.Core.Logic.ClusterAnalysis
         public void Initialize()
         {
             AutoBuild("Zalmeto.Core.Logic.ClusterAnalysis.Heuristics",
-                _configuration.DefaultHeurisitcsChain as IEnumerable<string>);
+                _configuration.DefaultHeurisitcsChain);
         }
 
         private readonly IConfiguration _configuration;
