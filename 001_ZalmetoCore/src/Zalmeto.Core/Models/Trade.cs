@@ -41,7 +41,7 @@ namespace Zalmeto.Core.Models
 
         public DateTime LastUpdateTime
         {
-            get { var time = TradeLines.Select(t => t.LastActivityTime).DefaultIfEmpty().Max(); return time; }
+            get { return TradeLines.Select(t => t.LastActivityTime).DefaultIfEmpty().Max(); }
         }
 
 
