@@ -75,8 +75,7 @@ namespace Zalmeto.Core.Logic.ClusterAnalysis.Heuristics
         static string GetTitleFromPhotoPath(string photoPath)
         {
             var titles = photoPath.Split('\\');
-            var title = titles[titles.Length - 1];
-            return title;
+            return titles[titles.Length - 1];
         }
     }
 }
