@@ -433,8 +433,7 @@ namespace Zalmeto.Core.Repositories
             var cluster = _localClusters.Values.ToList().Where(c => c.FullPath.Equals(dirPath)).FirstOrDefault();
             if (cluster != null)
             {
-                var photo = cluster.Photos.Where(p => p.FullPath == path).FirstOrDefault();
-                return photo;
+                return cluster.Photos.Where(p => p.FullPath == path).FirstOrDefault();
             }
             return null;
         }
