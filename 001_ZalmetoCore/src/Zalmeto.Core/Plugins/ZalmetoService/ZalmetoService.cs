@@ -567,8 +567,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
 
         public string UploadPhoto(Photo photo)
         {
-            var result = UploadPhotoServer(photo);
-            return result;
+            return UploadPhotoServer(photo);
         }
 
         private string UploadPhotoToAws(byte[] contents, Photo photo)
@@ -1275,8 +1274,7 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
                 Parameters = new Dictionary<string, object> { { "email", email },{"app_id", _appId}}
             };
 
-            var response = GetWebResponseSync<PasswordResetResponse>(request);
-            return response;
+            return GetWebResponseSync<PasswordResetResponse>(request);
         }
 
         public bool AttachClassifier(string id)
