@@ -641,29 +641,29 @@ namespace Zalmeto.Core.Repositories
 
         private List<TradeLine> GetNewTradeLine(ZalmetoTrade trade)
         {
-            IEnumerable<TradeLine> a = null, b = null;
+            IEnumerable<TradeLine> invitorLines = null, suggestLines = null;
             if (trade.Invitors != null && trade.Invitors.Count > 0)
             {
-                a = trade.Invitors.Select(people => GenerateNewTradeLineFromZalmetoPeople(people)).ToList();
+                invitorLines = trade.Invitors.Select(people => GenerateNewTradeLineFromZalmetoPeople(people)).ToList();
             }
 
             if (trade.Suggestions != null && trade.Suggestions.Count > 0)
             {
-                b = trade.Suggestions.Select(suggest => GenerateNewTradeLineFromZalmetoSuggest(suggest));    
+                suggestLines = trade.Suggestions.Select(suggest => GenerateNewTradeLineFromZalmetoSuggest(suggest));    
             }
 
-            if (a != null && b != null)
+            if (invitorLines != null && suggestLines != null)
             {
                 var ret = new List<TradeLine>();
-                ret.AddRange(a.ToList());
-                foreach (var suggest in b.Where(suggest => ret.All(t => t.Contact.Email != suggest.Contact.Email)))
+                ret.AddRange(invitorLines.ToList());
+                foreach (var suggest in suggestLines.Where(suggest => ret.All(t => t.Contact.Email != suggest.Contact.Email)))
                     ret.Add(suggest);
                 return ret;
             }
-            else if(a!= null)
-                return a.OrderByDescending(tl => tl.LastActivityTime).ToList();
+            else if(invitorLines!= null)
+                return invitorLines.OrderByDescending(tl => tl.LastActivityTime).ToList();
             else
-                return b.OrderByDescending(tl => tl.LastActivityTime).ToList();
+                return suggestLines.OrderByDescending(tl => tl.LastActivityTime).ToList();
             
         }
 
