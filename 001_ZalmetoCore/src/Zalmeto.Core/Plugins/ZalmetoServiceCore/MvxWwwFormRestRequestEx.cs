@@ -17,16 +17,16 @@ namespace Zalmeto.Core.Plugins.ZalmetoServiceCore
 
         public override void ProcessRequestStream(Stream stream)
         {
-            var response = new StringBuilder();
+            var body = new StringBuilder();
             foreach (KeyValuePair<string, object> keyValuePair in Parameters)
             {
-                if (response.Length > 0)
-                    response.Append("&");
-                response.Append(keyValuePair.Key);
-                response.Append("=");
-                response.Append(keyValuePair.Value);
+                if (body.Length > 0)
+                    body.Append("&");
+                body.Append(keyValuePair.Key);
+                body.Append("=");
+                body.Append(keyValuePair.Value);
             }
-            WriteTextToStream(stream, response.ToString());
+            WriteTextToStream(stream, body.ToString());
         }
     }
 }
