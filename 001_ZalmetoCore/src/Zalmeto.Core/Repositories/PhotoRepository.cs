@@ -283,17 +283,17 @@ namespace Zalmeto.Core.Repositories
             UploadPhotoMetadata(photos);
         }
 
-        private void GetPhotoAndCluster(string path, out Cluster cluster, out Photo deletedPhoto)
+        private void GetPhotoAndCluster(string path, out Cluster cluster, out Photo foundPhoto)
         {
             string dirPath = Path.GetDirectoryName(path);
             if (_localClusters.TryGetValue(dirPath, out cluster))
             {
-                deletedPhoto = cluster.Photos.Where(p => string.Compare(p.Id, path, StringComparison.OrdinalIgnoreCase) == 0).FirstOrDefault();
+                foundPhoto = cluster.Photos.Where(p => string.Compare(p.Id, path, StringComparison.OrdinalIgnoreCase) == 0).FirstOrDefault();
             }
             else
             {
                 cluster = null;
-                deletedPhoto = null;
+                foundPhoto = null;
             }
         }
 
