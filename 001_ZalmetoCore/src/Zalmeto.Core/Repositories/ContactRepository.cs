@@ -88,10 +88,10 @@ namespace Zalmeto.Core.Repositories
         void OnGetAllPeopleClusterMessage(GetAllPeopleClusterRawMessage message)
         {
             bool dirty = false; // is there any update?
-            var uniqueRawContacts = message.Clusters.Where(cluster => _contacts.All(c => c.Email != cluster.email));
-            foreach (var cluster in uniqueRawContacts)
+            var uniqueRawContacts = message.Clusters.Where(friend => _contacts.All(c => c.Email != friend.email));
+            foreach (var friend in uniqueRawContacts)
             {
-                _contacts.Add(new Contact() { Email = cluster.email, Name = cluster.fullname, UserId = cluster.uid });
+                _contacts.Add(new Contact() { Email = friend.email, Name = friend.fullname, UserId = friend.uid });
                 dirty = true;
             }
 
