@@ -326,9 +326,8 @@ namespace Zalmeto.Core.Repositories
             {
                 foreach (var t in _trades)
                 {
-                    foreach (var l in t.TradeLines)
+                    foreach (var line in t.TradeLines)
                     {
-                        var line = l;
                         exisingLine[t.Id + line.Contact.Email] = line;
                     }
                 }
@@ -385,9 +384,8 @@ namespace Zalmeto.Core.Repositories
 
                 trade.TradeLines = trade.TradeLines.OrderByDescending(l => l.LastActivityTime).ToList();
 
-                foreach (var tl in trade.TradeLines)
+                foreach (var line in trade.TradeLines)
                 {
-                    var line = tl;
                     var existLine = exisingLine.ContainsKey( trade.Id+line.Contact.Email) ?exisingLine[trade.Id+line.Contact.Email] :null;
 
                     if ( line.Type == TradeLineType.SetupByMe)
